@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace GarreLor
+{
+    /// <summary>
+    /// Loads the first Material in a bundle.
+    /// </summary>
+    internal class MateriaABLoader : TABLoader<Material>
+    {
+        public override LoaderResType GetResType()
+        {
+            return LoaderResType.SkinMateria;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace GarreLor
+{
+    /// <summary>
+    /// Loads the first ScriptableObject in a bundle.
+    /// </summary>
+    internal class ScriptableObjectLoader : TABLoader<ScriptableObject>
+    {
+        public override LoaderResType GetResType()
+        {
+            return LoaderResType.ScriptableObject;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace GarreLor
+{
+    /// <summary>
+    /// Loads the first Shader in a bundle.
+    /// </summary>
+    internal class ShaderABLoader : TABLoader<Shader>
+    {
+        public override LoaderResType GetResType()
+        {
+            return LoaderResType.Shader;
+        }
+    }
+}
