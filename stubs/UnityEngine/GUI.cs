@@ -1,0 +1,60 @@
+// Stand-in for the Unity engine (not the engine): the immediate-mode GUI. What OnGUI draws is
+// recorded as the player's screen text; nothing is rendered.
+namespace UnityEngine
+{
+    public static class GUI
+    {
+        public static void Label(Rect position, string text) => StandIn.Player.Draw(text);
+
+        public static void Label(Rect position, string text, GUIStyle style) => StandIn.Player.Draw(text);
+    }
+
+    public class GUIStyle
+    {
+        public int fontSize { get; set; }
+
+        public bool wordWrap { get; set; }
+
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; }
+    }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 1280;
+
+        public static int height { get; set; } = 720;
+    }
+
+    public struct Rect
+    {
+        public float x, y, width, height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public struct Color
+    {
+        public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a = 1f)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public static Color red => new Color(1f, 0f, 0f);
+    }
+}

@@ -1,0 +1,121 @@
+// Stand-in for the Unity engine (not the engine): GameObject, Component and Transform.
+// A GameObject holds its components; the stand-in's player runs their messages.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public class GameObject : Object
+    {
+        internal readonly List<Component> m_Components = new List<Component>();
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name)
+        {
+            this.name = name;
+            AddComponent<Transform>();
+            Player.Register(this);
+        }
+
+        public GameObject gameObject => this;
+
+        public Transform transform => (Transform)m_Components[0];
+
+        public bool activeSelf { get; private set; } = true;
+
+        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        public void SetActive(bool value)
+        {
+            activeSelf = value;
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type type)
+        {
+            var component = (Component)Activator.CreateInstance(type, true);
+            component.m_GameObject = this;
+            component.name = name;
+            m_Components.Add(component);
+            if (component is MonoBehaviour behaviour)
+                Player.Awake(behaviour);
+            return component;
+        }
+
+        public T GetComponent<T>() => m_Components.OfType<T>().FirstOrDefault();
+
+        public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
+
+        public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
+
+        internal override void OnDestroyInternal()
+        {
+            var t = transform;
+            foreach (var child in t.m_Children.ToArray())
+                Destroy(child.gameObject);
+            foreach (var component in m_Components.ToArray())
+                component.OnDestroyInternal();
+            t.parent = null;
+            base.OnDestroyInternal();
+            Player.Unregister(this);
+        }
+    }
+
+    public class Component : Object
+    {
+        internal GameObject m_GameObject;
+
+        public GameObject gameObject => m_GameObject;
+
+        public Transform transform => m_GameObject.transform;
+
+        public T GetComponent<T>() => m_GameObject.GetComponent<T>();
+
+        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
+
+        internal override void OnDestroyInternal()
+        {
+            if (m_Destroyed)
+                return;
+            if (this is MonoBehaviour behaviour)
+                Player.Destroy(behaviour);
+            base.OnDestroyInternal();
+            m_GameObject.m_Components.Remove(this);
+        }
+    }
+
+    public class Transform : Component
+    {
+        internal readonly List<Transform> m_Children = new List<Transform>();
+        private Transform m_Parent;
+
+        public Transform parent
+        {
+            get => m_Parent;
+            set => SetParent(value);
+        }
+
+        public int childCount => m_Children.Count;
+
+        public Transform GetChild(int index) => m_Children[index];
+
+        public void SetParent(Transform p)
+        {
+            m_Parent?.m_Children.Remove(this);
+            m_Parent = p;
+            p?.m_Children.Add(this);
+        }
+
+        public new T[] GetComponentsInChildren<T>()
+        {
+            var list = new List<T>(gameObject.GetComponents<T>());
+            foreach (var child in m_Children)
+                list.AddRange(child.GetComponentsInChildren<T>());
+            return list.ToArray();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Test helpers: the stand-in's player driven from the test thread, and a temporary folder.
+using System;
+using System.IO;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public static class TestPlayer
+    {
+        public static void Start() => Player.Start();
+
+        public static void RunUntil(Func<bool> condition, double seconds = 20)
+        {
+            Player.Start();
+            Assert.True(Player.RunUntil(condition, seconds), "timed out");
+        }
+
+        public static string TempDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+}
