@@ -1,5 +1,5 @@
 using System;
-using VLSqlClient;
+using ObnoBex;
 
 namespace GarreLor
 {

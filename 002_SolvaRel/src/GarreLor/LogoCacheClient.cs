@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using VLSqlClient;
+using ObnoBex;
 
 namespace GarreLor
 {
