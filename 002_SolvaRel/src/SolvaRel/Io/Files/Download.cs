@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using HTTPClient.Module;
 using HTTPModule;
 
@@ -26,6 +27,8 @@ namespace SolvaRel.Io.Files
         public Action<int, int> OnProgress { get; set; }
         public Action OnAbort { get; set; }
 
+        private NDCsHttpRequest _pausedRequest;
+
         public void ClearCache()
         {
             this.Request.ClearCache();
@@ -34,6 +37,38 @@ namespace SolvaRel.Io.Files
         public void Abort()
         {
             this.Request.Abort();
+        }
+
+        /// <summary>
+        /// Stops the request but keeps its temp file, so Continue resumes from it. Unlike Abort, it
+        /// raises no OnAbort.
+        /// </summary>
+        public void Pause()
+        {
+            _pausedRequest = this.Request;
+            this.Request.Abort();
+        }
+
+        public void Continue()
+        {
+            Send();
+        }
+
+        public IEnumerator SendRequest()
+        {
+            Send();
+            var request = this.Request;
+            while (!request.IsDone)
+                yield return null;
+        }
+
+        /// <summary>
+        /// Sends the request again, as NDHttpClientFileRequester does; it resumes from the temp file
+        /// that an earlier request to the same path left.
+        /// </summary>
+        public void Send()
+        {
+            this.Request = NDCSModule.Instance.Download(DownloadedPath, Address, OnDownloadFinish, OnDownloadProgress, OnDownloadAbort, true, NDHttpClientFileRequester.TempPath);
         }
 
         /// <summary>
@@ -68,7 +103,7 @@ namespace SolvaRel.Io.Files
 
         public void OnDownloadAbort(NDHttpRequest request)
         {
-            OnAbort?.Invoke();
+            if (request != _pausedRequest) OnAbort?.Invoke();
         }
     }
 }

@@ -5,7 +5,7 @@ namespace SolvaRel.Io.Files
 {
 	internal class NDHttpClientFileRequester : IFileRequester
 	{
-		private static readonly string TempPath = Application.persistentDataPath + "/Temp/";
+		internal static readonly string TempPath = Application.persistentDataPath + "/Temp/";
 		
 		private static NDCSModule _csServer;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading.Tasks;
 using HTTPModule;
 using SolvaRel.Main;
 using GarreLor;
@@ -39,6 +40,17 @@ namespace SolvaRel.Io.Http
                 default:
                     throw new ArgumentOutOfRangeException();
             }
+        }
+
+        /// <summary>
+        /// Completes with the response that Request hands to its callback, so it never faults once
+        /// sent.
+        /// </summary>
+        public Task<Response> RequestAsync(HttpRequest request)
+        {
+            var completion = new TaskCompletionSource<Response>();
+            Request(request, completion.SetResult);
+            return completion.Task;
         }
 
         private void Get(HttpRequest request, Action<Response> response)
