@@ -1,8 +1,11 @@
 // Stand-in for the Unity engine (not the engine): AssetBundle. The bundle format is the engine's and
 // is not rebuilt: here a bundle is a file that begins with the seven bytes "UnityFS", followed by the
 // names of its assets, one a line; names that end in ".unity" are its scenes. Any other file loads as
-// null, as in Unity.
+// null, as in Unity. Its assets are blank placeholders (see Placeholder); its scenes can be loaded
+// through SceneManager while it is loaded. The async forms finish at once.
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 
@@ -11,9 +14,11 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         private static readonly byte[] k_Header = Encoding.ASCII.GetBytes("UnityFS");
+        private static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
 
         internal string[] m_AssetNames = Array.Empty<string>();
         internal string[] m_ScenePaths = Array.Empty<string>();
+        private readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
 
         internal static bool IsBundle(byte[] data, int length) =>
             data != null && length >= k_Header.Length && k_Header.SequenceEqual(data.Take(k_Header.Length));
@@ -31,17 +36,159 @@ namespace UnityEngine
                 .Select(n => n.Trim())
                 .Where(n => n.Length > 0 && !n.Any(char.IsControl))
                 .ToArray();
-            return new AssetBundle
+            var bundle = new AssetBundle
             {
                 name = name,
                 m_ScenePaths = names.Where(n => n.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).ToArray(),
                 m_AssetNames = names.Where(n => !n.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).ToArray()
             };
+            lock (s_Loaded)
+                s_Loaded.Add(bundle);
+            return bundle;
         }
 
+        /// <summary>The path of a scene of a loaded bundle, given its path or its file name; else null.</summary>
+        internal static string FindScene(string scene)
+        {
+            lock (s_Loaded)
+                return s_Loaded.SelectMany(b => b.m_ScenePaths).FirstOrDefault(p =>
+                    string.Equals(p, scene, StringComparison.OrdinalIgnoreCase) ||
+                    string.Equals(Path.GetFileNameWithoutExtension(p), scene, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path))
+            {
+                Debug.LogError($"Unable to open archive file: {path}");
+                return null;
+            }
+            var bytes = File.ReadAllBytes(path);
+            return Load(bytes, bytes.Length, Path.GetFileName(path));
+        }
+
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest(LoadFromFile(path));
+
+        public static AssetBundleCreateRequest LoadFromStreamAsync(Stream stream)
+        {
+            using (var memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                var name = stream is FileStream file ? Path.GetFileName(file.Name) : string.Empty;
+                return new AssetBundleCreateRequest(Load(memory.GetBuffer(), (int)memory.Length, name));
+            }
+        }
+
+        /// <summary>Compression is the engine's: a bundle is copied as it is; other data fails.</summary>
+        public static AssetBundleRecompressOperation RecompressAssetBundleAsync(string inputBundlePath, string outputBundlePath, BuildCompression method)
+        {
+            var operation = new AssetBundleRecompressOperation { inputPath = inputBundlePath, outputPath = outputBundlePath };
+            try
+            {
+                var bytes = File.ReadAllBytes(inputBundlePath);
+                if (IsBundle(bytes, bytes.Length))
+                {
+                    if (Path.GetFullPath(inputBundlePath) != Path.GetFullPath(outputBundlePath))
+                        File.WriteAllBytes(outputBundlePath, bytes);
+                    operation.success = true;
+                    operation.humanReadableResult = "Success";
+                }
+                else
+                    operation.humanReadableResult = "Failed to read data for the AssetBundle";
+            }
+            catch (IOException e)
+            {
+                operation.humanReadableResult = e.Message;
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                operation.humanReadableResult = e.Message;
+            }
+            operation.SetDone();
+            return operation;
+        }
+
+        public bool isStreamedSceneAssetBundle => m_ScenePaths.Length > 0;
+
+        public string[] GetAllScenePaths() => (string[])m_ScenePaths.Clone();
+
+        private Object Asset(string assetName)
+        {
+            lock (m_Assets)
+            {
+                if (!m_Assets.TryGetValue(assetName, out var asset))
+                    m_Assets[assetName] = asset = Placeholder.Create(assetName);
+                return asset;
+            }
+        }
+
+        public T[] LoadAllAssets<T>() where T : Object =>
+            m_AssetNames.Where(n => typeof(T).IsAssignableFrom(Placeholder.TypeOf(n))).Select(Asset).Cast<T>().ToArray();
+
+        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object => new AssetBundleRequest(LoadAllAssets<T>());
+
+        /// <summary>Finds the asset by its path or its file name, with or without extension.</summary>
+        public AssetBundleRequest LoadAssetAsync(string name)
+        {
+            var found = m_AssetNames.Where(n =>
+                string.Equals(n, name, StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(Path.GetFileName(n), name, StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(Path.GetFileNameWithoutExtension(n), name, StringComparison.OrdinalIgnoreCase));
+            return new AssetBundleRequest(found.Take(1).Select(Asset).ToArray());
+        }
+
+        /// <summary>Unloads the bundle; with true, the assets loaded from it are destroyed too.</summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
+            lock (s_Loaded)
+                s_Loaded.Remove(this);
+            if (unloadAllLoadedObjects)
+                lock (m_Assets)
+                    foreach (var asset in m_Assets.Values)
+                        Destroy(asset);
             Destroy(this);
         }
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        internal AssetBundleCreateRequest(AssetBundle bundle)
+        {
+            assetBundle = bundle;
+            SetDone();
+        }
+
+        public AssetBundle assetBundle { get; }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        internal AssetBundleRequest(Object[] assets)
+        {
+            allAssets = assets;
+            SetDone();
+        }
+
+        public Object asset => allAssets.FirstOrDefault();
+
+        public Object[] allAssets { get; }
+    }
+
+    public class AssetBundleRecompressOperation : AsyncOperation
+    {
+        internal AssetBundleRecompressOperation() { }
+
+        public bool success { get; internal set; }
+
+        public string humanReadableResult { get; internal set; }
+
+        public string inputPath { get; internal set; }
+
+        public string outputPath { get; internal set; }
+    }
+
+    public struct BuildCompression
+    {
+        public static readonly BuildCompression LZ4Runtime = new BuildCompression();
     }
 }

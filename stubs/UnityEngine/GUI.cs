@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (not the engine): the immediate-mode GUI. What OnGUI draws is
-// recorded as the player's screen text; nothing is rendered.
+// recorded as the player's screen text; nothing is rendered. A GUILayout button is clicked by its label.
 namespace UnityEngine
 {
     public static class GUI
@@ -7,6 +7,18 @@ namespace UnityEngine
         public static void Label(Rect position, string text) => StandIn.Player.Draw(text);
 
         public static void Label(Rect position, string text, GUIStyle style) => StandIn.Player.Draw(text);
+    }
+
+    public static class GUILayout
+    {
+        public static void Label(string text) => StandIn.Player.Draw(text);
+
+        /// <summary>Draws the label; true once for each click that the host queued on it.</summary>
+        public static bool Button(string text)
+        {
+            StandIn.Player.Draw(text);
+            return StandIn.Player.TakeClick(text);
+        }
     }
 
     public class GUIStyle

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (not the engine): GameObject, Component and Transform.
-// A GameObject holds its components; the stand-in's player runs their messages.
+// A GameObject holds its components; the stand-in's player runs their messages. A new GameObject
+// belongs to the active scene; an asset (a prefab in a bundle or in Resources) belongs to none.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,15 +11,24 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>();
+        internal int m_Scene;
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, true) { }
+
+        internal GameObject(string name, bool inScene)
         {
             this.name = name;
             AddComponent<Transform>();
+            if (!inScene)
+                return;
+            m_Scene = SceneManagement.SceneManager.ActiveHandle;
             Player.Register(this);
         }
+
+        /// <summary>A GameObject named after the primitive; nothing is rendered, so it has no mesh.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
 
         public GameObject gameObject => this;
 
@@ -28,9 +38,13 @@ namespace UnityEngine
 
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
+        /// <summary>Deactivating stops the coroutines of the behaviours below, as in Unity.</summary>
         public void SetActive(bool value)
         {
             activeSelf = value;
+            if (!value)
+                foreach (var behaviour in GetComponentsInChildren<MonoBehaviour>())
+                    Player.StopCoroutines(behaviour);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -51,6 +65,28 @@ namespace UnityEngine
         public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
 
         public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
+
+        /// <summary>A copy of this object, its components and its children, in the active scene.</summary>
+        internal override Object CloneInternal() => Clone(name + "(Clone)", null);
+
+        private GameObject Clone(string cloneName, Transform parent)
+        {
+            var clone = new GameObject(cloneName) { activeSelf = activeSelf, hideFlags = hideFlags };
+            clone.transform.position = transform.position;
+            clone.transform.parent = parent;
+            foreach (var component in m_Components.Skip(1))
+            {
+                var copy = (Component)component.CloneFields();
+                copy.m_GameObject = clone;
+                copy.name = cloneName;
+                clone.m_Components.Add(copy);
+                if (copy is MonoBehaviour behaviour)
+                    Player.Awake(behaviour);
+            }
+            foreach (var child in transform.m_Children)
+                child.gameObject.Clone(child.gameObject.name, clone.transform);
+            return clone;
+        }
 
         internal override void OnDestroyInternal()
         {
@@ -77,6 +113,13 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
 
+        /// <summary>Instantiating a component copies its whole GameObject and gives the copy's component.</summary>
+        internal override Object CloneInternal()
+        {
+            var clone = (GameObject)Instantiate(m_GameObject);
+            return clone.m_Components[m_GameObject.m_Components.IndexOf(this)];
+        }
+
         internal override void OnDestroyInternal()
         {
             if (m_Destroyed)
@@ -99,6 +142,8 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
+        public Vector3 position { get; set; }
+
         public int childCount => m_Children.Count;
 
         public Transform GetChild(int index) => m_Children[index];
@@ -117,5 +162,15 @@ namespace UnityEngine
                 list.AddRange(child.GetComponentsInChildren<T>());
             return list.ToArray();
         }
+    }
+
+    public enum PrimitiveType
+    {
+        Sphere,
+        Capsule,
+        Cylinder,
+        Cube,
+        Plane,
+        Quad
     }
 }

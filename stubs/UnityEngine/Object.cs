@@ -72,10 +72,17 @@ namespace UnityEngine
 
         internal virtual Object CloneInternal()
         {
+            var clone = CloneFields();
+            clone.name = name + "(Clone)";
+            return clone;
+        }
+
+        /// <summary>A field-by-field copy with its own instance id.</summary>
+        internal Object CloneFields()
+        {
             var clone = (Object)MemberwiseClone();
             typeof(Object).GetField(nameof(m_InstanceId), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(clone, System.Threading.Interlocked.Increment(ref s_NextId));
-            clone.name = name + "(Clone)";
             return clone;
         }
     }

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (not the engine): the player loop that a host drives.
 // Start runs the [RuntimeInitializeOnLoadMethod] methods once and makes the calling thread the main
 // thread, with a SynchronizationContext so that async code resumes on the frame loop. Each Frame runs
-// the posted continuations, Start, Update, the coroutines and OnGUI, whose drawing is the screen.
+// the posted continuations, the queued clicks on UI buttons, Start, Update, the FrameUpdate handlers,
+// the coroutines and OnGUI, whose drawing is the screen.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -39,6 +40,10 @@ namespace UnityEngine.StandIn
         public static double FrameTime = 0.01;
 
         internal static double Now => s_Clock.Elapsed.TotalSeconds;
+
+        /// <summary>Raised on the main thread once a frame, after the behaviours' Update: the hook for
+        /// code that waits frame by frame, such as the async helpers' player loop.</summary>
+        public static event Action FrameUpdate;
 
         public static void Start()
         {
@@ -87,6 +92,7 @@ namespace UnityEngine.StandIn
             BindMainThread();
             Time.BeginFrame(Now);
             s_Context.Run();
+            ClickButtons();
 
             foreach (var behaviour in s_ToStart.ToArray())
             {
@@ -100,6 +106,9 @@ namespace UnityEngine.StandIn
             foreach (var behaviour in Behaviours())
                 if (s_Started.Contains(behaviour))
                     Send(behaviour, "Update");
+
+            try { FrameUpdate?.Invoke(); }
+            catch (Exception e) { Debug.LogException(e); }
 
             foreach (var coroutine in s_Coroutines.ToArray())
                 Step(coroutine);
@@ -136,11 +145,29 @@ namespace UnityEngine.StandIn
         /// <summary>Runs frames for the given time.</summary>
         public static void RunFor(double seconds) => RunUntil(() => false, seconds);
 
-        /// <summary>Queues a click on the button with this label; the next frame's GUI sees it.</summary>
+        /// <summary>Queues a click on the button with this label: the next frame clicks the UI Button whose
+        /// GameObject has that name or that holds a Text with it, else its GUI sees the click.</summary>
         public static void Click(string label)
         {
             lock (s_Lock)
                 s_Clicks.Add(label);
+        }
+
+        private static void ClickButtons()
+        {
+            string[] clicks;
+            lock (s_Lock)
+                clicks = s_Clicks.ToArray();
+            foreach (var label in clicks)
+            {
+                var button = Behaviours().OfType<UI.Button>().FirstOrDefault(b => b.interactable &&
+                    (b.gameObject.name == label || b.GetComponentsInChildren<UI.Text>().Any(t => t.text == label)));
+                if (button == null)
+                    continue;
+                TakeClick(label);
+                try { button.onClick.Invoke(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         internal static bool TakeClick(string label)

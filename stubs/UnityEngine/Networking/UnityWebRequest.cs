@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine (not the engine): UnityWebRequest. It does real HTTP through
 // System.Net.Http for http(s) URLs and reads local paths (plain or file://), on a background task.
+// Its download handlers keep the body in memory, write it to a file, or make a placeholder texture
+// (sized from the image header), audio clip or bundle of it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +31,19 @@ namespace UnityEngine.Networking
             this.downloadHandler = downloadHandler;
             this.uploadHandler = uploadHandler;
         }
+
+        public UnityWebRequest(Uri uri, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
+            : this(uri.AbsoluteUri, method, downloadHandler, uploadHandler)
+        {
+        }
+
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
+
+        public static UnityWebRequest Get(Uri uri) => Get(uri.AbsoluteUri);
+
+        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD, null, null);
+
+        public static UnityWebRequest Head(Uri uri) => Head(uri.AbsoluteUri);
 
         public string url { get; set; }
 
@@ -80,7 +95,7 @@ namespace UnityEngine.Networking
                 if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                     await TransferHttp(uri);
                 else
-                    await TransferFile(uri != null && uri.IsFile ? uri.LocalPath : url);
+                    await TransferFile(uri != null && uri.IsFile ? LocalPath(uri) : url);
                 if (isHttpError)
                     error = $"HTTP/1.1 {responseCode} {(System.Net.HttpStatusCode)responseCode}";
                 else
@@ -93,9 +108,15 @@ namespace UnityEngine.Networking
             }
             finally
             {
+                downloadHandler?.Close();
                 m_Operation.SetDone();
             }
         }
+
+        /// <summary>The file that a file URL names. "file:///" before an absolute path that begins with "/"
+        /// reads as a network share; off Windows it is the path.</summary>
+        private static string LocalPath(Uri uri) =>
+            uri.IsUnc && Path.DirectorySeparatorChar == '/' ? "/" + uri.Host + Uri.UnescapeDataString(uri.AbsolutePath) : uri.LocalPath;
 
         private async Task TransferHttp(Uri uri)
         {
@@ -174,7 +195,110 @@ namespace UnityEngine.Networking
 
         protected internal virtual void Complete() { }
 
+        /// <summary>Called when the request ends, whether or not it succeeded.</summary>
+        protected internal virtual void Close() { }
+
         public virtual void Dispose() { }
+    }
+
+    public class DownloadHandlerBuffer : DownloadHandler
+    {
+    }
+
+    /// <summary>Writes the body to a file, created with its folder, or appended to when append is true.</summary>
+    public sealed class DownloadHandlerFile : DownloadHandler
+    {
+        private readonly string m_Path;
+        private readonly bool m_Append;
+        private readonly object m_Lock = new object();
+        private FileStream m_File;
+
+        public DownloadHandlerFile(string path) : this(path, false) { }
+
+        public DownloadHandlerFile(string path, bool append)
+        {
+            m_Path = path;
+            m_Append = append;
+        }
+
+        private FileStream Open()
+        {
+            if (m_File == null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(m_Path)));
+                m_File = new FileStream(m_Path, m_Append ? FileMode.Append : FileMode.Create, FileAccess.Write, FileShare.Read);
+            }
+            return m_File;
+        }
+
+        protected internal override void Receive(byte[] buffer, int length)
+        {
+            lock (m_Lock)
+                Open().Write(buffer, 0, length);
+        }
+
+        protected internal override void Complete()
+        {
+            lock (m_Lock)
+                Open();
+        }
+
+        protected internal override void Close()
+        {
+            lock (m_Lock)
+            {
+                m_File?.Dispose();
+                m_File = null;
+            }
+        }
+
+        public override void Dispose() => Close();
+    }
+
+    public sealed class DownloadHandlerTexture : DownloadHandler
+    {
+        public DownloadHandlerTexture() { }
+
+        public DownloadHandlerTexture(bool readable) { }
+
+        /// <summary>The texture, or null when the body is not a PNG or JPEG image.</summary>
+        public Texture2D texture { get; private set; }
+
+        protected internal override void Complete()
+        {
+            var image = new Texture2D(0, 0);
+            texture = image.LoadImage(data) ? image : null;
+        }
+
+        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
+    }
+
+    public sealed class DownloadHandlerAudioClip : DownloadHandler
+    {
+        private readonly string m_Name;
+
+        public DownloadHandlerAudioClip(string url, AudioType audioType)
+        {
+            m_Name = Path.GetFileNameWithoutExtension(Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.LocalPath : url);
+        }
+
+        public AudioClip audioClip { get; private set; }
+
+        protected internal override void Complete() => audioClip = new AudioClip { name = m_Name };
+    }
+
+    public static class UnityWebRequestTexture
+    {
+        public static UnityWebRequest GetTexture(string uri) => GetTexture(uri, false);
+
+        public static UnityWebRequest GetTexture(string uri, bool nonReadable) =>
+            new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(!nonReadable), null);
+    }
+
+    public static class UnityWebRequestMultimedia
+    {
+        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) =>
+            new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
     }
 
     public class UploadHandler

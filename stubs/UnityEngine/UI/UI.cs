@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine (not the engine): the UI components that the code uses. Nothing is
+// rendered: a Text's text is drawn to the player's screen text, as GUI labels are, and the host
+// clicks a Button by its GameObject's name or by the text of a Text below it (Player.Click).
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Button : MonoBehaviour
+    {
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public bool interactable { get; set; } = true;
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Text : MonoBehaviour
+    {
+        public string text { get; set; } = string.Empty;
+
+        private void OnGUI() => StandIn.Player.Draw(text);
+    }
+
+    public class RawImage : MonoBehaviour
+    {
+        public Texture texture { get; set; }
+    }
+
+    public class Image : MonoBehaviour
+    {
+    }
+}
