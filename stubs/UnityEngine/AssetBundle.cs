@@ -122,10 +122,12 @@ namespace UnityEngine
             }
         }
 
-        public T[] LoadAllAssets<T>() where T : Object =>
-            m_AssetNames.Where(n => typeof(T).IsAssignableFrom(Placeholder.TypeOf(n))).Select(Asset).Cast<T>().ToArray();
+        private Object[] LoadAll(Type type) =>
+            m_AssetNames.Where(n => type.IsAssignableFrom(Placeholder.TypeOf(n))).Select(Asset).ToArray();
 
-        public AssetBundleRequest LoadAllAssetsAsync<T>() where T : Object => new AssetBundleRequest(LoadAllAssets<T>());
+        public T[] LoadAllAssets<T>() where T : Object => LoadAll(typeof(T)).Cast<T>().ToArray();
+
+        public AssetBundleRequest LoadAllAssetsAsync<T>() => new AssetBundleRequest(LoadAll(typeof(T)));
 
         /// <summary>Finds the asset by its path or its file name, with or without extension.</summary>
         public AssetBundleRequest LoadAssetAsync(string name)
