@@ -11,7 +11,7 @@ namespace SolvaRel.Common
         /// <summary>
         /// A path with no extension counts as an asset bundle; null or empty does not.
         /// </summary>
-        public static bool IsAssetBundle(string filePath)
+        public static bool IsAssetBundle(this string filePath)
         {
             if (string.IsNullOrEmpty(filePath))
                 return false;
@@ -28,7 +28,7 @@ namespace SolvaRel.Common
         /// the end read PriviZo. A file under 23 bytes, a missing file or any read error gives
         /// false.
         /// </summary>
-        public static bool IsNDScene(string filePath)
+        public static bool IsNDScene(this string filePath)
         {
             //首先必须是assetbundle文件
             if (!IsAssetBundle(filePath))
@@ -67,7 +67,7 @@ namespace SolvaRel.Common
         /// <summary>
         /// Throws ArgumentException, not FileNotFoundException, when the file is missing.
         /// </summary>
-        public static long GetFileLength(string filePath)
+        public static long GetFileLength(this string filePath)
         {
             if (!File.Exists(filePath))
                 throw new System.ArgumentException($"File not exit on path: {filePath} ");
@@ -75,19 +75,19 @@ namespace SolvaRel.Common
             return new FileInfo(filePath).Length;
         }
 
-        public static void MakeSureDirExist(string dir)
+        public static void MakeSureDirExist(this string dir)
         {
             if (!Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
         }
 
-        public static void DeleteFile(string filePath)
+        public static void DeleteFile(this string filePath)
         {
             if (File.Exists(filePath))
                 File.Delete(filePath);
         }
 
-        public static void DeleteDir(string dir)
+        public static void DeleteDir(this string dir)
         {
             if (Directory.Exists(dir))
                 Directory.Delete(dir, true);
@@ -141,7 +141,7 @@ namespace SolvaRel.Common
                 }
             }
         }
-        internal static Stream OpenSharedStream(string filePath)
+        internal static Stream OpenSharedStream(this string filePath)
         {
             // Creates an empty file when none exists, and lets other handles read and write it at
             // the same time.

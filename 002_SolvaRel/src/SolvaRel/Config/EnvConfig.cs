@@ -5,28 +5,29 @@ namespace SolvaRel.Config
 {
     /// <summary>
     /// 接口服务环境配置，根据实际情况切换
+    /// Each host can be pointed elsewhere by a setting: the environment variable named beside it.
     /// </summary>
     public class EnvConfig
     {
         /// <summary>
         /// QUANONEX API正式域名
         /// </summary>
-        public static readonly Uri ReleaseQUANONEXHost = new Uri("https://quanonex-gateway.release.example");
+        public static readonly Uri ReleaseQUANONEXHost = new Uri(Environment.GetEnvironmentVariable("QUANONEX_RELEASE_HOST") ?? "https://quanonex-gateway.release.example");
         
         /// <summary>
         /// CS正式域名
         /// </summary>
-        public static readonly Uri ReleaseCSHost = new Uri("https://cs.release.example");
+        public static readonly Uri ReleaseCSHost = new Uri(Environment.GetEnvironmentVariable("QUANONEX_RELEASE_CS_HOST") ?? "https://cs.release.example");
         
         /// <summary>
         /// QUANONEX API测试域名
         /// </summary>
-        public static readonly Uri BetaQUANONEXHost = new Uri("https://quanonex-gateway.beta.example");
+        public static readonly Uri BetaQUANONEXHost = new Uri(Environment.GetEnvironmentVariable("QUANONEX_BETA_HOST") ?? "https://quanonex-gateway.beta.example");
         
         /// <summary>
         /// CS测试域名
         /// </summary>
-        public static readonly Uri BetaCSHost = new Uri("https://cs.beta.example");        
+        public static readonly Uri BetaCSHost = new Uri(Environment.GetEnvironmentVariable("QUANONEX_BETA_CS_HOST") ?? "https://cs.beta.example");        
         
         /// <summary>
         /// New instances start on the release hosts and repository.

@@ -1,5 +1,4 @@
 using SolvaRel.Cache;
-using SolvaRel.Local;
 
 namespace SolvaRel.Config
 {

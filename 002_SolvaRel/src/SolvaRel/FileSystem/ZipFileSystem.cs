@@ -2,7 +2,6 @@ using System.Text;
 using System.Threading;
 
 using SolvaRel.Common;
-using SolvaRel.Local;
 using SolvaRel.Load;
 using Cysharp.Threading.Tasks;
 using SolvaRel.Vfs;

@@ -2,8 +2,6 @@ using System;
 using SolvaRel.Cache;
 using SolvaRel.FileSystem;
 using SolvaRel.Io.Asset;
-using SolvaRel.Io.Conversion;
-using SolvaRel.Io.Conversion.Asset;
 using SolvaRel.Io.Files;
 using SolvaRel.Io.Request;
 using SolvaRel.Main;

@@ -29,6 +29,11 @@ namespace SolvaRel.Main
                 Creator((ctx) => new Io.Files.DownloadCenterAsync(ctx) as Io.Files.IDownloadCenterAsync),
 
                 Creator((ctx) => new Config.DefaultConfig() as Config.IConfig),
+                Creator((ctx) => new Cache.CachingPath() as Cache.ICachingPath),
+                Creator((ctx) => new Io.Http.HttpRequester() as Io.Http.IHttpRequester),
+                Creator((ctx) => new Vfs.Pack.PathTransfer() as Vfs.Pack.IPathTransfer),
+                Creator((ctx) => new Io.Files.DefaultFileRequester() as Io.Files.IFileRequester),
+                Creator((ctx) => new Io.Request.RequestCenter() as Io.Request.IRequestCenter),
                 Creator((ctx) => new Cache.DefaultCaching(ctx) as Cache.ICaching),
                 Creator((ctx) => new Service.Query.MetaRequester(ctx) as Service.Query.IMetaRequester),
 
@@ -46,5 +51,15 @@ namespace SolvaRel.Main
             );
 
         public System.Collections.Generic.IEnumerable<object> Services { get; }
+
+        public Configuration(params object[] services) : this((System.Collections.Generic.IEnumerable<object>)services)
+        {
+        }
+
+        public Configuration(System.Collections.Generic.IEnumerable<object> services)
+        {
+            // Copied, so the lazy sequences that the extensions build are read only once.
+            Services = System.Linq.Enumerable.ToList(services);
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 namespace SolvaRel.Main
 {
     /// <summary>
+    /// Supplies the service objects registered at startup.
     /// Stores services, service instances or service creator callback functions.
     /// This object is immutable and should remain untouched by the framework.
     /// </summary>
@@ -16,6 +17,7 @@ namespace SolvaRel.Main
         /// <summary>
         /// The list of services provided in this object, including service types, service instances and service callback functions.
         /// Order of each service object is significant. Earlier items in this list take precedence over the later ones.
+        /// Objects are untyped here; IContext looks them up by type.
         /// </summary>
         IEnumerable<object> Services { get; }
     }

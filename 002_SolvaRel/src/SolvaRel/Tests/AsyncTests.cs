@@ -1,13 +1,13 @@
 using System.IO;
 using System.Diagnostics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using Cysharp.Threading.Tasks;
 using SolvaRel.Config;
 using SolvaRel.Io;
 using SolvaRel.Main;
-using SolvaRel.Model;
 using SolvaRel.Service;
 using SolvaRel.Tag;
 

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Diagnostics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.SceneManagement;
 using System.Collections;
 using UnityEngine.Profiling;

@@ -9,6 +9,7 @@ using SolvaRel.Load;
 using SolvaRel.Service;
 using SolvaRel.Tag;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.UI;
 
 namespace SolvaRel.Tests

@@ -31,15 +31,14 @@ namespace SolvaRel.Io.Asset
 		public bool IsDone { get; private set; }
 
 		/// <summary>
-		/// Both the numerator and the denominator sum DownloadedSize, so this is 1 whenever
-		/// anything has been downloaded and 0 otherwise.
+		/// The bytes downloaded so far over the total size of the assets found.
 		/// </summary>
 		public float Progress
 		{
 			get
 			{
 				long totalDownloadSize = DownloadSize;
-				// Returns 0 instead of dividing by zero when nothing has been downloaded.
+				// Returns 0 instead of dividing by zero while no asset size is known.
 				if (totalDownloadSize==0) return 0;
 				
 				long curDownloadSize = _requests.Sum(request => request.DownloadedSize);
@@ -47,7 +46,7 @@ namespace SolvaRel.Io.Asset
 			}
 		}
 
-		public long DownloadSize => _requests.Sum(request => request.DownloadedSize);
+		public long DownloadSize => _requests.Where(request => !request.IsError).Sum(request => request.Asset?.Size ?? 0);
 
 		public IReadOnlyList<QUANONEXAssetRequest> AssetRequests => _requests;
 

@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using SolvaRel.Tag;
 
 namespace SolvaRel.Service.Asset
 {

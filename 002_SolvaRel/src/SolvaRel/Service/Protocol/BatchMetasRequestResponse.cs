@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace SolvaRel.Service.Protocol
 {
     [Serializable]
-    class BatchMetasRequestResponse
+    class BatchMetasRequestResponse : IResponseSerializeCallback
     {
         /// <summary>
         /// Both lists start empty, so a reply that leaves out a key still gives an empty list
@@ -15,5 +15,14 @@ namespace SolvaRel.Service.Protocol
         public List<BatchMetasRequestError> fail = new List<BatchMetasRequestError>();
         [JsonProperty("success")]
         public List<VelnoTixMeta> success = new List<VelnoTixMeta>();
+
+        /// <summary>
+        /// Each resource builds its picture assets, as a single reply does.
+        /// </summary>
+        public void OnDeserialized()
+        {
+            foreach (var meta in success)
+                meta.OnDeserialized();
+        }
     }
 }

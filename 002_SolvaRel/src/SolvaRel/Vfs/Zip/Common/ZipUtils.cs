@@ -37,7 +37,7 @@ internal static class ZipUtils
     /// </summary>
     /// <param name="zipPath"></param>
     /// <returns></returns>
-    public static bool IsZipFile(string zipPath)
+    public static bool IsZipFile(this string zipPath)
     {
         if (!File.Exists(zipPath)) return false;
         if (zipPath.GetFileLength() == 0) return false;

@@ -7,6 +7,7 @@ using SolvaRel.Common;
 using SolvaRel.Vfs.Zip;
 using SolvaRel.Vfs.Zip.Tests;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
 namespace SolvaRel.Vfs.Zip.Tests
