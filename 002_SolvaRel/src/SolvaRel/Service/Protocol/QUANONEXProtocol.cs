@@ -61,6 +61,49 @@ namespace SolvaRel.Service.Protocol
             return GetUri(repo, relPath);
         }
 
+        /// <summary>
+        /// /v1.0/:tenant_id/resources/search
+        /// </summary>
+        public static Uri GetSearchProtocol(this QUANONEXRepo repo)
+        {
+            return GetUri(repo, $"/v1.0/{repo.Tenant}/resources/search?container_id={repo.Container}");
+        }
+
+        /// <summary>
+        /// /v1.0/:tenant_id/resources/keywords/suggestions
+        /// </summary>
+        public static Uri GetKeywordSuggestionsProtocol(this QUANONEXRepo repo)
+        {
+            return GetUri(repo, $"/v1.0/{repo.Tenant}/resources/keywords/suggestions?container_id={repo.Container}");
+        }
+
+        /// <summary>
+        /// /v1.0/:tenant_id/tags, the tags of a dimension; an empty parent gives them all, "0" the top level.
+        /// </summary>
+        public static Uri GetTagsProtocol(this QUANONEXRepo repo, string tagDimensionId, string parentId, int offset, int limit)
+        {
+            return GetUri(repo,
+                $"/v1.0/{repo.Tenant}/tags?container_id={repo.Container}&tag_dimension_id={Uri.EscapeDataString(tagDimensionId ?? string.Empty)}&parent_id={Uri.EscapeDataString(parentId ?? string.Empty)}&$offset={offset}&$limit={limit}");
+        }
+
+        /// <summary>
+        /// /v1.0/:tenant_id/tags/:tag_id/children; with isAll every tag below, else the direct children.
+        /// </summary>
+        public static Uri GetChildTagsProtocol(this QUANONEXRepo repo, string tagId, bool isAll, int offset, int limit)
+        {
+            return GetUri(repo,
+                $"/v1.0/{repo.Tenant}/tags/{Uri.EscapeDataString(tagId)}/children?container_id={repo.Container}&all={(isAll ? "true" : "false")}&$offset={offset}&$limit={limit}");
+        }
+
+        /// <summary>
+        /// /v1.0/:tenant_id/tags/cascades, the tree below a tag path (tag ids joined by "/").
+        /// </summary>
+        public static Uri GetTagCascadesProtocol(this QUANONEXRepo repo, string tagPath)
+        {
+            return GetUri(repo,
+                $"/v1.0/{repo.Tenant}/tags/cascades?container_id={repo.Container}&tag_path={Uri.EscapeDataString(tagPath ?? string.Empty)}");
+        }
+
         public static Uri GetUri(QUANONEXRepo repo, string relPath)
         {
             return GetUri(repo.QUANONEXHost, relPath);
@@ -79,9 +122,10 @@ namespace SolvaRel.Service.Protocol
         {
             var request = RequestTemp;
 
-            // Cleared first so headers from the previous use of the shared request do not carry
-            // over.
+            // Cleared first so headers and payload from the previous use of the shared request do
+            // not carry over.
             request.Headers.Clear();
+            request.Payload = null;
 
             request.Address = uri;
 
