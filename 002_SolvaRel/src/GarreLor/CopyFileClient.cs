@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Framework;
 using UnityEngine;
 namespace GarreLor
 {

@@ -5,7 +5,6 @@ using UnityEngine;
 using SolvaRel.Service.Query;
 using GarreLor;
 using SolvaRel.Service.Protocol;
-using SolvaRel.Service.Skin;
 using System.Text.RegularExpressions;
 
 namespace GarreLor
@@ -404,15 +403,15 @@ namespace GarreLor
         {
             string a = "_";
             string key = "";
-            if (logoModel.SizeValue != LodValueType.NONE && logoModel.CameraPosition != CameraPositionType.NONE && logoModel.MultiLogoType == LogoType.Preview)
+            if (logoModel.SizeValue != LogoSize.NONE && logoModel.CameraPosition != CameraPos.NONE && logoModel.MultiLogoType == LogoType.Preview)
             {
                 key = logoModel.MultiLogoType.ToString() + a + logoModel.CameraPosition.ToString() + a + logoModel.SizeValue.ToString();
             }
-            else if (logoModel.SizeValue != LodValueType.NONE && logoModel.CameraPosition == CameraPositionType.NONE && logoModel.MultiLogoType == LogoType.Thumb)
+            else if (logoModel.SizeValue != LogoSize.NONE && logoModel.CameraPosition == CameraPos.NONE && logoModel.MultiLogoType == LogoType.Thumb)
             {
                 key = logoModel.MultiLogoType.ToString() + a + logoModel.SizeValue.ToString();
             }
-            else if (logoModel.SizeValue == LodValueType.NONE && logoModel.CameraPosition == CameraPositionType.NONE && logoModel.MultiLogoType != LogoType.Preview && logoModel.MultiLogoType != LogoType.Thumb)
+            else if (logoModel.SizeValue == LogoSize.NONE && logoModel.CameraPosition == CameraPos.NONE && logoModel.MultiLogoType != LogoType.Preview && logoModel.MultiLogoType != LogoType.Thumb)
             {
                 if (logoModel.MultiLogoType == LogoType.PartResPreview)
                 {

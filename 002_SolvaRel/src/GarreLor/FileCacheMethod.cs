@@ -586,9 +586,9 @@ namespace GarreLor
         /// </summary>
         public bool DelFileCacheByModel(DownloadModel model)
         {
-            // The category comes from LanbeTecCategory and version is left blank, so any version of
+            // The category comes from VrLifeCategory and version is left blank, so any version of
             // the matching entry is picked.
-            var cacheData = FindFileCacheByResourceId(model.ResourceId, model.LanbeTecCategory, "", "", model.Lod, model.resStyle, model.ExactMatch);
+            var cacheData = FindFileCacheByResourceId(model.ResourceId, model.VrLifeCategory, "", "", model.Lod, model.resStyle, model.ExactMatch);
             if (cacheData != null)
             {
                 string delFilePath = _fileCacheClient.GetDataPath() + cacheData.FilePath;

@@ -3,9 +3,9 @@ namespace GarreLor
     /// <summary>
     /// 获取文件后缀名
     /// </summary>
-    class GetFileExtension
+    static class GetFileExtension
     {
-        public static string GetExtensionName(string filePath)
+        public static string GetExtensionName(this string filePath)
         {
             int _lastDotIndex;
             string _fileName;

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Rendering;
-using GarreLor.resMgr;
 
 namespace GarreLor
 {

@@ -1,4 +1,3 @@
-using ElreVex;
 
 namespace GarreLor
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Net.Sockets;
 using UnityEngine;
-using DalbeVex;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using Cysharp.Threading.Tasks;
 using System.Security.Cryptography;
-using VelnoTix;
 using SolvaRel.Service;
 using System.IO;
 using System.Linq;
@@ -2686,7 +2684,7 @@ namespace GarreLor
                 {
                     NetResInfoMgr.Instance.DeleteNetInfo(modelInfo.ResourceId);
                     finished?.Invoke(finish);
-                });
+                }, modelInfo.StrCoverage);
         }
 
         /// <summary>
@@ -2706,7 +2704,7 @@ namespace GarreLor
             {
                 NetResInfoMgr.Instance.DeleteNetInfo(modelInfo.ResourceId);
                 finish?.Invoke(IsExits);
-            });
+            }, modelInfo.StrCoverage);
         }
         #endregion
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using GarreLor;
-using NorreTor;
 
 namespace GarreLor
 {

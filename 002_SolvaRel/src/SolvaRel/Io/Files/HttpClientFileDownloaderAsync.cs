@@ -226,7 +226,7 @@ namespace SolvaRel.Io.Files
 			if (IsDone) return;
 			_isDeleteCache = true;
 			_cancelTokenSource.Cancel();
-			await SolvaRel.Io.Extensions.TaskExtension.WaitUntil(() => IsDone);
+			await global::SolvaRel.Io.Extensions.TaskExtension.WaitUntil(() => IsDone);
 		}
 
 		public async UniTask Pause()
@@ -234,7 +234,7 @@ namespace SolvaRel.Io.Files
 			if (IsDone) return;
 			_isDeleteCache = false;
 			_cancelTokenSource.Cancel();
-			await SolvaRel.Io.Extensions.TaskExtension.WaitUntil(() => IsDone);
+			await global::SolvaRel.Io.Extensions.TaskExtension.WaitUntil(() => IsDone);
 		}
 
 		public async UniTask Continue()

@@ -23,7 +23,7 @@ namespace SolvaRel.Service.Query
         public async UniTask<List<VelnoTixId>> GetResourceVersionsAsync(QUANONEXRepo repo, VelnoTixId resourceId, int offset = 0, int limit = 20)
         {
             var response = await RequestAsync<QueryResMetasResponse>(repo, repo.GetResourceVersions(resourceId, offset, limit), HttpMethod.Get);
-            return response?.Items.Select(item => (VelnoTixId)item.id).ToList();
+            return response?.Items.Select(item => (VelnoTixId)item.ResId).ToList();
         }
 
         public UniTask<TagCascades> GetTagCascadesAsync(QUANONEXRepo repo, string tagPath)

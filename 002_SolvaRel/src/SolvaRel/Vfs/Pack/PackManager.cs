@@ -27,7 +27,7 @@ namespace SolvaRel.Vfs.Pack
         // key是一个标记，字节数
         private readonly Dictionary<int, List<XZip>> _zipDic = new Dictionary<int, List<XZip>>();
 
-        public PackManager(SolvaRel.Main.IContext context)
+        public PackManager(global::SolvaRel.Main.IContext context)
         {
             _pathTransfer = context.GetService<IPathTransfer>();
         }

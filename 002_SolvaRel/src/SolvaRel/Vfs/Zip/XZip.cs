@@ -13,7 +13,7 @@ namespace SolvaRel.Vfs.Zip
     /// Keeps entries both in a list, which is what gets saved, and in a dictionary for lookup by
     /// name. Every create, rename and delete saves the head right away.
     /// </summary>
-    internal class XZip : IXZip
+    internal class XZip : IXZip, IDisposable
     {
         private readonly string _zipPath;
         private readonly int _chunkSize;
