@@ -136,5 +136,21 @@ namespace Tests
             TestPlayer.RunUntil(() => none.IsCompleted);
             Assert.Equal(string.Empty, none.Result);
         }
+
+        [Fact]
+        public void DestroyingTheDaemonUnloadsTheClient()
+        {
+            var client = Client();
+            var daemon = global::SolvaRel.Daemon.SolvaRelDaemons.Daemons.Single();
+            Assert.Same(client, daemon.Resources);
+            var path = Path.Combine(TestPlayer.TempDir(), "d.bundle");
+            File.WriteAllBytes(path, TestServer.Bundle("D"));
+            var bundle = client.AssetBundleManager.Load(path);
+            UnityEngine.Object.Destroy(daemon.gameObject);
+            Assert.True(bundle == null, "the bundle is unloaded");
+            Assert.Empty(global::SolvaRel.Daemon.SolvaRelDaemons.Daemons);
+            Client();
+            Assert.Single(global::SolvaRel.Daemon.SolvaRelDaemons.Daemons);
+        }
     }
 }
