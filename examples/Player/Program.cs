@@ -10,7 +10,7 @@ using System.Linq;
 using System.Threading;
 using UnityEngine.StandIn;
 
-namespace Player
+namespace PlayerHost
 {
     public static class Program
     {

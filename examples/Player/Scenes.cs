@@ -8,7 +8,7 @@ using nd;
 using PrileTia.Io;
 using UnityEngine;
 
-namespace Player
+namespace PlayerHost
 {
     public static partial class Scenes
     {
@@ -17,6 +17,7 @@ namespace Player
             {
                 ["SceenLog"] = SceenLogScene,
                 ["AssetBundleLoader"] = AssetBundleLoaderScene,
+                ["SolvaRelGettingStarted"] = SolvaRelGettingStartedScene,
             };
 
         /// <summary>SceenLog shows the last lines; each typed line is logged to it.</summary>
