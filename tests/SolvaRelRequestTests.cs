@@ -86,6 +86,14 @@ namespace Tests
             Assert.True(noMatch.IsError);
             Assert.Contains("source", noMatch.Error);
             Assert.Throws<ArgumentException>(() => Client().Get(Repo, "not-an-id", Flags.CreateThumb()));
+
+            // The file host has no such file: nothing is cached in its place.
+            var lost = "a0000001-0000-4000-8000-000000000005";
+            TestServer.AddResource(lost, null, ("thumb", "thumb_0.png", AppleThumb));
+            File.Delete(Path.Combine(TestServer.Server.DataDir, "files", lost, "thumb_0.png"));
+            var notFound = Get(Client(), Repo, lost, Flags.CreateThumb());
+            Assert.True(notFound.IsError);
+            Assert.Null(Client().Caching.GetResource(lost));
         }
 
         [Fact]

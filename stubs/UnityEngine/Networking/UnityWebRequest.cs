@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (not the engine): UnityWebRequest. It does real HTTP through
 // System.Net.Http for http(s) URLs and reads local paths (plain or file://), on a background task.
-// Its download handlers keep the body in memory, write it to a file, or make a placeholder texture
-// (sized from the image header), audio clip or bundle of it.
+// Its download handlers keep the body in memory, write it to a file (not an error response's), or make
+// a placeholder texture (sized from the image header), audio clip or bundle of it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -138,8 +138,11 @@ namespace UnityEngine.Networking
                     foreach (var header in response.Content.Headers)
                         m_ResponseHeaders[header.Key] = string.Join(", ", header.Value);
                     m_ContentLength = response.Content.Headers.ContentLength ?? -1;
-                    using (var stream = await response.Content.ReadAsStreamAsync())
-                        await Receive(stream);
+                    // The body of an error response is not written to a file: the callers await the
+                    // request without an exception and would take that file for the download.
+                    if (!(isHttpError && downloadHandler is DownloadHandlerFile))
+                        using (var stream = await response.Content.ReadAsStreamAsync())
+                            await Receive(stream);
                 }
             }
         }
