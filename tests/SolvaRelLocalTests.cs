@@ -154,6 +154,39 @@ namespace Tests
             Assert.True(kept == null);
         }
 
+        private class Step : SolvaRel.Io.Request.IRequest
+        {
+            public static int Running, MaxRunning;
+            public static readonly System.Collections.Generic.List<int> Order = new System.Collections.Generic.List<int>();
+            private readonly int _index;
+
+            public Step(int index) => _index = index;
+
+            public bool IsDone { get; private set; }
+
+            public async UniTask SendRequestAsync()
+            {
+                Order.Add(_index);
+                MaxRunning = Math.Max(MaxRunning, ++Running);
+                await UniTask.DelayFrame(2);
+                Running--;
+                IsDone = true;
+            }
+        }
+
+        [Fact]
+        public void RequestCenterRunsRequestsInOrderUpToItsMaximum()
+        {
+            var center = new SolvaRel.Io.Request.RequestCenter { RequestMaxCount = 2 };
+            TestPlayer.Start();
+            var steps = Enumerable.Range(0, 5).Select(i => new Step(i)).ToArray();
+            foreach (var step in steps)
+                center.Request(step);
+            TestPlayer.RunUntil(() => steps.All(s => s.IsDone));
+            Assert.Equal(2, Step.MaxRunning);
+            Assert.Equal(Enumerable.Range(0, 5), Step.Order);
+        }
+
         private class Pooled : MonoBehaviour { }
 
         [Fact]
