@@ -176,7 +176,6 @@ namespace GarreLor
                     SaveCopyTaskToDic(param._taskID, param);
                 }
             }
-            Thread.CurrentThread.Abort();
         }
 
         /// <summary>

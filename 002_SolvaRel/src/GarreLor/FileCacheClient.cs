@@ -7,7 +7,7 @@ using ObnoBex;
 namespace GarreLor
 {
     //缓存数据管理类
-    internal class FileCacheClient
+    internal partial class FileCacheClient
     {
         bool isInit = false;
 

@@ -545,8 +545,8 @@ namespace GarreLor
 
             if (cacheData != null)
             {
-                // The file is deleted here first, and DelFileCache may try again for non-local,
-                // non-logo rows; that second try finds nothing and logs an error.
+                // The file is deleted here; DelFileCache then drops the row from memory and the
+                // database.
                 string delFilePath = _fileCacheClient.GetDataPath() + cacheData.FilePath;
                 bool b = DeleteFile(delFilePath);
                 // The row is removed even when the file delete failed, so the return value reports
@@ -701,8 +701,8 @@ namespace GarreLor
         }
 
         /// <summary>
-        /// Deletes local rows and their files one by one, then a bulk async delete removes any
-        /// isLocal rows left.
+        /// Drops local rows from memory one by one, then a bulk async delete removes the isLocal
+        /// rows from the database; the files stay.
         /// </summary>
         public void ClearLocalFileCache()
         {
@@ -758,7 +758,7 @@ namespace GarreLor
         /// </summary>
         public void ClearAllCache()
         {
-            // Clears and vacuums the database synchronously, but cached files on disk are not
+            // Clears the tables in memory and in the database, but cached files on disk are not
             // touched; CleanCacheFiles(NONE) removes those.
             _fileCacheClient.Clear();
             _logoCacheClient.CleanLogoDB();
@@ -905,7 +905,7 @@ namespace GarreLor
         /// </summary>
         public FileCacheData FindFileCacheByResourceId(string resourceId, string category, string platform, string version, LODValue lod, ResStyle resStyle,bool exactMatch)
         {
-            // Loads the whole table and filters in memory on each lookup.
+            // Copies the whole in-memory table and filters it on each lookup.
             List<FileCacheData> allCacheDatas = _fileCacheClient.GetAllCacheDatas();
             //过滤资源id,不包含Logo
             List<FileCacheData> resourceCaches = new List<FileCacheData>();
@@ -1057,8 +1057,7 @@ namespace GarreLor
         /// </summary>
         public void ReFreshCache()
         {
-            // Deletes every file cache row without touching files and runs async, so a read
-            // straight after may still see old rows.
+            // Reloads both tables from the database, without pruning rows whose files are gone.
             _fileCacheClient.RefreshCache();
             _logoCacheClient.RefreshCache();
         }

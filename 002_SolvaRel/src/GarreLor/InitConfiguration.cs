@@ -117,14 +117,17 @@ namespace GarreLor
                     tempndrhost = valueData.ndrhost;
                     tempcshost = valueData.cshost;
                     // Only the "Pre_Product" key selects key set "2"; every other key selects "1".
+                    // The mark is kept with the keys, as ParseConfigData does, so GetMarkKey reports
+                    // the set in use.
                     if (keyValuePair.Key.CompareTo("Pre_Product") == 0)
                     {
-                        TenantInfoMgr.Instance.SetAKkeySKkey("2");
+                        AkSkKey = "2";
                     }
                     else
                     {
-                        TenantInfoMgr.Instance.SetAKkeySKkey("1");
+                        AkSkKey = "1";
                     }
+                    TenantInfoMgr.Instance.SetAKkeySKkey(AkSkKey);
 
                     break;
                 }

@@ -1520,9 +1520,10 @@ namespace GarreLor
             }
             if (_fileMgr != null)
             {
-                // The local-file cache manager is re-bound before the path change.
-                _localFileCacheMgr.SetFileCacheMgr(_fileMgr._cacheMgr);
                 bool setResult = _fileMgr.ChangeCachePath(strCachePath, _initInfo.DbName);
+                // The path change replaces the cache manager, so the local-file cache manager is
+                // re-bound after it, to the one now in use.
+                _localFileCacheMgr.SetFileCacheMgr(_fileMgr._cacheMgr);
                 if (!setResult)
                 {
                     MyDebug.Log("PC 上路径太长会失败，移动端有时候手机目录无权限，重设目录会失败", LogType.Error);
@@ -1530,6 +1531,7 @@ namespace GarreLor
                     // On failure the file manager is pointed back at the old path, and
                     // _initInfo.CachePath stays unchanged.
                     _fileMgr.ChangeCachePath(_initInfo.CachePath, _initInfo.DbName);
+                    _localFileCacheMgr.SetFileCacheMgr(_fileMgr._cacheMgr);
                     return false;
                 }
                 _initInfo.CachePath = strCachePath;

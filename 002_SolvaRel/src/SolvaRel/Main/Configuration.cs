@@ -32,7 +32,7 @@ namespace SolvaRel.Main
                 Creator((ctx) => new Cache.CachingPath() as Cache.ICachingPath),
                 Creator((ctx) => new Io.Http.HttpRequester() as Io.Http.IHttpRequester),
                 Creator((ctx) => new Vfs.Pack.PathTransfer() as Vfs.Pack.IPathTransfer),
-                Creator((ctx) => new Io.Files.DefaultFileRequester() as Io.Files.IFileRequester),
+                Creator((ctx) => new Io.Files.NDHttpClientFileRequester() as Io.Files.IFileRequester),
                 Creator((ctx) => new Io.Request.RequestCenter() as Io.Request.IRequestCenter),
                 Creator((ctx) => new Cache.DefaultCaching(ctx) as Cache.ICaching),
                 Creator((ctx) => new Service.Query.MetaRequester(ctx) as Service.Query.IMetaRequester),
