@@ -1,6 +1,10 @@
 // The SolvaRel scenes, built as their Unity scenes would hold them.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using SolvaRel.Config;
 using SolvaRel.Tests;
 using UnityEngine;
 using UnityEngine.UI;
@@ -49,6 +53,63 @@ namespace PlayerHost
             scene.txtCachingLoad = Label("txtCachingLoad");
             scene.btnCleanImages = Child<Button>(root, "CleanImages");
             return null;
+        }
+
+        /// <summary>
+        /// A GameObject named after the behaviour, holding it with the fields that the scene sets. Its
+        /// input is the behaviour's context-menu actions (by name), which call the method as the editor's menu would.
+        /// </summary>
+        private static Func<string, bool> Scene<T>(Action<T> fields = null) where T : MonoBehaviour
+        {
+            var behaviour = new GameObject(typeof(T).Name).AddComponent<T>();
+            fields?.Invoke(behaviour);
+            var menu = typeof(T).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .SelectMany(m => m.GetCustomAttributes<ContextMenuAttribute>().Select(a => (a.menuItem, m)))
+                .ToDictionary(item => item.menuItem, item => item.m);
+            if (menu.Count == 0)
+                return null;
+            return line =>
+            {
+                if (!menu.TryGetValue(line, out var method))
+                    return false;
+                method.Invoke(behaviour, null);
+                return true;
+            };
+        }
+
+        /// <summary>The URL of the default thumbnail, which the web-request scenes download: the argument, else on the file host.</summary>
+        private static string FileUrl(string[] args) =>
+            args.Length > 0 ? args[0] : new Uri(EnvConfig.ReleaseCSHost, "/v0.1/static/edu_product/esp/resources/default_thumb/others.png").AbsoluteUri;
+
+        /// <summary>Loads the scene bundle in StreamingAssets: [useUnityLoad] [assetName].</summary>
+        private static Func<string, bool> LoadSceneTestsScene(string[] args) => Scene<LoadSceneTests>(scene =>
+        {
+            if (args.Length > 0)
+                scene.useUnityLoad = bool.Parse(args[0]);
+            if (args.Length > 1)
+                scene.assetName = args[1];
+        });
+
+        /// <summary>
+        /// The triangle influences of a position: [x y z]. The editor validates the behaviour when the scene
+        /// loads and whenever the position is edited; here a typed line "x y z" edits it.
+        /// </summary>
+        private static Func<string, bool> TriangleTestsScene(string[] args)
+        {
+            var scene = new GameObject("TriangleTests").AddComponent<TriangleTests>();
+            var onValidate = typeof(TriangleTests).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic);
+            bool Edit(string[] xyz)
+            {
+                var v = new float[3];
+                if (xyz.Length != 3 || !xyz.Select((s, i) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])).All(ok => ok))
+                    return false;
+                scene.position = new Vector3(v[0], v[1], v[2]);
+                onValidate.Invoke(scene, null);
+                return true;
+            }
+            if (!Edit(args))
+                onValidate.Invoke(scene, null);
+            return line => Edit(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
         }
     }
 }

@@ -6,6 +6,9 @@ using System.Collections;
 using System.Collections.Generic;
 using nd;
 using PrileTia.Io;
+using SolvaRel.Pool.Example;
+using SolvaRel.Tests;
+using SolvaRel.Vfs.Zip.Tests;
 using UnityEngine;
 
 namespace PlayerHost
@@ -18,6 +21,20 @@ namespace PlayerHost
                 ["SceenLog"] = SceenLogScene,
                 ["AssetBundleLoader"] = AssetBundleLoaderScene,
                 ["SolvaRelGettingStarted"] = SolvaRelGettingStartedScene,
+                ["AsyncPerformanceTests"] = _ => Scene<AsyncPerformanceTests>(),
+                ["GameBasedExercises"] = _ => Scene<GameBasedExercises>(),
+                ["LoadSceneTests"] = LoadSceneTestsScene,
+                ["ReCompressAssetBundleTests"] = _ => Scene<ReCompressAssetBundleTests>(),
+                ["RunInEditor"] = _ => Scene<RunInEditor>(),
+                ["SolvaRelInternetSpeed"] = _ => Scene<SolvaRelInternetSpeed>(),
+                ["TriangleTests"] = TriangleTestsScene,
+                ["UnityWebRequestFileTests"] = args => Scene<UnityWebRequestFileTests>(t => t.address = FileUrl(args)),
+                ["UnityWebRetryRequestTests"] = args => Scene<UnityWebRetryRequestTests>(t => t.address = FileUrl(args)),
+                ["ZipTinyFileTests"] = _ => Scene<ZipTinyFileTests>(),
+                ["后台下载性能测试"] = _ => Scene<后台下载性能测试>(),
+                ["ZipTests"] = _ => Scene<ZipTests>(),
+                ["NDGameObjectPoolExample"] = _ => Scene<NDGameObjectPoolExample>(),
+                ["NDObjectPoolExample"] = _ => Scene<NDObjectPoolExample>(),
             };
 
         /// <summary>SceenLog shows the last lines; each typed line is logged to it.</summary>

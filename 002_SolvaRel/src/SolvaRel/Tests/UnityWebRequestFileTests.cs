@@ -7,6 +7,11 @@ namespace SolvaRel.Tests
 {
     public class UnityWebRequestFileTests : MonoBehaviour
     {
+        /// <summary>
+        /// The file that each download fetches, set in the scene.
+        /// </summary>
+        public string address = "http://cdn.example/v0.1/static/edu_product/esp/resources/default_thumb/others.png";
+
         private void Start()
         {
             // Starts ten parallel downloads of the same file to separate paths.
@@ -16,13 +21,13 @@ namespace SolvaRel.Tests
             }
         }
 
-        private static IEnumerator DownloadAsync(int i)
+        private IEnumerator DownloadAsync(int i)
         {
             // Writes outside Assets, into a Files folder next to the project.
             string downloadedPath = Path.Combine(Application.dataPath, $"../Files/{i}");
             
             using (UnityWebRequest webRequest = new UnityWebRequest(
-                "http://cdn.example/v0.1/static/edu_product/esp/resources/default_thumb/others.png", "GET",
+                address, "GET",
                 new DownloadHandlerFile(downloadedPath), null))
             {
                 yield return webRequest.SendWebRequest();

@@ -11,6 +11,11 @@ namespace SolvaRel.Tests
     public class UnityWebRetryRequestTests : MonoBehaviour
     {
         /// <summary>
+        /// The file that each downloader fetches, set in the scene.
+        /// </summary>
+        public string address = "http://downloads.example/v0.1/static/edu_product/esp/resources/default_thumb/others.png";
+
+        /// <summary>
         /// Resumable download that cancels and restarts itself when reported progress stays
         /// unchanged for more than 8 seconds of unscaled time.
         /// </summary>
@@ -150,9 +155,7 @@ namespace SolvaRel.Tests
             for (int i = 0; i < 10; i++)
             {
                 var path = Path.Combine(Application.dataPath, $"../Files/{i}");
-                var downloader = new Downloader(
-                    "http://downloads.example/v0.1/static/edu_product/esp/resources/default_thumb/others.png",
-                    path);
+                var downloader = new Downloader(address, path);
                 downloaders.Add(downloader);
             }
 
@@ -173,7 +176,7 @@ namespace SolvaRel.Tests
         {
             var path = Path.Combine(Application.dataPath, $"../Files/{i}");
             using (var request = new UnityWebRequest(
-                "http://downloads.example/v0.1/static/edu_product/esp/resources/default_thumb/others.png",
+                address,
                 UnityWebRequest.kHttpVerbGET,
                 new DownloadHandlerFile(path, false), null))
             {
