@@ -69,7 +69,8 @@ namespace SolvaRel
                 Ctx.GetService<IHttpRequester>().RequestTimeout = Math.Max(1, config.HttpRequestTimeout / 1000);
 
             var filePacker = Ctx.GetService<IFilePacker>();
-            filePacker.EnablePack = config.EnablePack;
+            // The zip file system's setting (ZipConfig.Enable) also downloads into the packs.
+            filePacker.EnablePack = config.EnablePack || Config.ZipConfig.Enable;
             filePacker.UnPackFileExtensions = config.UnPackFileExtensions;
             Ctx.GetService<IPackManager>().Initialize(new PackConfig(config.CachePath, Config.ZipConfig.PackingFileBaseDir,
                 config.PackedFileMaxLength, config.PackingFileMaxLength));

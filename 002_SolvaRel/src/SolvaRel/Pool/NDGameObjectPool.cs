@@ -110,16 +110,12 @@ namespace SolvaRel.Pool
             // The scene is created lazily on the first Create, and only once while it stays
             // loaded.
             if (_scene.isLoaded) return;
-            if (Application.isEditor)
-            {
-                // Handle domain reload being disabled by resetting statics and reusing any existing pool scene.
-                _scene = SceneManager.GetSceneByName(PoolSceneName);
-                // CreateScene throws when a scene with that name already exists, hence the lookup
-                // first.
-                if (!_scene.isLoaded) _scene = SceneManager.CreateScene(PoolSceneName);
-            }
-            else
-                _scene = SceneManager.CreateScene(PoolSceneName);
+            // Reuses any existing pool scene: another pool's, or in the editor with domain reload
+            // disabled, this one's from before.
+            _scene = SceneManager.GetSceneByName(PoolSceneName);
+            // CreateScene throws when a scene with that name already exists, hence the lookup
+            // first.
+            if (!_scene.isLoaded) _scene = SceneManager.CreateScene(PoolSceneName);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using SolvaRel.Service.Asset;
 using SolvaRel.Main;
 using SolvaRel.Json;
+using SolvaRel.Tag;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -68,8 +69,7 @@ namespace SolvaRel.Service
            foreach (var pair in preview)
            {
                var assetName = QUANONEXPicture.GetPreviewPictureName(pair.Key);
-               var meta = QUANONEXAssetMeta.CreatePicture(assetName, pair.Value, GetVersion(update_time));
-               ti_items.Add(meta);
+               AddPicture(assetName, pair.Value);
            }
         }
 
@@ -81,10 +81,18 @@ namespace SolvaRel.Service
                 // The asset name comes from the picture's index, so the order of the list sets the
                 // names.
                 var assetName = getAssetName(i);
-                var meta =
-                    QUANONEXAssetMeta.CreatePicture(assetName, pictures[i], GetVersion(update_time));
-                ti_items.Add(meta);
+                AddPicture(assetName, pictures[i]);
             }
+        }
+
+        /// <summary>
+        /// A picture is offered in its own size and in each size that the file host scales it to,
+        /// which the size flags (e.g. Flags.CreateThumb(0, PictureSizeType.Size160)) ask for.
+        /// </summary>
+        private void AddPicture(string assetName, string storage)
+        {
+            foreach (PictureSizeType size in Enum.GetValues(typeof(PictureSizeType)))
+                ti_items.Add(QUANONEXAssetMeta.CreatePicture(assetName, size, storage, GetVersion(update_time)));
         }
 
         private List<string> GetThumbnails()
