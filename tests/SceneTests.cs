@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using SolvaRel.Config;
+using SolvaRel.Service;
+using SolvaRel.Tag;
+using SolvaRel.Vfs.Zip.Tests;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>What the scenes hold that no other job runs: the pool examples' button, ZipTests packing the
+    /// bundles that ship beside the player, and the assets that 后台下载性能测试 and ZipTinyFileTests ask for.</summary>
+    public class SceneTests
+    {
+        private static readonly QUANONEXRepo Repo = new QUANONEXRepo("tenant", "container", "ak", "sk");
+
+        private static GameObject[] Clones() => Enumerable.Range(0, SceneManager.sceneCount)
+            .SelectMany(i => SceneManager.GetSceneAt(i).GetRootGameObjects()).Where(o => o.name.EndsWith("(Clone)")).ToArray();
+
+        [Theory]
+        [InlineData("NDGameObjectPoolExample")]
+        [InlineData("NDObjectPoolExample")]
+        public void PoolExampleCreateTakesObjectsThatGoBackToThePool(string scene)
+        {
+            var before = Clones();
+            TestPlayer.Start();
+            PlayerHost.Scenes.All[scene](Array.Empty<string>());
+            GameObject[] Created() => Clones().Except(before).ToArray();
+            for (var round = 0; round < 2; round++)
+            {
+                var old = Created();
+                Player.Click("Create");
+                TestPlayer.RunUntil(() => Created().Any(o => o.activeSelf));
+                if (round > 0)
+                    Assert.Contains(old, o => o.activeSelf); // taken again from the pool
+                TestPlayer.RunUntil(() => Created().All(o => !o.activeSelf), 5);
+                Assert.StartsWith($"Pool size: {Created().Length}\n", Player.ScreenText);
+            }
+            UnityEngine.Object.Destroy(SceneManager.GetActiveScene().GetRootGameObjects().Single(o => o.name == scene));
+        }
+
+        [Fact]
+        public void ZipTestsPacksEveryBundleThatShipsWithThePlayer()
+        {
+            var shipped = Path.Combine(AppContext.BaseDirectory, "Player_Data", "StreamingAssets", "Tests", "AssetBundles");
+            var bundles = Path.Combine(Application.streamingAssetsPath, "Tests", "AssetBundles");
+            Directory.CreateDirectory(bundles);
+            foreach (var file in Directory.GetFiles(shipped))
+                File.Copy(file, Path.Combine(bundles, Path.GetFileName(file)), true);
+            TestPlayer.Start();
+            new GameObject("ZipTests").AddComponent<ZipTests>().Start();
+            Assert.False(File.Exists(Path.Combine(Application.streamingAssetsPath, "1.bin")));
+        }
+
+        [Fact]
+        public void ASizedThumbnailIsTheThumbnailAtThatSize()
+        {
+            const string id = "c0000002-0000-4000-8000-000000000001";
+            TestServer.AddResource(id, null, ("thumb", "t.png", TestServer.Png(8, 8)));
+            var request = SolvaRelRequestTests.Client().Get(Repo, id, Flags.CreateThumb(0, PictureSizeType.Size160));
+            request.SendRequestAsync();
+            TestPlayer.RunUntil(() => request.IsDone);
+            Assert.False(request.IsError, request.Error);
+            Assert.EndsWith("t.png?size=160", request.Asset.Location);
+            Assert.True(File.Exists(request.Asset.FilePath));
+        }
+
+        [Fact]
+        public void TheZipFileSystemSettingPacksDownloads()
+        {
+            const string id = "c0000002-0000-4000-8000-000000000002";
+            TestServer.AddResource(id, null, ("thumb", "t.png", TestServer.Png(5, 3)));
+            var client = new global::SolvaRel.SolvaRel();
+            client.Config.ZipConfig.Enable = true;
+            client.Initialize(new QUANONEXConfig { CachePath = TestPlayer.TempDir(), DefaultRepo = Repo });
+            var request = client.Get(Repo, id, Flags.CreateThumb());
+            request.SendRequestAsync();
+            TestPlayer.RunUntil(() => request.IsDone);
+            Assert.False(request.IsError, request.Error);
+            Assert.False(File.Exists(request.Asset.FilePath)); // in a pack, not beside it
+            var load = client.ResourceLoader.LoadTextureAsync(request.Asset.FilePath);
+            Texture2D texture = null;
+            TestPlayer.RunUntil(() => (texture = load.GetAwaiter().IsCompleted ? load.GetAwaiter().GetResult() : null) != null);
+            Assert.Equal((5, 3), (texture.width, texture.height));
+            UnityEngine.Object.Destroy(global::SolvaRel.Daemon.SolvaRelDaemons.Daemons.Single(d => d.Resources == client).gameObject);
+        }
+    }
+}
