@@ -61,6 +61,8 @@ namespace Tests
                     s_Cache = TestPlayer.TempDir();
                     ResFactory.Instance.Init(s_Cache);
                 }
+                // The test's thread is the main thread, as callbacks are posted to it.
+                TestPlayer.Start();
                 return ResFactory.Instance;
             }
         }

@@ -72,6 +72,7 @@ namespace Tests
         [Fact]
         public void TheZipFileSystemSettingPacksDownloads()
         {
+            TestPlayer.Start();
             const string id = "c0000002-0000-4000-8000-000000000002";
             TestServer.AddResource(id, null, ("thumb", "t.png", TestServer.Png(5, 3)));
             var client = new global::SolvaRel.SolvaRel();

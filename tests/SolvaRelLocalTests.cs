@@ -57,6 +57,7 @@ namespace Tests
         [Fact]
         public void FilePackerPacksFilesThatZipSystemReadsListsMovesAndDeletes()
         {
+            TestPlayer.Start();
             var dir = TestPlayer.TempDir();
             var small = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
             var large = Enumerable.Range(0, 20000).Select(i => (byte)(i * 7)).ToArray();
@@ -103,6 +104,7 @@ namespace Tests
         [Fact]
         public void ResourceLoaderLoadsTexturesAndBundlesFromDiskAndFromPacks()
         {
+            TestPlayer.Start();
             var dir = TestPlayer.TempDir();
             var ctx = Context.New();
             ctx.GetService<IPackManager>().Initialize(new PackConfig(dir, Path.Combine(dir, "packs")));
@@ -131,6 +133,7 @@ namespace Tests
         [Fact]
         public void AssetBundleManagerCountsReferencesAndUnloadsByTag()
         {
+            TestPlayer.Start();
             var dir = TestPlayer.TempDir();
             var manager = new AssetBundleManager();
             var path = WriteFile(dir, "a.bundle", TestServer.Bundle("A"));
@@ -247,6 +250,7 @@ namespace Tests
         [Fact]
         public void CachingFindsCachedAssetsAndReplacesStaleOnes()
         {
+            TestPlayer.Start();
             var cachingPath = new CachingPath { CachePath = TestPlayer.TempDir() };
             var caching = new DefaultCaching(new OsFileSystem(), cachingPath);
             var id = VelnoTixId.New();

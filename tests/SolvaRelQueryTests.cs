@@ -70,6 +70,7 @@ namespace Tests
         [Fact]
         public void ESRequestServiceBuildsTheFilterOfEachSearch()
         {
+            TestPlayer.Start();
             var es = ESRequestService.Instance;
             Assert.Equal(new[] { Apple }, Ids(Wait<QueryResMetasResponse>(f => es.GetResListByTags("image", new List<string> { "t-fruit" }, "", 0, 10, f))));
             Assert.Equal(new[] { PearCar }, Ids(Wait<QueryResMetasResponse>(f => es.GetResListByTags("", new List<string> { "t-fruit", "t-car" }, "", 0, 10, f))));
@@ -86,6 +87,7 @@ namespace Tests
         [Fact]
         public void TagsRequestListsCategoriesAndReportsBadArguments()
         {
+            TestPlayer.Start();
             Assert.Equal(new[] { "t-fruit", "t-vehicle" }, Wait<QueryTagsResponse>(f => QUANONEXTagsRequest.GetCategoryList("dim-a", f)).items.Select(t => t.id));
             Assert.Equal(3, Wait<QueryTagsResponse>(f => QUANONEXTagsRequest.GetCategoryList("dim-a", f, true)).items.Count);
             Assert.Equal("t-car", Wait<QueryTagsResponse>(f => QUANONEXTagsRequest.GetResCategory("t-vehicle", f)).items.Single().id);

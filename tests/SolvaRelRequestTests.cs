@@ -38,6 +38,7 @@ namespace Tests
 
         internal static ISolvaRel Client()
         {
+            TestPlayer.Start();
             var client = global::SolvaRel.SolvaRel.Instance;
             var config = new QUANONEXConfig { CachePath = CachePath, DefaultRepo = Repo };
             client.Initialize(config);

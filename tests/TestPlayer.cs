@@ -10,6 +10,10 @@ namespace Tests
 {
     public static class TestPlayer
     {
+        /// <summary>
+        /// Makes the test's thread the player's main thread: a test calls it before it starts async work,
+        /// since xunit runs each test with a SynchronizationContext of its own.
+        /// </summary>
         public static void Start() => Player.Start();
 
         public static void RunUntil(Func<bool> condition, double seconds = 20)
