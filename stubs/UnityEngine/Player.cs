@@ -209,24 +209,34 @@ namespace UnityEngine.StandIn
             Send(behaviour, "OnDestroy");
         }
 
+        private static readonly ConcurrentDictionary<(Type, string), MethodInfo> s_Messages = new ConcurrentDictionary<(Type, string), MethodInfo>();
+
+        /// <summary>The method that receives a message: the most derived one of that name, looked up once a type.</summary>
+        private static MethodInfo FindMessage((Type type, string message) key)
+        {
+            for (var type = key.type; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                var method = type.GetMethod(key.message, k_Methods | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (method != null)
+                    return method;
+            }
+            return null;
+        }
+
         private static void Send(MonoBehaviour behaviour, string message)
         {
-            for (var type = behaviour.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                var method = type.GetMethod(message, k_Methods | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (method == null)
-                    continue;
-                try
-                {
-                    var result = method.Invoke(behaviour, null);
-                    if (result is IEnumerator routine)
-                        StartCoroutine(behaviour, routine);
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException);
-                }
+            var method = s_Messages.GetOrAdd((behaviour.GetType(), message), FindMessage);
+            if (method == null)
                 return;
+            try
+            {
+                var result = method.Invoke(behaviour, null);
+                if (result is IEnumerator routine)
+                    StartCoroutine(behaviour, routine);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException);
             }
         }
 
