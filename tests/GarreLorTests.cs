@@ -226,6 +226,19 @@ namespace Tests
             Assert.Equal(ResFactoryErrorCode.ParameterError, Get("not-a-guid").ErrorCode);
         }
 
+        // G4 with ResFactory.SetResRepo: that id is asked for under the repository's tenant, others under the environment's.
+        [Fact]
+        public void SetResRepoAsksForThatResourceUnderTheRepositorysTenant()
+        {
+            var factory = Factory;
+            var id = NewResource(new { tenant_id = "other" }, ("source", "a.png", TestServer.Png(4, 4)));
+            var environments = NewResource(new { tenant_id = "tenant" }, ("source", "a.png", TestServer.Png(4, 4)));
+            Assert.Equal(ResFactoryErrorCode.NetError, Get(id).ErrorCode);
+            factory.SetResRepo(id, new QUANONEXRepo("other", "container", "ak", "sk"));
+            Assert.True(File.Exists(Get(id).LocalPath));
+            Assert.True(File.Exists(Get(environments).LocalPath));
+        }
+
         // G5
         [Fact]
         public void SeveralFilesSplitIntoCachedAndToDownload()

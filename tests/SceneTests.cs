@@ -74,15 +74,21 @@ namespace Tests
         {
             TestPlayer.Start();
             const string id = "c0000002-0000-4000-8000-000000000002";
+            const string large = "c0000002-0000-4000-8000-000000000003";
             TestServer.AddResource(id, null, ("thumb", "t.png", TestServer.Png(5, 3)));
+            TestServer.AddResource(large, null, ("thumb", "t.png", TestServer.Png(5, 3).Concat(new byte[5000]).ToArray()));
             var client = new global::SolvaRel.SolvaRel();
             client.Config.ZipConfig.Enable = true;
+            client.Config.ZipConfig.PackingFileMaxLength = 1024;
             client.Initialize(new QUANONEXConfig { CachePath = TestPlayer.TempDir(), DefaultRepo = Repo });
             var request = client.Get(Repo, id, Flags.CreateThumb());
+            var largeRequest = client.Get(Repo, large, Flags.CreateThumb());
             request.SendRequestAsync();
-            TestPlayer.RunUntil(() => request.IsDone);
+            largeRequest.SendRequestAsync();
+            TestPlayer.RunUntil(() => request.IsDone && largeRequest.IsDone);
             Assert.False(request.IsError, request.Error);
             Assert.False(File.Exists(request.Asset.FilePath)); // in a pack, not beside it
+            Assert.True(File.Exists(largeRequest.Asset.FilePath)); // past ZipConfig's file size, beside the packs
             var load = client.ResourceLoader.LoadTextureAsync(request.Asset.FilePath);
             Texture2D texture = null;
             TestPlayer.RunUntil(() => (texture = load.GetAwaiter().IsCompleted ? load.GetAwaiter().GetResult() : null) != null);

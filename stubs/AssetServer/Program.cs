@@ -1,7 +1,8 @@
 // Stand-in for the asset-service API (QUANONEXHost) and the file host (CSHost), which can't be had here:
 // an HTTP server on 127.0.0.1 over a data folder. Not the real service: sign-in is not rebuilt, so an API
-// request needs an Authorization header (any value, else 401) and no more; tenant and container_id are
-// taken and not checked. 404 for what the folder does not hold, 400 for a body or filter it can't read.
+// request needs an Authorization header (any value, else 401) and no more; container_id is taken and not
+// checked, and a resource whose file names a tenant_id is found by id under that tenant alone. 404 for what
+// the folder does not hold, 400 for a body or filter it can't read.
 //
 // Data folder:
 //   resources/<id>.json  one resource: the ResourceInfoData fields (id, container_id, tags, status, is_publish,

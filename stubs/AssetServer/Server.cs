@@ -133,11 +133,11 @@ namespace AssetServer
             var r = s.Skip(2).ToArray();
             var include = query.TryGetValue("include", out var inc) ? inc : "";
             if (method == "GET" && r.Length == 3 && r[0] == "resources" && r[2] == "meta")
-                WriteJson(response, Store.Include(_store.GetResource(r[1]) ?? throw NotHeld(r[1]), include));
+                WriteJson(response, Store.Include(Resource(tenant, r[1]) ?? throw NotHeld(r[1]), include));
             else if (method == "POST" && r.Length == 3 && r[0] == "resources" && r[1] == "meta" && r[2] == "search")
-                WriteJson(response, BatchMeta(ReadBody(request), include));
+                WriteJson(response, BatchMeta(tenant, ReadBody(request), include));
             else if (method == "GET" && r.Length == 3 && r[0] == "resources" && r[2] == "versions")
-                WriteJson(response, Versions(r[1], query));
+                WriteJson(response, Versions(tenant, r[1], query));
             else if (method == "POST" && r.Length == 2 && r[0] == "resources" && r[1] == "search")
                 WriteJson(response, Search(ReadBody(request), request.Headers["sdp-app-id"]));
             else if (method == "POST" && r.Length == 3 && r[0] == "resources" && r[1] == "keywords" && r[2] == "suggestions")
@@ -154,14 +154,24 @@ namespace AssetServer
 
         #region resources
 
-        private JObject BatchMeta(JToken body, string include)
+        /// <summary>
+        /// The resource with that id, if the tenant holds it: one whose file names a tenant_id belongs to
+        /// that tenant alone.
+        /// </summary>
+        private JObject Resource(string tenant, string id)
+        {
+            var resource = _store.GetResource(id);
+            return resource != null && ((string)resource["tenant_id"] ?? tenant) == tenant ? resource : null;
+        }
+
+        private JObject BatchMeta(string tenant, JToken body, string include)
         {
             var success = new JArray();
             var fail = new JArray();
             foreach (var item in body as JArray ?? throw new HttpError(400, "body must be a list"))
             {
                 var id = (string)item["resource_id"] ?? "";
-                var resource = _store.GetResource(id);
+                var resource = Resource(tenant, id);
                 if (resource != null)
                     success.Add(Store.Include(resource, include));
                 else
@@ -170,9 +180,9 @@ namespace AssetServer
             return new JObject { ["success"] = success, ["fail"] = fail };
         }
 
-        private JObject Versions(string id, IDictionary<string, string> query)
+        private JObject Versions(string tenant, string id, IDictionary<string, string> query)
         {
-            var resource = _store.GetResource(id) ?? throw NotHeld(id);
+            var resource = Resource(tenant, id) ?? throw NotHeld(id);
             var versions = resource["versions"] is JArray list
                 ? list.Select(v => (string)v).ToList()
                 : new List<string> { (string)resource["id"] };

@@ -164,6 +164,12 @@ namespace GarreLor
             TenantInfoData tenantData = TenantInfoMgr.Instance.GetTenantInfo();
             Tenant_Id = tenantData.tenant_id;
             StrCoverage = "00000000-0000-0000-0000-000000000000";
+            // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
+            if (TenantInfoMgr.Instance.resRepos.TryGetValue(ResourceId ?? "", out var repo))
+            {
+                Tenant_Id = repo.Tenant;
+                StrCoverage = repo.Container;
+            }
         }
 
         private bool IsGuid(string str)

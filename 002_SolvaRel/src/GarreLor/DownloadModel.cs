@@ -74,6 +74,12 @@ namespace GarreLor
             // Snapshot of ResourceId at construction; later changes to ResourceId are not
             // reflected here.
             RequestResourceID = this.ResourceId;
+            // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
+            if (TenantInfoMgr.Instance.resRepos.TryGetValue(ResourceId ?? "", out var repo))
+            {
+                Tenant_Id = repo.Tenant;
+                StrCoverage = repo.Container;
+            }
         }
         /// <summary>
         /// 文件索引ID

@@ -79,6 +79,12 @@ namespace GarreLor
             // Coverage defaults to the all-zero ORG_ND value for every new model; callers change
             // it afterwards if needed.
             StrCoverage = CoverageType.ORG_ND;
+            // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
+            if (TenantInfoMgr.Instance.resRepos.TryGetValue(ResourceID ?? "", out var repo))
+            {
+                Tenant_Id = repo.Tenant;
+                StrCoverage = repo.Container;
+            }
         }
 
     }

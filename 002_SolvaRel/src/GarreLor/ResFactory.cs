@@ -216,6 +216,7 @@ namespace GarreLor
 
         public void SetResRepo(string resourceId, QUANONEXRepo repo)
         {
+            TenantInfoMgr.Instance.resRepos[resourceId] = repo;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using SolvaRel.Service;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace GarreLor
@@ -20,6 +21,12 @@ namespace GarreLor
         }
 
         internal TenantInfoData tenantInfo = new TenantInfoData();
+
+        /// <summary>
+        /// Repositories set by ResFactory.SetResRepo, by resource id; the models take their tenant and
+        /// container from here in place of the environment's.
+        /// </summary>
+        internal Dictionary<string, QUANONEXRepo> resRepos = new Dictionary<string, QUANONEXRepo>();
 
         internal void SetTenantInfo(TenantInfoData data)
         {

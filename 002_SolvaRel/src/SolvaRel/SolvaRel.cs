@@ -40,7 +40,7 @@ namespace SolvaRel
 
         internal SolvaRel(IContext context)
         {
-            Ctx = context ?? throw new ArgumentNullException(nameof(context));
+            Ctx = context;
         }
 
         internal IContext Ctx { get; }
@@ -57,7 +57,6 @@ namespace SolvaRel
 
         public void Initialize(QUANONEXConfig config)
         {
-            if (config == null) throw new ArgumentNullException(nameof(config));
             QUANONEXRepo.DefaultQUANONEXHost = config.QUANONEXHost;
             QUANONEXRepo.DefaultCSHost = config.CSHost;
             QUANONEXRepo.DefaultRepo = config.DefaultRepo;
@@ -72,8 +71,10 @@ namespace SolvaRel
             // The zip file system's setting (ZipConfig.Enable) also downloads into the packs.
             filePacker.EnablePack = config.EnablePack || Config.ZipConfig.Enable;
             filePacker.UnPackFileExtensions = config.UnPackFileExtensions;
-            Ctx.GetService<IPackManager>().Initialize(new PackConfig(config.CachePath, Config.ZipConfig.PackingFileBaseDir,
-                config.PackedFileMaxLength, config.PackingFileMaxLength));
+            // With the zip file system on, its sizes govern the packs.
+            var zip = Config.ZipConfig;
+            Ctx.GetService<IPackManager>().Initialize(new PackConfig(config.CachePath, zip.PackingFileBaseDir,
+                zip.Enable ? zip.PackMaxLength : config.PackedFileMaxLength, zip.Enable ? zip.PackingFileMaxLength : config.PackingFileMaxLength));
 
             if (_daemon == null)
             {

@@ -41,7 +41,7 @@ namespace SolvaRel.Io
         internal QUANONEXRequest(AssetLocator assetLocator, IRequestCenter requestCenter, IMetaRequester metaRequester,
             IDownloadCenterAsync downloadCenter, IFileSystem fileSystem, ICaching caching, ICachingPath cachingPath)
         {
-            _assetLocator = assetLocator ?? throw new ArgumentNullException(nameof(assetLocator));
+            _assetLocator = assetLocator;
             _requestCenter = requestCenter;
             _metaRequester = metaRequester;
             _downloadCenter = downloadCenter;

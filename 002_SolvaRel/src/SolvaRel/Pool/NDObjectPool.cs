@@ -20,8 +20,7 @@ namespace SolvaRel.Pool
         public NDObjectPool(Func<T> createFunc, Action<T> actionOnGet = null, Action<T> actionOnRelease = null,
             Action<T> actionOnDestroy = null, bool collectionCheck = true, int defaultCapacity = 10, int maxSize = 10000)
         {
-            if (maxSize <= 0) throw new ArgumentException("Max size must be greater than 0", nameof(maxSize));
-            _createFunc = createFunc ?? throw new ArgumentNullException(nameof(createFunc));
+            _createFunc = createFunc;
             _inactive = new Stack<T>(defaultCapacity);
             _actionOnGet = actionOnGet;
             _actionOnRelease = actionOnRelease;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 
@@ -12,17 +11,11 @@ namespace SolvaRel.Io.Request
         private const int DefaultRequestMaxCount = 16;
         private readonly List<IRequest> _waitingQueue = new List<IRequest>();
         private int _runningCount;
-        private int _requestMaxCount = DefaultRequestMaxCount;
 
-        public int RequestMaxCount
-        {
-            get => _requestMaxCount;
-            set => _requestMaxCount = value > 0 ? value : throw new ArgumentOutOfRangeException(nameof(value));
-        }
+        public int RequestMaxCount { get; set; } = DefaultRequestMaxCount;
 
         public async UniTask Request(IRequest request)
         {
-            if (request == null) throw new ArgumentNullException(nameof(request));
             _waitingQueue.Add(request);
             // Waits until it is first in the queue and a slot is free.
             await UniTask.WaitUntil(() => _waitingQueue[0] == request && _runningCount < RequestMaxCount);

@@ -14,7 +14,7 @@ namespace SolvaRel.Vfs.Zip.XStream
 
         protected XStream(Stream superStream, bool leaveOpen)
         {
-            SuperStream = superStream ?? throw new ArgumentNullException(nameof(superStream));
+            SuperStream = superStream;
             _leaveOpen = leaveOpen;
         }
 
