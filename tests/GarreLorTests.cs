@@ -309,7 +309,7 @@ namespace Tests
             Assert.True(factory.AddTaskStatusUpdateListener(task, states.Add));
             Assert.True(factory.AddTaskNetSpeedListener(task, speeds.Add));
             TestPlayer.RunUntil(() => finished.Count > 0);
-            UnityEngine.StandIn.Player.RunFor(1.1);
+            UnityEngine.StandIn.Player.RunUntil(() => false, 1.1);
             Assert.True(paused);
             Assert.Equal("下载任务中断", Assert.Single(finished).Error);
             Assert.Contains(speeds, s => s > 0);
@@ -333,7 +333,7 @@ namespace Tests
             Assert.Equal(1, progress.Last());
             Assert.Equal(new[] { ResDownloadStatus.Pause, ResDownloadStatus.Continue, ResDownloadStatus.Success },
                 states.Where(s => s != ResDownloadStatus.Request).Distinct());
-            UnityEngine.StandIn.Player.RunFor(1.1);
+            UnityEngine.StandIn.Player.RunUntil(() => false, 1.1);
             Assert.True(total > 0);
 
             // A stopped task ends for good.

@@ -111,10 +111,10 @@ namespace Tests
             foreach (var line in new[] { "one", "two", "three" })
                 SceenLog.AddLog(line);
             TestPlayer.Start();
-            Player.Frame();
+            Player.RunUntil(() => true); // one frame
             Assert.Equal("", Player.ScreenText);
             log.enable = true;
-            Player.Frame();
+            Player.RunUntil(() => true);
             Assert.Equal("two\nthree", Player.ScreenText);
             UnityEngine.Object.Destroy(log.gameObject);
         }

@@ -30,14 +30,16 @@ namespace Tests
             TestPlayer.Start();
             PlayerHost.Scenes.All[scene](Array.Empty<string>());
             GameObject[] Created() => Clones().Except(before).ToArray();
+            // The objects in the pool (inactive), as the screen shows them; those that Create took are out of it (active).
+            int InPool() => int.Parse(Player.ScreenText.Split('\n')[0].Substring("Pool size: ".Length));
             for (var round = 0; round < 2; round++)
             {
                 var old = Created();
                 Player.Click("Create");
-                TestPlayer.RunUntil(() => Created().Any(o => o.activeSelf));
+                TestPlayer.RunUntil(() => InPool() < Created().Length);
                 if (round > 0)
-                    Assert.Contains(old, o => o.activeSelf); // taken again from the pool
-                TestPlayer.RunUntil(() => Created().All(o => !o.activeSelf), 5);
+                    TestPlayer.RunUntil(() => InPool() < old.Length); // taken again from the pool
+                TestPlayer.RunUntil(() => InPool() == Created().Length, 5);
                 Assert.StartsWith($"Pool size: {Created().Length}\n", Player.ScreenText);
             }
             UnityEngine.Object.Destroy(SceneManager.GetActiveScene().GetRootGameObjects().Single(o => o.name == scene));

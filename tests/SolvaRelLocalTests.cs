@@ -190,7 +190,13 @@ namespace Tests
             Assert.Equal(Enumerable.Range(0, 5), Step.Order);
         }
 
-        private class Pooled : MonoBehaviour { }
+        /// <summary>Counts its Updates, which the player sends only while its GameObject is active.</summary>
+        private class Pooled : MonoBehaviour
+        {
+            public int Updates;
+
+            private void Update() => Updates++;
+        }
 
         [Fact]
         public void PoolsReuseReclaimedObjectsUpToTheirSize()
@@ -220,9 +226,10 @@ namespace Tests
             Assert.NotSame(prefab, pooled);
             Assert.Contains(pooled.gameObject, SceneManager.GetSceneByName("GameObject Pool").GetRootGameObjects());
             objects.Reclaim(pooled);
-            Assert.False(pooled.gameObject.activeSelf);
+            TestPlayer.RunUntil(() => true);
+            Assert.Equal(0, pooled.Updates); // inactive
             Assert.Same(pooled, objects.Get());
-            Assert.True(pooled.gameObject.activeSelf);
+            TestPlayer.RunUntil(() => pooled.Updates > 0); // active again
             objects.Reclaim(pooled);
             objects.Clear();
             Assert.True(pooled == null);

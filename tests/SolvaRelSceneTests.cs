@@ -18,10 +18,10 @@ namespace Tests
             TestServer.AddResource(ids[1], null, ("thumb", "t.png", TestServer.Png(3, 9)));
             TestPlayer.Start();
             PlayerHost.Scenes.All["SolvaRelGettingStarted"](ids);
-            Player.Frame(); // Start wires the buttons
+            Player.RunUntil(() => true); // one frame: Start wires the buttons
             var root = SceneManager.GetActiveScene().GetRootGameObjects().Single(o => o.name == "SolvaRelGettingStarted");
-            var images = root.GetComponentsInChildren<RawImage>();
-            string Time(string text) => root.GetComponentsInChildren<Text>().Single(t => t.name == text).text;
+            var images = root.transform.GetComponentsInChildren<RawImage>();
+            string Time(string text) => root.transform.GetComponentsInChildren<Text>().Single(t => t.name == text).text;
             string[] Sizes() => images.Select(i => i.texture ? $"{i.texture.width}x{i.texture.height}" : null).ToArray();
 
             foreach (var (get, load) in new[] { ("SeqGet", "SeqLoad"), ("ConGet", "ConLoad"), ("CachingGet", "CachingLoad") })

@@ -11,7 +11,7 @@ namespace ObnoBex
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class TableAttribute : Attribute
     {
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         public TableAttribute(string name)
         {
@@ -22,7 +22,7 @@ namespace ObnoBex
     [AttributeUsage(AttributeTargets.Property)]
     public sealed class ColumnAttribute : Attribute
     {
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         public ColumnAttribute(string name)
         {

@@ -61,7 +61,7 @@ namespace ObnoBex
             });
         }
 
-        public void Close()
+        internal void Close()
         {
             Run(() =>
             {
@@ -127,24 +127,6 @@ namespace ObnoBex
         public SqlCommand Select<T>()
         {
             return new SqlCommand(this, SqlCommand.Kind.Select, typeof(T));
-        }
-
-        public SqlCommand SelectAll<T>()
-        {
-            return new SqlCommand(this, SqlCommand.Kind.Select, typeof(T));
-        }
-
-        /// <summary>
-        /// A command given as SQL text, run as it is.
-        /// </summary>
-        public SqlCommand SetCommandAndParam(string command)
-        {
-            return new SqlCommand(this, command);
-        }
-
-        public SqlCommand VacuumCommand()
-        {
-            return new SqlCommand(this, "VACUUM");
         }
         #endregion
 

@@ -11,7 +11,6 @@ namespace ObnoBex
     {
         internal enum Kind
         {
-            Text,
             CreateTable,
             Insert,
             Update,
@@ -23,7 +22,6 @@ namespace ObnoBex
         private readonly Kind _kind;
         private Type _type;
         private readonly object _row;
-        private readonly string _text;
         private string _set;
         private string _where;
 
@@ -33,13 +31,6 @@ namespace ObnoBex
             _kind = kind;
             _type = type;
             _row = row;
-        }
-
-        internal SqlCommand(SqlClient client, string text)
-        {
-            _client = client;
-            _kind = Kind.Text;
-            _text = text;
         }
 
         /// <summary>
@@ -96,10 +87,6 @@ namespace ObnoBex
         /// </summary>
         private string Build(List<object> values)
         {
-            if (_kind == Kind.Text)
-            {
-                return _text;
-            }
             if (_type == null)
             {
                 throw new InvalidOperationException("SqlClient: the command has no table");

@@ -61,8 +61,6 @@ namespace Cysharp.Threading.Tasks
 
         public static UniTask<T[]> WhenAll<T>(IEnumerable<UniTask<T>> tasks) => new UniTask<T[]>(Task.WhenAll(tasks.Select(t => t.AsTask())));
 
-        public static UniTask<T[]> WhenAll<T>(params UniTask<T>[] tasks) => WhenAll((IEnumerable<UniTask<T>>)tasks);
-
         /// <summary>Ends in the first frame after the time has passed.</summary>
         public static UniTask Delay(int millisecondsDelay, DelayType delayType = DelayType.DeltaTime)
         {

@@ -17,9 +17,6 @@ namespace Cysharp.Threading.Tasks
         public static UniTask<AssetBundle>.Awaiter GetAwaiter(this AssetBundleCreateRequest asyncOperation) =>
             new UniTask<AssetBundle>(PlayerLoop.Until(() => asyncOperation.isDone, () => asyncOperation.assetBundle, true)).GetAwaiter();
 
-        public static UniTask<UnityEngine.Object>.Awaiter GetAwaiter(this AssetBundleRequest asyncOperation) =>
-            new UniTask<UnityEngine.Object>(PlayerLoop.Until(() => asyncOperation.isDone, () => asyncOperation.asset, true)).GetAwaiter();
-
         public static UniTask<UnityWebRequest>.Awaiter GetAwaiter(this UnityWebRequestAsyncOperation asyncOperation) =>
             asyncOperation.ToUniTask().GetAwaiter();
 

@@ -30,8 +30,6 @@ namespace UnityEngine
         /// <summary>A built player is running: never the editor.</summary>
         public static bool isPlaying => true;
 
-        public static bool isEditor => false;
-
         public static RuntimePlatform platform { get; } =
             RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
             RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;

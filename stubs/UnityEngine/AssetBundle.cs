@@ -79,30 +79,22 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Compression is the engine's: a bundle is copied as it is; other data fails.</summary>
+        /// <summary>Compression is the engine's: a bundle is copied as it is; other data, or a file that
+        /// cannot be read or written, is not copied.</summary>
         public static AssetBundleRecompressOperation RecompressAssetBundleAsync(string inputBundlePath, string outputBundlePath, BuildCompression method)
         {
-            var operation = new AssetBundleRecompressOperation { inputPath = inputBundlePath, outputPath = outputBundlePath };
+            var operation = new AssetBundleRecompressOperation();
             try
             {
                 var bytes = File.ReadAllBytes(inputBundlePath);
-                if (IsBundle(bytes, bytes.Length))
-                {
-                    if (Path.GetFullPath(inputBundlePath) != Path.GetFullPath(outputBundlePath))
-                        File.WriteAllBytes(outputBundlePath, bytes);
-                    operation.success = true;
-                    operation.humanReadableResult = "Success";
-                }
-                else
-                    operation.humanReadableResult = "Failed to read data for the AssetBundle";
+                if (IsBundle(bytes, bytes.Length) && Path.GetFullPath(inputBundlePath) != Path.GetFullPath(outputBundlePath))
+                    File.WriteAllBytes(outputBundlePath, bytes);
             }
-            catch (IOException e)
+            catch (IOException)
             {
-                operation.humanReadableResult = e.Message;
             }
-            catch (UnauthorizedAccessException e)
+            catch (UnauthorizedAccessException)
             {
-                operation.humanReadableResult = e.Message;
             }
             operation.SetDone();
             return operation;
@@ -179,14 +171,6 @@ namespace UnityEngine
     public class AssetBundleRecompressOperation : AsyncOperation
     {
         internal AssetBundleRecompressOperation() { }
-
-        public bool success { get; internal set; }
-
-        public string humanReadableResult { get; internal set; }
-
-        public string inputPath { get; internal set; }
-
-        public string outputPath { get; internal set; }
     }
 
     public struct BuildCompression

@@ -90,14 +90,8 @@ namespace UnityEngine
     [Serializable]
     public struct Color32
     {
-        public byte r, g, b, a;
-
         public Color32(byte r, byte g, byte b, byte a)
         {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
         }
     }
 
@@ -108,8 +102,6 @@ namespace UnityEngine
 
     public enum AudioType
     {
-        UNKNOWN = 0,
-        MPEG = 13,
         OGGVORBIS = 14,
         WAV = 20
     }

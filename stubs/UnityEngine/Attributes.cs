@@ -3,19 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RuntimeInitializeLoadType
-    {
-        AfterSceneLoad,
-        BeforeSceneLoad
-    }
-
     /// <summary>The player calls a static method with this attribute when it starts.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
         public RuntimeInitializeOnLoadMethodAttribute() { }
-
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { }
     }
 
     /// <summary>The behaviour also runs in the editor; the player has no editor, so it changes nothing here.</summary>

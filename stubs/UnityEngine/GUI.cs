@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public static class GUI
     {
-        public static void Label(Rect position, string text) => StandIn.Player.Draw(text);
-
         public static void Label(Rect position, string text, GUIStyle style) => StandIn.Player.Draw(text);
     }
 
@@ -44,27 +42,15 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y, width, height;
-
         public Rect(float x, float y, float width, float height)
         {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
         }
     }
 
     public struct Color
     {
-        public float r, g, b, a;
-
-        public Color(float r, float g, float b, float a = 1f)
+        internal Color(float r, float g, float b, float a = 1f)
         {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
         }
 
         public static Color red => new Color(1f, 0f, 0f);

@@ -13,8 +13,6 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal int m_Scene;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, true) { }
 
         internal GameObject(string name, bool inScene)
@@ -30,13 +28,11 @@ namespace UnityEngine
         /// <summary>A GameObject named after the primitive; nothing is rendered, so it has no mesh.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
 
-        public GameObject gameObject => this;
-
         public Transform transform => (Transform)m_Components[0];
 
-        public bool activeSelf { get; private set; } = true;
+        internal bool activeSelf { get; private set; } = true;
 
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        internal bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         /// <summary>Deactivating stops the coroutines of the behaviours below, as in Unity.</summary>
         public void SetActive(bool value)
@@ -49,7 +45,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public Component AddComponent(Type type)
+        internal Component AddComponent(Type type)
         {
             var component = (Component)Activator.CreateInstance(type, true);
             component.m_GameObject = this;
@@ -60,11 +56,9 @@ namespace UnityEngine
             return component;
         }
 
-        public T GetComponent<T>() => m_Components.OfType<T>().FirstOrDefault();
+        internal T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
 
-        public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
-
-        public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
+        internal T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>();
 
         /// <summary>A copy of this object, its components and its children, in the active scene.</summary>
         internal override Object CloneInternal() => Clone(name + "(Clone)", null);
@@ -109,8 +103,6 @@ namespace UnityEngine
 
         public Transform transform => m_GameObject.transform;
 
-        public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
 
         /// <summary>Instantiating a component copies its whole GameObject and gives the copy's component.</summary>
@@ -136,17 +128,13 @@ namespace UnityEngine
         internal readonly List<Transform> m_Children = new List<Transform>();
         private Transform m_Parent;
 
-        public Transform parent
+        internal Transform parent
         {
             get => m_Parent;
             set => SetParent(value);
         }
 
         public Vector3 position { get; set; }
-
-        public int childCount => m_Children.Count;
-
-        public Transform GetChild(int index) => m_Children[index];
 
         public void SetParent(Transform p)
         {
@@ -155,7 +143,7 @@ namespace UnityEngine
             p?.m_Children.Add(this);
         }
 
-        public new T[] GetComponentsInChildren<T>()
+        internal new T[] GetComponentsInChildren<T>()
         {
             var list = new List<T>(gameObject.GetComponents<T>());
             foreach (var child in m_Children)
@@ -166,11 +154,7 @@ namespace UnityEngine
 
     public enum PrimitiveType
     {
-        Sphere,
         Capsule,
-        Cylinder,
-        Cube,
-        Plane,
-        Quad
+        Cube
     }
 }

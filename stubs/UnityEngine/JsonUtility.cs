@@ -30,7 +30,7 @@ namespace UnityEngine
 
         public static string ToJson(object obj) => ToJson(obj, false);
 
-        public static string ToJson(object obj, bool prettyPrint) =>
+        internal static string ToJson(object obj, bool prettyPrint) =>
             obj == null ? string.Empty : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
 
         public static T FromJson<T>(string json) => string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json, s_Settings);

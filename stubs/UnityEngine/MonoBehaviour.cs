@@ -6,9 +6,7 @@ namespace UnityEngine
 {
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
-
-        public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy;
+        internal bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour

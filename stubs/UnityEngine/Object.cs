@@ -15,8 +15,6 @@ namespace UnityEngine
         public virtual string name { get; set; }
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => m_InstanceId;
-
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -43,10 +41,6 @@ namespace UnityEngine
                 return;
             obj.OnDestroyInternal();
         }
-
-        public static void Destroy(Object obj, float t) => Destroy(obj);
-
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
 
         internal virtual void OnDestroyInternal()
         {
@@ -90,14 +84,7 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
         HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
         HideAndDontSave = 61
     }
 }

@@ -31,13 +31,13 @@ namespace UnityEngine.StandIn
         private static bool s_InGUI;
 
         /// <summary>The main thread: the last thread that started the player or ran a frame.</summary>
-        public static Thread MainThread { get; private set; }
+        internal static Thread MainThread { get; private set; }
 
         /// <summary>The text that OnGUI drew in the last frame, one drawn item a line.</summary>
         public static string ScreenText { get; private set; } = string.Empty;
 
         /// <summary>Target time of one frame, in seconds.</summary>
-        public static double FrameTime = 0.01;
+        internal static double FrameTime = 0.01;
 
         internal static double Now => s_Clock.Elapsed.TotalSeconds;
 
@@ -87,7 +87,7 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>Runs one frame.</summary>
-        public static void Frame()
+        internal static void Frame()
         {
             BindMainThread();
             Time.BeginFrame(Now);
@@ -141,9 +141,6 @@ namespace UnityEngine.StandIn
                     s_Context.Wait(TimeSpan.FromSeconds(wait));
             }
         }
-
-        /// <summary>Runs frames for the given time.</summary>
-        public static void RunFor(double seconds) => RunUntil(() => false, seconds);
 
         /// <summary>Queues a click on the button with this label: the next frame clicks the UI Button whose
         /// GameObject has that name or that holds a Text with it, else its GUI sees the click.</summary>

@@ -11,11 +11,7 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => m_Listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => m_Listeners.Remove(call);
-
-        public void RemoveAllListeners() => m_Listeners.Clear();
-
-        public void Invoke()
+        internal void Invoke()
         {
             foreach (var listener in m_Listeners.ToArray())
                 listener();

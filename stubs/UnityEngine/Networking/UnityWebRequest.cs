@@ -14,8 +14,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
-        public const string kHttpVerbPOST = "POST";
+        internal const string kHttpVerbHEAD = "HEAD";
 
         private static readonly HttpClient s_Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         private readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -29,7 +28,6 @@ namespace UnityEngine.Networking
             this.url = url;
             this.method = method;
             this.downloadHandler = downloadHandler;
-            this.uploadHandler = uploadHandler;
         }
 
         public UnityWebRequest(Uri uri, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -41,19 +39,17 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(Uri uri) => Get(uri.AbsoluteUri);
 
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD, null, null);
+        internal static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD, null, null);
 
         public static UnityWebRequest Head(Uri uri) => Head(uri.AbsoluteUri);
 
-        public string url { get; set; }
+        internal string url { get; set; }
 
-        public string method { get; set; }
+        internal string method { get; set; }
 
         public DownloadHandler downloadHandler { get; set; }
 
-        public UploadHandler uploadHandler { get; set; }
-
-        public long responseCode { get; private set; }
+        internal long responseCode { get; private set; }
 
         public string error { get; private set; }
 
@@ -124,12 +120,6 @@ namespace UnityEngine.Networking
             {
                 foreach (var header in m_RequestHeaders)
                     message.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                if (uploadHandler != null)
-                {
-                    message.Content = new ByteArrayContent(uploadHandler.data);
-                    if (uploadHandler.contentType != null)
-                        message.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
-                }
                 using (var response = await s_Client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, m_Cancel.Token))
                 {
                     responseCode = (long)response.StatusCode;
@@ -186,7 +176,7 @@ namespace UnityEngine.Networking
     }
 
     /// <summary>Receives the body of a request; this base keeps it in memory.</summary>
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         private readonly MemoryStream m_Buffer = new MemoryStream();
 
@@ -194,14 +184,14 @@ namespace UnityEngine.Networking
 
         public virtual string text => System.Text.Encoding.UTF8.GetString(data);
 
-        protected internal virtual void Receive(byte[] buffer, int length) => m_Buffer.Write(buffer, 0, length);
+        internal virtual void Receive(byte[] buffer, int length) => m_Buffer.Write(buffer, 0, length);
 
-        protected internal virtual void Complete() { }
+        internal virtual void Complete() { }
 
         /// <summary>Called when the request ends, whether or not it succeeded.</summary>
-        protected internal virtual void Close() { }
+        internal virtual void Close() { }
 
-        public virtual void Dispose() { }
+        internal virtual void Dispose() { }
     }
 
     public class DownloadHandlerBuffer : DownloadHandler
@@ -234,19 +224,19 @@ namespace UnityEngine.Networking
             return m_File;
         }
 
-        protected internal override void Receive(byte[] buffer, int length)
+        internal override void Receive(byte[] buffer, int length)
         {
             lock (m_Lock)
                 Open().Write(buffer, 0, length);
         }
 
-        protected internal override void Complete()
+        internal override void Complete()
         {
             lock (m_Lock)
                 Open();
         }
 
-        protected internal override void Close()
+        internal override void Close()
         {
             lock (m_Lock)
             {
@@ -255,19 +245,17 @@ namespace UnityEngine.Networking
             }
         }
 
-        public override void Dispose() => Close();
+        internal override void Dispose() => Close();
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
-        public DownloadHandlerTexture() { }
-
-        public DownloadHandlerTexture(bool readable) { }
+        internal DownloadHandlerTexture(bool readable) { }
 
         /// <summary>The texture, or null when the body is not a PNG or JPEG image.</summary>
-        public Texture2D texture { get; private set; }
+        internal Texture2D texture { get; private set; }
 
-        protected internal override void Complete()
+        internal override void Complete()
         {
             var image = new Texture2D(0, 0);
             texture = image.LoadImage(data) ? image : null;
@@ -280,14 +268,14 @@ namespace UnityEngine.Networking
     {
         private readonly string m_Name;
 
-        public DownloadHandlerAudioClip(string url, AudioType audioType)
+        internal DownloadHandlerAudioClip(string url, AudioType audioType)
         {
             m_Name = Path.GetFileNameWithoutExtension(Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.LocalPath : url);
         }
 
         public AudioClip audioClip { get; private set; }
 
-        protected internal override void Complete() => audioClip = new AudioClip { name = m_Name };
+        internal override void Complete() => audioClip = new AudioClip { name = m_Name };
     }
 
     public static class UnityWebRequestTexture
@@ -304,25 +292,23 @@ namespace UnityEngine.Networking
             new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAudioClip(uri, audioType), null);
     }
 
+    /// <summary>The body of a request; the code sends none (it gives null), so it holds nothing.</summary>
     public class UploadHandler
     {
-        public byte[] data { get; protected set; }
-
-        public string contentType { get; set; }
     }
 
     public class DownloadHandlerAssetBundle : DownloadHandler
     {
         private readonly string m_Name;
 
-        public DownloadHandlerAssetBundle(string url, uint crc)
+        internal DownloadHandlerAssetBundle(string url, uint crc)
         {
             m_Name = Path.GetFileName(Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.LocalPath : url);
         }
 
-        public AssetBundle assetBundle { get; private set; }
+        internal AssetBundle assetBundle { get; private set; }
 
-        protected internal override void Complete()
+        internal override void Complete()
         {
             var bytes = data;
             assetBundle = AssetBundle.Load(bytes, bytes.Length, m_Name);

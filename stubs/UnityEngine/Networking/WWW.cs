@@ -11,7 +11,7 @@ namespace UnityEngine
     /// <summary>A coroutine that yields it waits while keepWaiting is true.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
-        public abstract bool keepWaiting { get; }
+        internal abstract bool keepWaiting { get; }
 
         public object Current => null;
 
@@ -21,7 +21,7 @@ namespace UnityEngine
     }
 
     [Obsolete("Use UnityWebRequest")]
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private readonly UnityWebRequest m_Request;
         private byte[] m_Bytes;
@@ -34,15 +34,13 @@ namespace UnityEngine
             m_Request.SendWebRequest();
         }
 
-        public string url { get; }
+        internal string url { get; }
 
         public bool isDone => m_Request.isDone;
 
-        public override bool keepWaiting => !isDone;
+        internal override bool keepWaiting => !isDone;
 
         public float progress => m_Request.downloadProgress;
-
-        public string error => m_Request.error;
 
         public byte[] bytes => isDone ? m_Bytes ?? (m_Bytes = m_Request.downloadHandler.data) : Array.Empty<byte>();
 
@@ -69,7 +67,5 @@ namespace UnityEngine
         }
 
         public AudioClip GetAudioClip() => isDone ? new AudioClip { name = Path.GetFileNameWithoutExtension(url) } : null;
-
-        public void Dispose() => m_Request.Dispose();
     }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.Find(m_Handle)?.Name;
 
-        public string path => SceneManager.Find(m_Handle)?.Path;
-
         public bool isLoaded => SceneManager.Find(m_Handle) != null;
 
         public int rootCount => GetRootGameObjects().Length;
@@ -40,10 +38,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
-
-        public override bool Equals(object other) => other is Scene s && Equals(s);
-
-        public override int GetHashCode() => m_Handle;
 
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
 

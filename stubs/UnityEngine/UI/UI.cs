@@ -12,7 +12,7 @@ namespace UnityEngine.UI
         {
         }
 
-        public bool interactable { get; set; } = true;
+        internal bool interactable { get; set; } = true;
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
