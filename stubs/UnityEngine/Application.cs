@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (not the engine): Application. Its folders come from a setting:
 // the environment variables UNITY_DATA_PATH, UNITY_PERSISTENT_DATA_PATH and UNITY_TEMPORARY_CACHE_PATH,
-// else folders beside the running program. A host may also set them. The platform is this machine's.
+// else folders beside the running program. The platform is this machine's.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -16,13 +16,13 @@ namespace UnityEngine
         }
 
         /// <summary>The player's data folder (Player_Data beside the program).</summary>
-        public static string dataPath { get; set; } = Setting("UNITY_DATA_PATH", "Player_Data");
+        public static string dataPath { get; } = Setting("UNITY_DATA_PATH", "Player_Data");
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
-        public static string persistentDataPath { get; set; } = Setting("UNITY_PERSISTENT_DATA_PATH", "PersistentData");
+        public static string persistentDataPath { get; } = Setting("UNITY_PERSISTENT_DATA_PATH", "PersistentData");
 
-        public static string temporaryCachePath { get; set; } = Setting("UNITY_TEMPORARY_CACHE_PATH", "TemporaryCache");
+        public static string temporaryCachePath { get; } = Setting("UNITY_TEMPORARY_CACHE_PATH", "TemporaryCache");
 
         /// <summary>The engine version whose API the code is written against (isHttpError and isNetworkError).</summary>
         public static string unityVersion => "2019.4.40f1";

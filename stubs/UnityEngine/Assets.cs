@@ -10,9 +10,9 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
-        public int width { get; protected set; }
+        public int width { get; internal set; }
 
-        public int height { get; protected set; }
+        public int height { get; internal set; }
     }
 
     public class Texture2D : Texture

@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public bool wordWrap { get; set; }
 
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public GUIStyleState normal { get; } = new GUIStyleState();
     }
 
     public class GUIStyleState
@@ -35,9 +35,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1280;
+        public static int width { get; } = 1280;
 
-        public static int height { get; set; } = 720;
+        public static int height { get; } = 720;
     }
 
     public struct Rect

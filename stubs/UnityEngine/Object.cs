@@ -12,7 +12,7 @@ namespace UnityEngine
         internal bool m_Destroyed;
         internal bool m_DontDestroyOnLoad;
 
-        public virtual string name { get; set; }
+        public virtual string name { get; internal set; }
         public HideFlags hideFlags { get; set; }
 
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;

@@ -14,7 +14,7 @@ namespace UnityEngine.UI
 
         internal bool interactable { get; set; } = true;
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 
     public class Text : MonoBehaviour
