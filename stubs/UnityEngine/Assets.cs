@@ -10,9 +10,9 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
-        public int width { get; protected set; }
+        public int width { get; internal set; }
 
-        public int height { get; protected set; }
+        public int height { get; internal set; }
     }
 
     public class Texture2D : Texture
@@ -90,14 +90,8 @@ namespace UnityEngine
     [Serializable]
     public struct Color32
     {
-        public byte r, g, b, a;
-
         public Color32(byte r, byte g, byte b, byte a)
         {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
         }
     }
 
@@ -108,8 +102,6 @@ namespace UnityEngine
 
     public enum AudioType
     {
-        UNKNOWN = 0,
-        MPEG = 13,
         OGGVORBIS = 14,
         WAV = 20
     }

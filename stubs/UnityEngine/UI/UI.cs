@@ -12,9 +12,9 @@ namespace UnityEngine.UI
         {
         }
 
-        public bool interactable { get; set; } = true;
+        internal bool interactable { get; set; } = true;
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 
     public class Text : MonoBehaviour
