@@ -162,14 +162,10 @@ namespace GarreLor
         private void SetDefaultInfo()
         {
             TenantInfoData tenantData = TenantInfoMgr.Instance.GetTenantInfo();
-            Tenant_Id = tenantData.tenant_id;
-            StrCoverage = "00000000-0000-0000-0000-000000000000";
             // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
-            if (TenantInfoMgr.Instance.resRepos.TryGetValue(ResourceId ?? "", out var repo))
-            {
-                Tenant_Id = repo.Tenant;
-                StrCoverage = repo.Container;
-            }
+            var repo = TenantInfoMgr.Instance.GetResRepo(ResourceId);
+            Tenant_Id = repo?.Tenant ?? tenantData.tenant_id;
+            StrCoverage = repo?.Container ?? "00000000-0000-0000-0000-000000000000";
         }
 
         private bool IsGuid(string str)

@@ -69,17 +69,13 @@ namespace GarreLor
         private void SetDefaultInfo()
         {
             TenantInfoData tenantData = TenantInfoMgr.Instance.GetTenantInfo();
-            Tenant_Id = tenantData.tenant_id;
-            StrCoverage = "00000000-0000-0000-0000-000000000000";
+            // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
+            var repo = TenantInfoMgr.Instance.GetResRepo(ResourceId);
+            Tenant_Id = repo?.Tenant ?? tenantData.tenant_id;
+            StrCoverage = repo?.Container ?? "00000000-0000-0000-0000-000000000000";
             // Snapshot of ResourceId at construction; later changes to ResourceId are not
             // reflected here.
             RequestResourceID = this.ResourceId;
-            // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
-            if (TenantInfoMgr.Instance.resRepos.TryGetValue(ResourceId ?? "", out var repo))
-            {
-                Tenant_Id = repo.Tenant;
-                StrCoverage = repo.Container;
-            }
         }
         /// <summary>
         /// 文件索引ID

@@ -75,16 +75,12 @@ namespace GarreLor
         {
             // Depends on TenantInfoMgr having tenant info before any LogoModel is built.
             var tenantInfo = TenantInfoMgr.Instance.GetTenantInfo();
-            Tenant_Id = tenantInfo.tenant_id;
+            // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
+            var repo = TenantInfoMgr.Instance.GetResRepo(ResourceID);
+            Tenant_Id = repo?.Tenant ?? tenantInfo.tenant_id;
             // Coverage defaults to the all-zero ORG_ND value for every new model; callers change
             // it afterwards if needed.
-            StrCoverage = CoverageType.ORG_ND;
-            // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
-            if (TenantInfoMgr.Instance.resRepos.TryGetValue(ResourceID ?? "", out var repo))
-            {
-                Tenant_Id = repo.Tenant;
-                StrCoverage = repo.Container;
-            }
+            StrCoverage = repo?.Container ?? CoverageType.ORG_ND;
         }
 
     }

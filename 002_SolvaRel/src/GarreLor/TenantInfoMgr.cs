@@ -28,6 +28,14 @@ namespace GarreLor
         /// </summary>
         internal Dictionary<string, QUANONEXRepo> resRepos = new Dictionary<string, QUANONEXRepo>();
 
+        /// <summary>
+        /// The repository that ResFactory.SetResRepo set for this resource id, else null.
+        /// </summary>
+        internal QUANONEXRepo GetResRepo(string resourceId)
+        {
+            return resourceId != null && resRepos.TryGetValue(resourceId, out var repo) ? repo : null;
+        }
+
         internal void SetTenantInfo(TenantInfoData data)
         {
             tenantInfo = data;
