@@ -556,6 +556,45 @@ namespace Tests
             Assert.Null(missing.Get());
         }
 
+        [Fact]
+        public void TextureLoadsMakeOneTextureAndReleaseTheirBundle()
+        {
+            var image = NewImage();
+            var list = NewResource(null, ("pc_u3d2019_lod0", "textures.assetbundle", TestServer.Bundle("a.png", "b.png")));
+            Get(image);
+            Get(list);
+            var created = Texture2D.createdCount;
+            Assert.NotNull(Load(LoaderResType.Texture2D, image).Get());
+            Assert.Equal(1, Texture2D.createdCount - created);
+            var loaded = AssetBundle.loadedCount;
+            Assert.Equal(2, ((Texture[])Load(LoaderResType.TextureList, list).Get()).Length);
+            Assert.Equal(loaded, AssetBundle.loadedCount);
+        }
+
+        [Fact]
+        public void ByteLoadOfAMissingFileReportsAnError()
+        {
+            var missing = Await<ResLoaderData>(done => Factory.LoadResByPath(LoaderResType.Buffer, Path.Combine(TestPlayer.TempDir(), "a.bin"), d => done(d)));
+            Assert.NotEmpty(missing.errorMsg);
+            Assert.Null(missing.Get());
+        }
+
+        [Fact]
+        public void AssetBundleMgrKeepsALateBundleAndEndsAFailedWait()
+        {
+            TestPlayer.Start();
+            var path = Path.Combine(TestPlayer.TempDir(), "a.assetbundle");
+            File.WriteAllBytes(path, TestServer.Bundle("Cube"));
+            var bundle = AssetBundle.LoadFromFile(path);
+            AssetBundleMgr.GetInstance().AddAssetBundle(path, bundle);
+            Assert.Same(bundle, AssetBundleMgr.GetInstance().GetAssetbundle(path));
+            AssetBundleMgr.GetInstance().UnLoadAssetBundle(path, true);
+            Assert.True(bundle == null);
+
+            File.WriteAllText(path, "broken");
+            Assert.False(new AssetBundleMgr.ABIEnumerator(AssetBundle.LoadFromFileAsync(path)).MoveNext());
+        }
+
         // G16
         [Fact]
         public void CachedScenesLoadAndActivate()

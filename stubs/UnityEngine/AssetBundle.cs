@@ -20,6 +20,12 @@ namespace UnityEngine
         internal string[] m_ScenePaths = Array.Empty<string>();
         private readonly Dictionary<string, Object> m_Assets = new Dictionary<string, Object>();
 
+        /// <summary>The number of bundles loaded and not unloaded.</summary>
+        internal static int loadedCount
+        {
+            get { lock (s_Loaded) return s_Loaded.Count; }
+        }
+
         internal static bool IsBundle(byte[] data, int length) =>
             data != null && length >= k_Header.Length && k_Header.SequenceEqual(data.Take(k_Header.Length));
 

@@ -17,9 +17,14 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        internal Texture2D() { }
+        private static int s_Created;
 
-        public Texture2D(int width, int height)
+        /// <summary>The number of textures created so far.</summary>
+        internal static int createdCount => s_Created;
+
+        internal Texture2D() => System.Threading.Interlocked.Increment(ref s_Created);
+
+        public Texture2D(int width, int height) : this()
         {
             this.width = width;
             this.height = height;

@@ -115,7 +115,7 @@ namespace GarreLor
             }
             else
             {
-                // Reuses the other loader's request and waits until its bundle exists.
+                // Reuses the other loader's request and waits until it is done.
                 yield return CoroutineCenter.StartCoroutine(new AssetBundleMgr.ABIEnumerator(abGet.abcr));
                 // Reads the cached bundle; it is null if the first loader has not reached
                 // AddAssetBundle yet.

@@ -167,12 +167,13 @@ namespace GarreLor
                 return;
             }
             AssetBundleCach abc = null;
-            // When no entry exists, the new cache object is filled in but never added to the
-            // dictionary, so the bundle is not shared.
+            // When no entry exists, for example after it was dropped while loading, a new one is
+            // added so the bundle can still be shared and unloaded.
             if (!m_AbCaches.ContainsKey(path))
             {
                 abc = new AssetBundleCach();
                 abc.path = path;
+                m_AbCaches.Add(path, abc);
             }
             else
             {
@@ -205,7 +206,7 @@ namespace GarreLor
 
         /// <summary>
         /// Wraps a create request so a coroutine can wait on it; it keeps running until the
-        /// request's assetBundle is non-null.
+        /// request is done, whether or not its assetBundle loaded.
         /// </summary>
         public class ABIEnumerator : IEnumerator
         {
@@ -216,9 +217,8 @@ namespace GarreLor
             }
             public bool MoveNext()
             {
-                // If the bundle never loads, MoveNext keeps returning true and the waiting
-                // coroutine never ends.
-                if (m_ab.assetBundle != null)
+                // A failed load is done with a null bundle, so the wait ends on isDone.
+                if (m_ab.isDone)
                 {
                     return false;
                 }

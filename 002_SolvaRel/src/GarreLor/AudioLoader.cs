@@ -105,6 +105,7 @@ namespace GarreLor
                     // download shows up as a null or empty clip.
                     yield return www;
                     m_AudioClip = www.GetAudioClip();
+                    www.Dispose();
                 }
                 else if (path.ToLower().EndsWith(".ogg"))
                 {

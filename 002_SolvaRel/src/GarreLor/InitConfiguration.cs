@@ -164,6 +164,7 @@ namespace GarreLor
                     // the whole load.
                     while (!ReadEnvdata.isDone) { }
                     strJson = ReadEnvdata.text;
+                    ReadEnvdata.Dispose();
                 }
                 catch (System.Exception ex)
                 {

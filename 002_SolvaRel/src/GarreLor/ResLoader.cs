@@ -129,6 +129,7 @@ namespace GarreLor
                 }
                 yield return www;
                 m_data = www.bytes;
+                www.Dispose();
                 if (byteLoderFinish != null)
                 {
                     byteLoderFinish();
@@ -150,9 +151,17 @@ namespace GarreLor
                     yield break;
                 }
                 yield return m_ubr.SendWebRequest();
-                // The cast assumes BravoRia.Get attaches a DownloadHandlerBuffer.
-                DownloadHandlerBuffer handler = (DownloadHandlerBuffer)m_ubr.downloadHandler;
-                m_data = handler.data;
+                if (string.IsNullOrEmpty(m_ubr.error))
+                {
+                    // The cast assumes BravoRia.Get attaches a DownloadHandlerBuffer.
+                    DownloadHandlerBuffer handler = (DownloadHandlerBuffer)m_ubr.downloadHandler;
+                    m_data = handler.data;
+                }
+                else
+                {
+                    resLoaderData.errorMsg = m_ubr.error;
+                }
+                m_ubr.Dispose();
                 if (byteLoderFinish != null)
                 {
                     byteLoderFinish();

@@ -93,6 +93,7 @@ namespace GarreLor
 
                 yield return www;
                 m_Text = www.text;
+                www.Dispose();
 
             }
             else
@@ -111,12 +112,13 @@ namespace GarreLor
                     yield break;
                 }
                 yield return m_ubr.SendWebRequest();
-                // The text is read even when the request failed; a failed request then reads as
-                // error text or null, not as a thrown error.
-                if (m_ubr.downloadHandler != null)
+                // The text is read only when the request succeeded; a failed request leaves it
+                // null, which GetLoaderData reports as an error.
+                if (m_ubr.downloadHandler != null && string.IsNullOrEmpty(m_ubr.error))
                 {
                     m_Text = m_ubr.downloadHandler.text;
                 }
+                m_ubr.Dispose();
             }
             if (stringLoaderFinish != null)
             {

@@ -34,6 +34,9 @@ namespace GarreLor
 
             using (BinaryReader r = new BinaryReader(TGAStream))
             {
+                // The first header byte is the length of the image ID field before the pixels.
+                r.BaseStream.Seek(0, SeekOrigin.Begin);
+                int idLength = r.ReadByte();
                 // Skip some header info we don't care about.
                 // Even if we did care, we have to move the stream seek point to the beginning,
                 // as the previous method in the workflow left it at the end.
@@ -44,8 +47,8 @@ namespace GarreLor
                 short height = r.ReadInt16();
                 int bitDepth = r.ReadByte();
 
-                // Skip a byte of header information we don't care about.
-                r.BaseStream.Seek(1, SeekOrigin.Current);
+                // Skip a byte of header information we don't care about, and the image ID field.
+                r.BaseStream.Seek(1 + idLength, SeekOrigin.Current);
 
                 Texture2D tex = new Texture2D(width, height);
                 // One entry per pixel, e.g. 256x128 gives 32768 colours.

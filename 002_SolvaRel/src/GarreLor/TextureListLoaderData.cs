@@ -84,7 +84,10 @@ namespace GarreLor
                 // null, which GetLoaderData reports as an error.
                 AssetBundle assetbundle = www.assetBundle;
                 texArray = assetbundle.LoadAllAssets<Texture>();
+                // Unload(false) frees the bundle but keeps the textures loaded from it.
+                assetbundle.Unload(false);
                 m_data = www.bytes;
+                www.Dispose();
             }
             catch(Exception ex)
             {

@@ -81,22 +81,21 @@ namespace GarreLor
 
             try
             {
-                // The extension check is case-sensitive, so ".TGA" takes the LoadImage branch
-                // instead of the TGA decoder.
-                if (path.EndsWith(".tga"))
+                if (path.ToLower().EndsWith(".tga"))
                 {
                     m_Texture = TGALoader.LoadTGA(www.bytes);
                 }
                 else
                 {
-                    // The texture is created at the decoded size first; LoadImage then replaces
-                    // its contents with the encoded bytes.
-                    m_Texture = new Texture2D(www.texture.width, www.texture.height);
+                    // www.texture makes a new texture on each read, so it is read once; LoadImage
+                    // then replaces its contents with the encoded bytes.
+                    m_Texture = www.texture;
                     m_Texture.LoadImage(www.bytes);
                 }
                 // Set only after decoding succeeds, so a null m_data together with a null texture
                 // marks a failed load.
                 m_data = www.bytes;
+                www.Dispose();
             }
             catch (Exception ex)
             {

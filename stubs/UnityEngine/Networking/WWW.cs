@@ -67,5 +67,7 @@ namespace UnityEngine
         }
 
         public AudioClip GetAudioClip() => isDone ? new AudioClip { name = Path.GetFileNameWithoutExtension(url) } : null;
+
+        public void Dispose() => m_Request.Dispose();
     }
 }
