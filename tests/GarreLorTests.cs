@@ -522,6 +522,53 @@ namespace Tests
             Assert.Equal("资源缓存信息文件不存在", Await<string>(done => factory.ImportResToCache(TestPlayer.TempDir(), (l, e) => done(e), null)));
         }
 
+        // G14: a file that fails to copy fails the export or import, one resource or several
+        private static string LocalDir(int size)
+        {
+            var dir = TestPlayer.TempDir();
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            File.WriteAllText(Path.Combine(dir, "sub", "a.txt"), new string('a', size));
+            return dir;
+        }
+
+        private static string Export(string folder, params string[] ids) =>
+            Await<string>(done => Factory.ExportResFromCache(ids.ToList(), folder, (l, e) => done(e), null));
+
+        private static string ImportWithoutCover(string folder, params string[] ids) =>
+            Await<string>(done => Factory.ImportAppointedResToCache(folder, ids.Select(Basic).ToList(), (l, e) => done(e), null, false, false));
+
+        [Fact]
+        public void AFileInASubfolderThatFailsToCopyFailsTheImport()
+        {
+            var factory = Factory;
+            var ids = SaveLocal(LocalDir(3001), LocalDir(3002)).Keys.ToArray();
+            var one = TestPlayer.TempDir();
+            var both = TestPlayer.TempDir();
+            Assert.Empty(Export(one, ids[0]));
+            Assert.Empty(Export(both, ids));
+            // The cache forgets them and keeps their folders, so each sub/a.txt is there already.
+            factory.CleanCacheDate(CachePath.LocalFile);
+            Assert.NotEmpty(ImportWithoutCover(one, ids[0]));
+            Assert.NotEmpty(ImportWithoutCover(both, ids));
+        }
+
+        [Fact]
+        public void AFileThatFailsToCopyAloneFailsTheJob()
+        {
+            var id = NewImage();
+            var cached = Get(id).LocalPath;
+            var folder = TestPlayer.TempDir();
+            Assert.Empty(Export(folder, id));
+            File.WriteAllText(cached, "kept");
+            Assert.NotEmpty(ImportWithoutCover(folder, id));
+            Assert.Equal("kept", File.ReadAllText(cached));
+
+            // A folder stands where the exported file would go.
+            var blocked = TestPlayer.TempDir();
+            Directory.CreateDirectory(Path.Combine(blocked, Path.GetFileName(cached)));
+            Assert.NotEmpty(Export(blocked, id));
+        }
+
         // G15
         [Fact]
         public void CachedResourcesLoadAsObjects()

@@ -69,8 +69,7 @@ namespace GarreLor
             }
             // A one-entry list goes to the single-resource path, which copies a large file in
             // chunks or copies a folder with per-file progress. Any other count, including zero,
-            // goes to the multi-file path; with zero entries that thread sets no final status, so
-            // the callback never fires.
+            // goes to the multi-file path; with zero entries that thread reports success at once.
             if (listFiles.Count == 1)
             {
                 Thread th = new Thread(TCopySingleResource);
@@ -176,6 +175,12 @@ namespace GarreLor
                     SaveCopyTaskToDic(param._taskID, param);
                 }
             }
+            if (param._listResult.Count == 0)
+            {
+                param._progress = 1;
+                param._status = CopyStatus.Success;
+                SaveCopyTaskToDic(param._taskID, param);
+            }
         }
 
         /// <summary>
@@ -210,7 +215,7 @@ namespace GarreLor
                 {
                     srcStream = new FileStream(srcFile, FileMode.Open, FileAccess.Read);
                 }
-                catch (IOException e)
+                catch (System.Exception e)
                 {
                     param._errMsg = string.Format("[{0}] 文件操作异常[{1}]", srcFile, e.Message);
                     MyDebug.Log(param._errMsg, LogType.Warning);
@@ -221,14 +226,14 @@ namespace GarreLor
                 try
                 {
                     // Opening with OpenOrCreate makes sure the destination exists, because the
-                    // Truncate open below throws if the file is missing. Failures here are
-                    // reported the same way as a failed source open. This path writes the file
-                    // even when _bCover is false.
-                    FileStream dest = new FileStream(destFile, FileMode.OpenOrCreate);
+                    // Truncate open below throws if the file is missing. With _bCover false,
+                    // CreateNew throws if it exists already, as File.Copy does on the other paths.
+                    // Failures here are reported the same way as a failed source open.
+                    FileStream dest = new FileStream(destFile, param._bCover ? FileMode.OpenOrCreate : FileMode.CreateNew);
                     dest.Close();
                     dest.Dispose();
                 }
-                catch(IOException e)
+                catch(System.Exception e)
                 {
                     srcStream.Close();
                     param._errMsg = string.Format("[{0}] 文件操作异常[{1}]", destFile, e.Message);
@@ -237,51 +242,66 @@ namespace GarreLor
                     SaveCopyTaskToDic(param._taskID, param);
                     return;
                 }
-                FileStream destStream = new FileStream(destFile, FileMode.Truncate, FileAccess.Write);
-
-                if (maxBufferSzie < srcStream.Length)
+                FileStream destStream = null;
+                try
                 {
-                    byte[] buffer = new byte[maxBufferSzie];
-                    int k = 0;
-                    //文件比较大,分片复制
-                    while (k <= (int)srcStream.Length - maxBufferSzie)
+                    destStream = new FileStream(destFile, FileMode.Truncate, FileAccess.Write);
+
+                    if (maxBufferSzie < srcStream.Length)
                     {
-                        //复制取消
-                        if (param._status == CopyStatus.Stop)
+                        byte[] buffer = new byte[maxBufferSzie];
+                        long k = 0;
+                        //文件比较大,分片复制
+                        while (k <= srcStream.Length - maxBufferSzie)
                         {
-                            MyDebug.Log("id: " + param._taskID + "  err: " + param._errMsg, LogType.Error);
-                            srcStream.Close();
-                            destStream.Close();
-                            return;
+                            //复制取消
+                            if (param._status == CopyStatus.Stop)
+                            {
+                                MyDebug.Log("id: " + param._taskID + "  err: " + param._errMsg, LogType.Error);
+                                srcStream.Close();
+                                destStream.Close();
+                                return;
+                            }
+                            //复制进度
+                            nLength = srcStream.Read(buffer, 0, maxBufferSzie);
+                            srcStream.Flush();
+                            destStream.Write(buffer, 0, maxBufferSzie);
+                            destStream.Flush();
+                            // Keeps the destination position in step with the source after each chunk.
+                            destStream.Position = srcStream.Position;
+
+                            k += nLength;
+
+                            // Here progress is bytes copied over file length, not a file count.
+                            param._progress = CountCopyProgress(k, srcStream.Length);
+                            SaveCopyTaskToDic(param._taskID, param);
                         }
-                        //复制进度
-                        nLength = srcStream.Read(buffer, 0, maxBufferSzie);
+                        int remain = (int)(srcStream.Length - k);
+                        nLength = srcStream.Read(buffer, 0, remain);
                         srcStream.Flush();
-                        destStream.Write(buffer, 0, maxBufferSzie);
+                        destStream.Write(buffer, 0, remain);
                         destStream.Flush();
-                        // Keeps the destination position in step with the source after each chunk.
-                        destStream.Position = srcStream.Position;
-
-                        k += nLength;
-
-                        // Here progress is bytes copied over file length, not a file count.
-                        param._progress = CountCopyProgress(k, (int)srcStream.Length);
-                        SaveCopyTaskToDic(param._taskID, param);
                     }
-                    int remain = (int)srcStream.Length - k;
-                    nLength = srcStream.Read(buffer, 0, remain);
-                    srcStream.Flush();
-                    destStream.Write(buffer, 0, remain);
-                    destStream.Flush();
-                }
-                else
-                {
-                    byte[] bytes = new byte[srcStream.Length];
-                    srcStream.Read(bytes, 0, (int)srcStream.Length);
-                    srcStream.Flush();
-                    destStream.Write(bytes, 0, (int)srcStream.Length);
-                    destStream.Flush();
+                    else
+                    {
+                        byte[] bytes = new byte[srcStream.Length];
+                        srcStream.Read(bytes, 0, (int)srcStream.Length);
+                        srcStream.Flush();
+                        destStream.Write(bytes, 0, (int)srcStream.Length);
+                        destStream.Flush();
 
+                    }
+                }
+                catch (System.Exception e)
+                {
+                    // A failed open, read or write closes both files and fails the task.
+                    srcStream.Close();
+                    destStream?.Close();
+                    param._errMsg = string.Format("[{0}] 文件操作异常[{1}]", destFile, e.Message);
+                    MyDebug.Log(param._errMsg, LogType.Warning);
+                    param._status = CopyStatus.Failded;
+                    SaveCopyTaskToDic(param._taskID, param);
+                    return;
                 }
                 srcStream.Close();
                 destStream.Close();
@@ -295,7 +315,8 @@ namespace GarreLor
                 // The total file count across all subfolders is taken first, so each copied file
                 // can be reported as a share of the whole.
                 int count = GetFilesCount(srcFile);
-                param._errMsg = CopyDirectoryWithFilesCount(param, count, 0, srcFile, destFile, param._bCover);
+                int copied = 0;
+                param._errMsg = CopyDirectoryWithFilesCount(param, count, ref copied, srcFile, destFile, param._bCover);
                 if (!string.IsNullOrEmpty(param._errMsg))
                 {
                     param._status = CopyStatus.Failded;
@@ -321,7 +342,7 @@ namespace GarreLor
         /// <param name="existFiles">当前已复制文件</param>
         /// <param name="totalFiles">总共需要复制的文件</param>
         /// <returns></returns>
-        float CountCopyProgress(int existFiles, int totalFiles)
+        float CountCopyProgress(long existFiles, long totalFiles)
         {
             float exist = (float)existFiles;
             float total = (float)totalFiles;
@@ -420,7 +441,11 @@ namespace GarreLor
                             Directory.CreateDirectory(destPath + PathSeperator + fsInfo.Name);
                         }
                         //递归为文件目录拷贝资源
-                        CopyDirectory(fsInfo.FullName, destPath + PathSeperator + fsInfo.Name, bCover);
+                        result = CopyDirectory(fsInfo.FullName, destPath + PathSeperator + fsInfo.Name, bCover);
+                        if (!string.IsNullOrEmpty(result))
+                        {
+                            return result;
+                        }
                     }
                     else
                     {
@@ -445,7 +470,7 @@ namespace GarreLor
         /// <param name="srcPath">原始文件夹路径 应该是绝对路径</param>
         /// <param name="destPath">目标文件夹路径 应该是绝对路径</param>
         /// <returns></returns>
-        private string CopyDirectoryWithFilesCount(CopyFileParam param, int nTotalFiles, int nFiles, string srcPath, string destPath, bool bCover = true)
+        private string CopyDirectoryWithFilesCount(CopyFileParam param, int nTotalFiles, ref int nFiles, string srcPath, string destPath, bool bCover = true)
         {
             string result = "";
             const string PathSeperator = "/";
@@ -466,7 +491,11 @@ namespace GarreLor
                             Directory.CreateDirectory(destPath + PathSeperator + fsInfo.Name);
                         }
                         //递归为文件目录拷贝资源
-                        CopyDirectoryWithFilesCount(param, nTotalFiles, nFiles, fsInfo.FullName, destPath + PathSeperator + fsInfo.Name, bCover);
+                        result = CopyDirectoryWithFilesCount(param, nTotalFiles, ref nFiles, fsInfo.FullName, destPath + PathSeperator + fsInfo.Name, bCover);
+                        if (!string.IsNullOrEmpty(result))
+                        {
+                            return result;
+                        }
 
                     }
                     else
