@@ -94,6 +94,35 @@ namespace Tests
             Assert.True(File.Exists(tooLarge));
         }
 
+        [Fact]
+        public void MovingAnEntryOntoAnotherKeepsBoth()
+        {
+            var dir = TestPlayer.TempDir();
+            var packManager = Packs(dir);
+            var pathTransfer = new PathTransfer { BaseDir = dir + "/" };
+            var packer = new FilePacker(packManager, pathTransfer);
+            var a = WriteFile(dir, "a.bin", new byte[] { 1 });
+            var b = WriteFile(dir, "b.bin", new byte[] { 2 });
+            Assert.True(packer.Pack(a, true) && packer.Pack(b, true));
+            var zip = new ZipSystem(packManager, pathTransfer);
+            Assert.Throws<ArgumentException>(() => zip.MoveFile(a, b));
+            using (var stream = zip.OpenFile(a))
+                Assert.Equal(new byte[] { 1 }, ReadAll(stream));
+            using (var stream = zip.OpenFile(b))
+                Assert.Equal(new byte[] { 2 }, ReadAll(stream));
+        }
+
+        [Fact]
+        public void ChunksPastTwoGigabytesKeepTheirAddresses()
+        {
+            // A sparse file: the chunk past 4 GiB grows it without writing the gigabytes.
+            var path = Path.Combine(TestPlayer.TempDir(), "big.bin");
+            using var chunks = new SolvaRel.Vfs.Zip.Chunk.ChunkManager(File.Open(path, FileMode.Create), 0, 1 << 20);
+            Assert.Equal(4L << 30, chunks.GetChunkAddress(4096));
+            chunks.AllocChunks(new[] { 4096 });
+            Assert.Equal((4L << 30) + (1 << 20), chunks.Size);
+        }
+
         private static byte[] ReadAll(Stream stream)
         {
             var memory = new MemoryStream();
@@ -252,6 +281,17 @@ namespace Tests
             Assert.Equal("source", resource.GetAsset(FlagsChain.Create(GarreLor.FileCategory.PLATFORM_FILE, "2018", LODType.None, ResourceStyle.None, false)).Flag);
             Assert.Null(resource.GetAsset(FlagsChain.Create(GarreLor.FileCategory.PLATFORM_FILE, "2018", LODType.None, ResourceStyle.None, true)));
             Assert.Null(resource.GetAsset(Flags.CreateConfig()));
+        }
+
+        [Fact]
+        public void DeleteEmptyDirRemovesNestedEmptyFoldersOnly()
+        {
+            var dir = TestPlayer.TempDir();
+            Directory.CreateDirectory(Path.Combine(dir, "a", "b", "c"));
+            WriteFile(dir, "d/e/f.txt", new byte[1]);
+            SolvaRel.Common.IOExtensions.DeleteEmptyDir(dir);
+            Assert.Equal(new[] { Path.Combine(dir, "d"), Path.Combine(dir, "d", "e") },
+                Directory.GetDirectories(dir, "*", SearchOption.AllDirectories).OrderBy(d => d));
         }
 
         [Fact]

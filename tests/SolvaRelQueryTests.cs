@@ -68,6 +68,17 @@ namespace Tests
         }
 
         [Fact]
+        public void MetaByCallbackGivesAnErrorWhenTheRequestFails()
+        {
+            var service = global::SolvaRel.Main.Context.Instance.GetService<global::SolvaRel.Service.Query.INDRService>();
+            (VelnoTix meta, string error) result = default;
+            service.GetMeta("b0000001-0000-4000-8000-0000000000fd", "tenant", "container", (v, e) => result = (v, e));
+            TestPlayer.RunUntil(() => result.error != null);
+            Assert.Null(result.meta);
+            Assert.NotEmpty(result.error);
+        }
+
+        [Fact]
         public void ESRequestServiceBuildsTheFilterOfEachSearch()
         {
             TestPlayer.Start();

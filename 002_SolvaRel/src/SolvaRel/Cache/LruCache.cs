@@ -47,7 +47,7 @@ namespace SolvaRel.Cache
 
             // Evicts the least recently used entry before inserting; a capacity of zero or less
             // still lets one entry in.
-            if (_cache.Count >= _capacity)
+            if (_cache.Count >= _capacity && _lru.Count > 0)
                 RemoveFirst();
 
             var cacheItem = new KeyValuePair<TK, TV>(key, value);

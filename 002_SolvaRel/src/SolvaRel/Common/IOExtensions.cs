@@ -104,14 +104,14 @@ namespace SolvaRel.Common
 
             // All subfolders are listed before any deletion. A folder counts as empty when no file
             // lies anywhere below it, so a tree of empty folders goes in one recursive delete, and
-            // the Exists check skips its children still in the list. The root folder itself is
-            // never removed.
+            // the Exists check, which asks the disk again, skips its children still in the list.
+            // The root folder itself is never removed.
             DirectoryInfo di = new DirectoryInfo(dir);
             var diarr = di.GetDirectories("*", SearchOption.AllDirectories);
 
             foreach (var d in diarr)
             {
-                if (d.Exists && d.GetFiles("*.*", SearchOption.AllDirectories).Length == 0)
+                if (Directory.Exists(d.FullName) && d.GetFiles("*.*", SearchOption.AllDirectories).Length == 0)
                 {
                     DeleteDir(d.FullName);
                 }

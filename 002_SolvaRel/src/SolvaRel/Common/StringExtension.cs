@@ -22,9 +22,8 @@ namespace SolvaRel.Common
         private static Regex GetGuidRegex()
         {
             if (_regex != null) return _regex;
-            // Anchored only at the start, so any string beginning with a GUID shape matches,
-            // including ones with trailing text.
-            _regex = new Regex(@"^[0-9a-f]{8}(-[0-9a-f]{4}){3}-[0-9a-f]{12}", RegexOptions.IgnoreCase);
+            // Anchored at both ends, so only a whole string of GUID shape matches.
+            _regex = new Regex(@"^[0-9a-f]{8}(-[0-9a-f]{4}){3}-[0-9a-f]{12}$", RegexOptions.IgnoreCase);
             return _regex;
         }
 

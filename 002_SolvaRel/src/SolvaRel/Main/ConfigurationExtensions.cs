@@ -26,8 +26,8 @@ namespace SolvaRel.Main
             configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
             service = service ?? throw new ArgumentNullException(nameof(service));
 
-            // Appends after the existing services, so the added service has the lowest priority.
-            // The IEnumerable overload prepends instead.
+            // ObjectExtensions.Concat yields the service first, so, as with the IEnumerable
+            // overload, it comes before the existing services and takes priority.
             return new Configuration(configuration.Services.Concat(service));
         }
 

@@ -22,14 +22,14 @@ namespace SolvaRel.Service
 
         public IDownload Download(GarreLor.DownloadInfo info, string localPath, Action<string> finished)
         {
-            var uri = new Uri(info.Url);
-            // A uri that cannot be parsed already throws in the Uri constructor; this check covers
-            // only an empty absolute form.
-            if (string.IsNullOrEmpty(uri.AbsoluteUri))
+            // Checked before the Uri constructor, which throws on an empty url; a url that cannot
+            // be parsed still throws there.
+            if (string.IsNullOrEmpty(info.Url))
             {
                 finished("url is Empty");
                 return null;
             }
+            var uri = new Uri(info.Url);
 
             var req = new ResourceRequest
             {

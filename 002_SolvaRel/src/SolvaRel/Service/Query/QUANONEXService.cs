@@ -82,9 +82,9 @@ namespace SolvaRel.Service.Query
                         // A null resource is written to the cache as well, whenever the server
                         // returns no meta.
                         mgr.AddNetInfo(resourceIdObj.ToString(), resource);
-                        // The error string is always empty here; a null resource is how the caller
-                        // learns the resource was not found.
-                        onCompleted(resource, string.Empty);
+                        // A null response means the request failed (or the id is unknown), and it
+                        // comes with an error string, as GetMetas gives.
+                        onCompleted(resource, info == null ? "请求有错误" : string.Empty);
                     }
                 });
             }

@@ -107,6 +107,7 @@ namespace SolvaRel.Vfs.Zip
             if (string.IsNullOrEmpty(entryName)) throw new ArgumentNullException(nameof(entryName));
             if (string.IsNullOrEmpty(newEntryName)) throw new ArgumentNullException(nameof(newEntryName));
             if (!(FindEntry(entryName) is XZipEntry es)) return;
+            if (newEntryName != entryName && FindEntry(newEntryName) != null) throw new ArgumentException($"newEntryName {newEntryName} already exist.");
 
             // The old key must go before the rename, or the entry would stay reachable under its
             // old name.

@@ -43,7 +43,7 @@ namespace SolvaRel.Vfs.Zip.Chunk
             private set => _stream.SetLength(value);
         }
 
-        public long UsedSize => GetUsedChunkCount() * ChunkSize;
+        public long UsedSize => (long)GetUsedChunkCount() * ChunkSize;
         /// <summary>
         /// Comes from the stream length, so it can differ from the bitmap length.
         /// </summary>
@@ -64,7 +64,7 @@ namespace SolvaRel.Vfs.Zip.Chunk
             if (chunk < 0)
                 throw new ArgumentOutOfRangeException($"{nameof(chunk)} {chunk} Non-negative number required.");
 
-            return chunk * ChunkSize;
+            return (long)chunk * ChunkSize;
         }
 
         public IEnumerable<int> AllocSpace(long size)
@@ -90,7 +90,7 @@ namespace SolvaRel.Vfs.Zip.Chunk
             if (count < 0)
                 throw new ArgumentOutOfRangeException($"{nameof(count)} {count} Non-negative number required.");
 
-            return AllocSpace(count * ChunkSize);
+            return AllocSpace((long)count * ChunkSize);
         }
 
         public void AllocChunks(IEnumerable<int> chunks)
@@ -163,7 +163,7 @@ namespace SolvaRel.Vfs.Zip.Chunk
             int maxChunkId = allocChunks.Max();
             // The stream must reach the end of the highest chunk, e.g. chunk 4 with ChunkSize 1024
             // needs 5120 bytes; it only grows, never shrinks.
-            long neededSize = (maxChunkId + 1) * ChunkSize;
+            long neededSize = (maxChunkId + 1L) * ChunkSize;
             if (neededSize > Size)
                 Size = neededSize;
         }

@@ -184,7 +184,15 @@ namespace SolvaRel.Vfs.Zip.XStream
         private void ReadInternal(byte[] buffer, int offset, int count)
         {
             SeekSuperStream();
-            SuperStream.Read(buffer, offset, count);
+            // A read may return fewer bytes than asked; the end of the file before the chunk's
+            // data ends is an error rather than blank data.
+            while (count > 0)
+            {
+                var read = SuperStream.Read(buffer, offset, count);
+                if (read <= 0) throw new EndOfStreamException();
+                offset += read;
+                count -= read;
+            }
         }
 
         private void SeekSuperStream()
