@@ -169,6 +169,23 @@ namespace Tests
             Assert.True(File.Exists(Get(NewImage()).LocalPath));
         }
 
+        // G2, with the shared CS host moved elsewhere (as SolvaRel's Initialize does): downloads keep the environment's.
+        [Fact]
+        public void DownloadsKeepTheEnvironmentsCsHost()
+        {
+            var factory = Factory;
+            var shared = QUANONEXRepo.DefaultCSHost;
+            QUANONEXRepo.DefaultCSHost = new Uri(s_ClosedHost);
+            try
+            {
+                Assert.True(File.Exists(Get(NewImage()).LocalPath));
+            }
+            finally
+            {
+                QUANONEXRepo.DefaultCSHost = shared;
+            }
+        }
+
         // G3
         [Fact]
         public void LogosDownloadByIdOneSeveralAndInABatch()
@@ -490,6 +507,36 @@ namespace Tests
                 Assert.True(factory.ResetCachePath(s_Cache));
             }
             Assert.Equal(cached, factory.GetFilePathByResourceId(id));
+        }
+
+        // G13, then the cache opened again: a file gone from it drops its own entry, not the others imported with it.
+        [Fact]
+        public void AMissingImportedFileDropsOnlyItsOwnEntry()
+        {
+            var factory = Factory;
+            var imported = SaveLocal(LocalFile("zeta " + Guid.NewGuid()), LocalFile("eta " + Guid.NewGuid())).Keys.ToList();
+            File.Delete(factory.GetFilePathByResourceId(imported[0]));
+            Assert.True(factory.ResetCachePath(TestPlayer.TempDir()));
+            Assert.True(factory.ResetCachePath(s_Cache));
+            factory.RefreshCache();
+            Assert.Empty(factory.GetFilePathByResourceId(imported[0]));
+            Assert.NotEmpty(factory.GetFilePathByResourceId(imported[1]));
+        }
+
+        // An update of one LOD of a cache entry changes that LOD alone, with its category, in memory as in the database.
+        [Fact]
+        public void AnUpdateChangesOnlyThatLodOfTheEntry()
+        {
+            _ = Factory;
+            var client = new FileCacheClient();
+            string id = Guid.NewGuid().ToString(), resource = Guid.NewGuid().ToString();
+            client.AddFileCache(id, resource, LODValue.LOD0, "SOURCE_FILE", "pc", "cache/file/a", "1", "", false, false, ResStyle.NONE);
+            client.AddFileCache(id, resource, LODValue.LOD1, "SOURCE_FILE", "pc", "cache/file/b", "1", "", false, false, ResStyle.NONE);
+            client.UpdateCache(id, LODValue.LOD1, "cache/file/c", "2", ResStyle.NONE, "CONFIG_FILE");
+            string Rows() => string.Join(" ", client.GetAllCacheDatas().Where(d => d.Id == id).OrderBy(d => d.LodValue).Select(d => $"{d.FilePath},{d.Version},{d.Category}"));
+            Assert.Equal("cache/file/a,1,SOURCE_FILE cache/file/c,2,CONFIG_FILE", Rows());
+            client.RefreshCache();
+            Assert.Equal("cache/file/a,1,SOURCE_FILE cache/file/c,2,CONFIG_FILE", Rows());
         }
 
         // G14

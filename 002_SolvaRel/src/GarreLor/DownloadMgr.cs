@@ -176,7 +176,7 @@ namespace GarreLor
             DownLoadAsset(downloadInfo, (DownloadData data) =>
             {
                 DownloadingTaskList.Remove(downloadInfo);
-                downloadInfo.DownloadFinishCallback(data);
+                downloadInfo.DownloadFinishCallback?.Invoke(data);
             });
         }
 
@@ -333,7 +333,7 @@ namespace GarreLor
                 DownLoadAsset(downloadInfo, (DownloadData data) =>
                 {
                     DownloadingTaskList.Remove(downloadInfo);
-                    downloadInfo.DownloadFinishCallback(data);
+                    downloadInfo.DownloadFinishCallback?.Invoke(data);
                 });
             });               
         }
@@ -391,8 +391,8 @@ namespace GarreLor
         }
         private static string GetCsHost()
         {
-            // Reads the host from QUANONEXRepo, not the CsHost field set by Init and SetInit.
-            return QUANONEXRepo.DefaultCSHost.ToString();
+            // The host set by Init and SetInit.
+            return CsHost;
         }
         /// <summary>
         /// Builds the preview dictionary key from the logo model. Only these combinations are

@@ -174,9 +174,12 @@ namespace GarreLor
                 return findTaskItem;
             }
 
-            if (mTaskItem.ContainsKey(taskID))
+            lock (locker)
             {
-                return mTaskItem[taskID];
+                if (mTaskItem.ContainsKey(taskID))
+                {
+                    return mTaskItem[taskID];
+                }
             }
             
             return findTaskItem;
@@ -194,13 +197,16 @@ namespace GarreLor
                 return;
             }
 
-            if (!mTaskItem.ContainsKey(taskID))
+            lock (locker)
             {
-                return;
-            }
+                if (!mTaskItem.ContainsKey(taskID))
+                {
+                    return;
+                }
 
-            // Only replaces existing entries; an unknown ID is never added.
-            mTaskItem[taskID] = taskItem;
+                // Only replaces existing entries; an unknown ID is never added.
+                mTaskItem[taskID] = taskItem;
+            }
         }
 
         /// <summary>
@@ -446,13 +452,16 @@ namespace GarreLor
 
         public void AbortAllTasks()
         {
-            foreach (var taskItem in mTaskItem)
+            lock (locker)
             {
-                // Only running tasks (Request or Continue) with at least one resource are aborted.
-                // Their status is not changed here.
-                if ((taskItem.Value.Status.CompareTo(ResDownloadStatus.Continue) == 0 || taskItem.Value.Status.CompareTo(ResDownloadStatus.Request) == 0) && taskItem.Value.ResTasks.Count > 0)
+                foreach (var taskItem in mTaskItem)
                 {
-                    taskItem.Value.AbortTaskItem();
+                    // Only running tasks (Request or Continue) with at least one resource are aborted.
+                    // Their status is not changed here.
+                    if ((taskItem.Value.Status.CompareTo(ResDownloadStatus.Continue) == 0 || taskItem.Value.Status.CompareTo(ResDownloadStatus.Request) == 0) && taskItem.Value.ResTasks.Count > 0)
+                    {
+                        taskItem.Value.AbortTaskItem();
+                    }
                 }
             }
         }
@@ -631,9 +640,12 @@ namespace GarreLor
             string str = "";
             switch (taskItem.Status)
             {
-                // Only a paused task can continue. In this case the returned item is non-null and
-                // error is an empty string.
+                // Only a paused task can continue. In this case the returned item is non-null,
+                // error is an empty string and data holds the progress kept at the pause.
                 case ResDownloadStatus.Pause:
+                    data.progress = taskItem.GetProgress.DataBytes.progress;
+                    data.totalDownloadedBytes = taskItem.GetProgress.DataBytes.totalDownloadedBytes;
+                    data.downloadedBytes = taskItem.GetProgress.DataBytes.downloadedBytes;
                     taskItem.ChangeTaskItem(ResDownloadStatus.Continue);
                     break;
                 case ResDownloadStatus.UnKnow:

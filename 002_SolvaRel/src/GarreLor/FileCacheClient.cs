@@ -14,6 +14,8 @@ namespace GarreLor
         string DataPath;
         string DbName;
         List<FileCacheData> cacheAllData = new List<FileCacheData>();
+        // One mutex for the client, so adds and updates on different threads wait on each other.
+        readonly Mutex cacheMutex = new Mutex(false);
 
         #region 初始化
         //如果没有传入路径和名称，则使用默认
@@ -60,8 +62,7 @@ namespace GarreLor
             Cachedata.IsLogo = isLogo;
             Cachedata.invalid = false;
             Cachedata.IsLocal = isLocal;
-            // Each call creates a new unnamed Mutex, so calls never wait on each other through it.
-            using (Mutex mut = new Mutex(false))
+            Mutex mut = cacheMutex;
             {
                 try
                 {
@@ -85,19 +86,20 @@ namespace GarreLor
 
         public void UpdateCache(string id, LODValue lod, string filePath, string version, ResStyle resStyle, string category)
         {
-            // In memory, every entry with this id is changed; the database update below also
-            // matches on lod and style, and category is written only to the database.
+            // In memory, the entries with this id, lod and style are changed, as the database
+            // update below.
             for (int i = 0; i < cacheAllData.Count; i++)
             {
-                if (cacheAllData[i].Id == id)
+                if (cacheAllData[i].Id == id && cacheAllData[i].LodValue == lod.ToString() && cacheAllData[i].StyleValue == resStyle.ToString())
                 {
                     cacheAllData[i].FilePath = filePath;
                     cacheAllData[i].Version = version;
+                    cacheAllData[i].Category = category;
                 }
             }
 
             string updateParamStr = string.Format("file_path='{0}', create_time='{1}', version='{2}', category='{3}'", EscapeSql(filePath), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), EscapeSql(version), EscapeSql(category));
-            using (Mutex mut = new Mutex(false))
+            Mutex mut = cacheMutex;
             {
                 try
                 {
@@ -149,10 +151,9 @@ namespace GarreLor
             if (deleteData != null)
             {
                 cacheAllData.Remove(deleteData);
+                string whereStr = string.Format("id='{0}' and resource_id='{1}' and lod='{2}' and res_style='{3}' and category='{4}' and platform='{5}' and file_path='{6}'", EscapeSql(deleteData.Id), EscapeSql(deleteData.ResourceId), EscapeSql(deleteData.LodValue), EscapeSql(deleteData.StyleValue), EscapeSql(deleteData.Category), EscapeSql(deleteData.Platform), EscapeSql(deleteData.FilePath));
+                SqlClient.Instance.Delete<FileCacheData>().Where(whereStr).DoCommandAsync();
             }
-            // deleteData is dereferenced here even though the null check above permits null.
-            string whereStr = string.Format("id='{0}' and resource_id='{1}' and lod='{2}' and res_style='{3}' and category='{4}' and platform='{5}' and file_path='{6}'", EscapeSql(deleteData.Id), EscapeSql(deleteData.ResourceId), EscapeSql(deleteData.LodValue), EscapeSql(deleteData.StyleValue), EscapeSql(deleteData.Category), EscapeSql(deleteData.Platform), EscapeSql(deleteData.FilePath));
-            SqlClient.Instance.Delete<FileCacheData>().Where(whereStr).DoCommandAsync();
         }
 
         public string GetDataPath()
@@ -177,7 +178,6 @@ namespace GarreLor
 
         /// <summary>
         /// An entry is invalid when neither a file nor a directory exists at DataPath + FilePath.
-        /// With no invalid entries the delete runs "id in ()".
         /// </summary>
         public void CheckCache()
         {
@@ -197,14 +197,11 @@ namespace GarreLor
                     removeList.Add(cacheAllData[i]);
                 }
             }
-            string strids = "";
+            // Each invalid row is deleted by all its fields, so valid rows sharing its id stay.
             for (int i = 0; i < removeList.Count; i++)
             {
-                strids += "'" + EscapeSql(removeList[i].Id) + "',";
+                DelFileCache(removeList[i]);
             }
-            // Deletes by id alone, so valid rows sharing an id with an invalid one are removed
-            // from the database as well.
-            SqlClient.Instance.Delete<FileCacheData>().Where("id in (" + strids.TrimEnd(',') + ")").DoCommandAsync();
             List<FileCacheData> realCache = new List<FileCacheData>();
             for (int i = 0; i < cacheAllData.Count; i++)
             {

@@ -456,6 +456,9 @@ namespace GarreLor
                     break;
                 case GarreLor.CachePath.Temp:
                     path = GetCacheDir(GarreLor.CachePath.Temp);
+                    // Init does not create the temporary folder; with none there is nothing to clean.
+                    if (!Directory.Exists(path))
+                        return;
                     break;
 
             }

@@ -669,8 +669,8 @@ namespace GarreLor
             try
             {
                 //打开文件
-                FileStream file = new FileStream(filePath, System.IO.FileMode.Open, FileAccess.Read);
-                System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
+                using FileStream file = new FileStream(filePath, System.IO.FileMode.Open, FileAccess.Read);
+                using System.Security.Cryptography.MD5 md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
                 //计算md5值，并返回byte[]
                 byte[] result = md5.ComputeHash(file);
                 //使用系统转换功能把result进行转换为MD5标准字符串

@@ -12,6 +12,8 @@ namespace GarreLor
         string DataPath;
         string DbName;
         List<LogoCacheData> logoCacheAllDatas = new List<LogoCacheData>();
+        // One mutex for the client, so adds and updates on different threads wait on each other.
+        readonly Mutex cacheMutex = new Mutex(false);
 
         #region 初始化
         //如果没有传入路径和名称，则使用默认
@@ -55,8 +57,7 @@ namespace GarreLor
             Cachedata.LogoPath = logoPath;
             Cachedata.CreateTime = DateTime.Now;
 
-            // A new unnamed Mutex per call, so concurrent calls are not serialized.
-            using (Mutex mut = new Mutex(false))
+            Mutex mut = cacheMutex;
             {
                 try
                 {
@@ -90,7 +91,7 @@ namespace GarreLor
             }
 
             string updateParamStr = string.Format("logo_path='{0}', create_time='{1}', version='{2}'", EscapeSql(filePath), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), EscapeSql(version));
-            using (Mutex mut = new Mutex(false))
+            Mutex mut = cacheMutex;
             {
                 try
                 {
