@@ -11,8 +11,8 @@ namespace GarreLor
 	internal class DownloadQueueMgr
     {
         /// <summary>
-        /// locker guards adding and removing queue entries, while dataLocker guards the byte and
-        /// progress arithmetic. The two are independent, so progress updates do not wait on queue
+        /// locker guards every lookup and change of the queue, while dataLocker guards the byte and
+        /// progress arithmetic. The two are independent, so the arithmetic does not hold up queue
         /// changes.
         /// </summary>
         private object locker = new object();
