@@ -201,6 +201,23 @@ namespace Tests
             Assert.Equal(thumb, File.ReadAllBytes(Assert.Single(several).LocalPath));
         }
 
+        // G3: a forced batch of logos that are all cached, and newer on the server, answers with the cached ones,
+        // then refreshes them.
+        [Fact]
+        public void ForcedBatchOfCachedLogosFinishesAndRefreshesThem()
+        {
+            var factory = Factory;
+            var ids = new List<string> { NewResource(null, ("thumb", "t.png", TestServer.Png(8, 8))), NewResource(null, ("thumb", "t.png", TestServer.Png(8, 8))) };
+            Await<List<DownloadData>>(done => factory.GetLogoFiles(ids, l => done(l)));
+            var newer = TestServer.Png(9, 9);
+            foreach (var id in ids)
+                TestServer.AddResource(id, new { update_time = "2024-05-01T10:00:00Z" }, ("thumb", "t.png", newer));
+            float progress = 0;
+            Assert.Equal(2, Await<List<DownloadData>>(done => factory.GetLogoFiles(ids, l => done(l), ImageSize.Size80, true, p => progress = p)).Count);
+            Assert.Equal(1f, progress);
+            TestPlayer.RunUntil(() => ids.All(id => File.ReadAllBytes(factory.GetLogoPathByModel(Logo(id))).SequenceEqual(newer)));
+        }
+
         // G4
         [Fact]
         public void AssetFileDownloadsByIdByContainerAndWithLod()
@@ -237,6 +254,19 @@ namespace Tests
             factory.SetResRepo(id, new QUANONEXRepo("other", "container", "ak", "sk"));
             Assert.True(File.Exists(Get(id).LocalPath));
             Assert.True(File.Exists(Get(environments).LocalPath));
+        }
+
+        // G3, G4: a cached file and logo whose server version is the same date written another way are the cached ones.
+        [Fact]
+        public void VersionOfTheSameDateWrittenOtherwiseKeepsTheCachedFileAndLogo()
+        {
+            var factory = Factory;
+            var id = NewResource(null, ("thumb", "t.png", TestServer.Png(8, 8)), ("source", "a.png", TestServer.Png(4, 4)));
+            var file = Get(id);
+            var logo = Await<DownloadData>(done => factory.GetLogoFile(id, d => done(d)));
+            TestServer.AddResource(id, new { update_time = "2024-03-01T10:00:00.000Z" }, ("thumb", "t.png", TestServer.Png(8, 8)), ("source", "a.png", TestServer.Png(4, 4)));
+            Assert.Equal(file.LocalPath, Get(id).LocalPath);
+            Assert.Equal(logo.LocalPath, Await<DownloadData>(done => factory.GetLogoFile(id, d => done(d))).LocalPath);
         }
 
         // G5
@@ -412,6 +442,21 @@ namespace Tests
             Assert.False(Await<bool>(done => factory.IsCombinResExsit(Basic(root), b => done(b))));
         }
 
+        // G10: with one dependency missing here and one the server does not hold, the answer comes once: an update.
+        [Fact]
+        public void NeedForAnUpdateIsAnsweredOnceForSeveralDependencies()
+        {
+            var factory = Factory;
+            var root = NewResource(new { custom_properties = new { dependent_resource_ids = new[] { NewImage(), Guid.NewGuid().ToString() } } },
+                ("pc_u3d2019_lod0", "root.assetbundle", TestServer.Bundle("Root")));
+            Get(root);
+            var answers = new List<bool>();
+            factory.CheckResIsNeedUpdate(Basic(root), answers.Add);
+            TestPlayer.RunUntil(() => answers.Count > 0);
+            UnityEngine.StandIn.Player.RunUntil(() => false, 1);
+            Assert.Equal(new[] { true }, answers);
+        }
+
         // G11
         [Fact]
         public void CachedPathsAndMd5sAreLookedUp()
@@ -520,6 +565,23 @@ namespace Tests
             Assert.Empty(factory.GetFilePathByResourceId(local));
 
             Assert.Equal("资源缓存信息文件不存在", Await<string>(done => factory.ImportResToCache(TestPlayer.TempDir(), (l, e) => done(e), null)));
+        }
+
+        // G14: an import that is not to cover leaves the files already in the cache as they are.
+        [Fact]
+        public void ImportWithoutCoverKeepsTheFilesInTheCache()
+        {
+            var factory = Factory;
+            string a = NewImage(), b = NewImage();
+            Get(a);
+            Get(b);
+            var folder = TestPlayer.TempDir();
+            Await<List<string>>(done => factory.ExportResFromCache(new List<string> { a, b }, folder, (l, e) => done(l), null));
+            var path = factory.GetFilePathByResourceId(a);
+            factory.CleanCacheDate(CachePath.File);
+            File.WriteAllText(path, "kept");
+            Await<string>(done => factory.ImportResToCache(folder, (l, e) => done(e), null, false));
+            Assert.Equal("kept", File.ReadAllText(path));
         }
 
         // G15

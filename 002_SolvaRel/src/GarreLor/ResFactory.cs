@@ -599,10 +599,9 @@ namespace GarreLor
             DownloadQueueMgr.Instance.AddDownLoadObject(taskID, id, ResType.LOGO, logoModel, progressAction, InterFaceType.SingleDownLoad);
             _fileMgr.GetLogoFilePrivate(logoInfo, new ResFileMgr.GetLogoFinished(delegate (DelegateLogoData finish)
             {
-                // The finish argument is dereferenced here, before the null check that follows.
-                ProgressCheck.ProgressSingleGet(progressAction, finish.data.Error, taskID);
                 if (finish != null)
                 {
+                    ProgressCheck.ProgressSingleGet(progressAction, finish.data.Error, taskID);
                     // The caller's own DownLoadLogoData object is filled with the result and
                     // returned, rather than a new object.
                     logoInfo.LocalPath = finish.data.LocalPath;
@@ -903,7 +902,7 @@ namespace GarreLor
             }
             string id = Guid.NewGuid().ToString();
             // In offline mode nothing is downloaded: the URL is looked up as a resource key in the
-            // local cache. Note that this branch returns the item id, not the taskID.
+            // local cache.
             if (_initInfo.IsOffline)
             {
                 string localPath = GetFilePathByResourceId(url, "", "", "");
@@ -917,7 +916,7 @@ namespace GarreLor
                 {
                     finished.Invoke(localData);
                 }
-                return id;
+                return taskID;
             }
             DownloadQueueMgr.Instance.AddDownLoadObject(taskID, id, ResType.URL, url, progressAction, InterFaceType.SingleDownLoad);
             _fileMgr.GetFileByUrl(taskID, id, url, new ResFileMgr.GetFileFinished(delegate (DownloadData data)
@@ -2000,9 +1999,9 @@ namespace GarreLor
                (List<LocalResInfo> resList, string errMsg) =>
                {
                    Dictionary<string, BasicModel> needInfo = new Dictionary<string, BasicModel>();
-                   // resList is enumerated without a null check. Only the first entry for each
+                   // A null resList gives an empty result. Only the first entry for each
                    // resource ID is kept.
-                   foreach (var tmp in resList)
+                   foreach (var tmp in resList ?? new List<LocalResInfo>())
                    {
                        if (!needInfo.ContainsKey(tmp.m_ResourceId))
                        {
@@ -2052,7 +2051,7 @@ namespace GarreLor
                  (List<LocalResInfo> resList, string errMsg) =>
                  {
                      Dictionary<string, BasicModel> needInfo = new Dictionary<string, BasicModel>();
-                     foreach (var tmp in resList)
+                     foreach (var tmp in resList ?? new List<LocalResInfo>())
                      {
                          if (!needInfo.ContainsKey(tmp.m_ResourceId))
                          {
@@ -2336,7 +2335,7 @@ namespace GarreLor
                                          }
                                          progressAction?.Invoke(0);
                                      }
-                                 }, true);
+                                 }, bCover);
         }
 
         /// <summary>

@@ -204,7 +204,7 @@ namespace GarreLor
                                 if (logoCache != null)
                                 {
                                     //并且非强制更新，且本地版本与服务器一致
-                                    if (logoCache.Version == info.Version)
+                                    if (logoCache.Version == info.Version || IsUpdateTimeEqual(logoCache.Version, info.Version))
                                      {
                                         DownloadData loacalExitsInfo = new DownloadData(logoCache.Id, logoInfo.logoModel.ResourceID, LODValue.LOD0, logoCache.Version, localPath, "", ResStyle.NONE, true, "", "");
                                         loacalExitsInfo.TaskID = logoInfo.taskID;
@@ -332,6 +332,7 @@ namespace GarreLor
                         // again.
                         if (callBack != null)
                         {
+                            successCount++;
                             listcallBack.Add(callBack);
                         }
                         //作为中间类进行数据传输，带到之后的高层逻辑里面
@@ -483,6 +484,16 @@ namespace GarreLor
 												finished(listcallBack);
 											}
 											return;
+                                        }
+                                        // When every download left is a silent refresh of a local
+                                        // copy already reported, the batch finishes before they start.
+                                        if (listcallBack.Count == listLogoInfos.Count)
+                                        {
+                                            ProgressCheck.ProgressBatchGet(progressAction, successCount, listLogoInfos.Count,taskID, "finish");
+                                            if (finished != null)
+                                            {
+												finished(listcallBack);
+											}
                                         }
 
 
@@ -846,7 +857,7 @@ namespace GarreLor
                     isLoalExits = IsLocalFileExists(cacheData, out fileapath);
 				}
 				//网络版本和本地一致
-				if (cacheData != null && cacheData.Version == info.Version)
+				if (cacheData != null && (cacheData.Version == info.Version || IsUpdateTimeEqual(cacheData.Version, info.Version)))
                 {
                    
                     if (isLoalExits && !isAlwaysDown)
@@ -1477,13 +1488,11 @@ namespace GarreLor
                                                 DownloadModel model = GetListfinish[i];
                                                 _downloadMgr.GetMeta(model.RequestResourceID, model.Tenant_Id, model.StrCoverage, delegate (VelnoTix checkDataInfo, string checkError)
                                                 {
-                                                    // A failed metadata request reports false for the
-                                                    // whole check at once. CheckCount is not advanced
-                                                    // for it.
+                                                    // A failed metadata request counts as no update for
+                                                    // that dependency.
                                                     if (checkDataInfo == null || !string.IsNullOrEmpty(checkError))
                                                     {
                                                         MyDebug.Log("网络异常", LogType.Warning);
-                                                        infoData(false);
                                                         NetResInfoMgr.Instance.DeleteNetInfo(model.ResourceId);
                                                     }
                                                     else
@@ -1521,12 +1530,11 @@ namespace GarreLor
 
                                                         childCacheData = _cacheMgr.FindFileCacheByResourceId(model.ResourceId, model.VrLifeCategory, "", "", model.Lod, model.resStyle, model.ExactMatch);
                                                         isLoalExits = IsLocalFileExists(childCacheData, out fileapath);
-                                                        // A missing dependency file reports true at once,
-                                                        // and CheckCount is not advanced for it.
+                                                        // A missing dependency file marks an update.
                                                         if (!isLoalExits)
                                                         {
                                                             MyDebug.Log("预下载的列表资源中本地资源有缺失", LogType.Warning);
-                                                            infoData(true);
+                                                            isNeedUpdate = true;
                                                         }
                                                         else
                                                         {
@@ -1537,15 +1545,14 @@ namespace GarreLor
                                                                 isNeedUpdate = true;
                                                             }
                                                             NetResInfoMgr.Instance.DeleteNetInfo(model.ResourceId);
-                                                            // Only dependencies that exist locally are counted.
-                                                            // The aggregated answer is sent when all of them
-                                                            // have been compared.
-                                                            CheckCount++;
-                                                            if (CheckCount == GetListfinish.Count)
-                                                            {
-                                                                infoData(isNeedUpdate);
-                                                            }
                                                         }
+                                                    }
+                                                    // Every dependency is counted. The aggregated answer
+                                                    // is sent once, when all of them have been compared.
+                                                    CheckCount++;
+                                                    if (CheckCount == GetListfinish.Count)
+                                                    {
+                                                        infoData(isNeedUpdate);
                                                     }
                                                 });
                                             }

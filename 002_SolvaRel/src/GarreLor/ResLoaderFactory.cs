@@ -111,18 +111,17 @@ namespace GarreLor
         {
             if (loadData == null)
                 return;
-            // A None type never gets a loader; the completion callback is only invoked when a
-            // progress action is also present.
+            // A None type never gets a loader; the completion callback gets the error.
             if (loadData.LoaderType == LoaderResType.None)
             {
                 Debug.LogError("ResLoaderFactory LoadRes Error! LoadData.LoaderType Can not be None!");
                 if (loadData.ProgressAction != null)
                 {
                     loadData.ProgressAction.Invoke(new LoadProgress(() => { return 1.0f; }));
-                    ResLoaderData rld = new ResLoaderData();
-                    rld.errorMsg = "ResLoaderFactory LoadRes Error! LoadData.LoaderType Can not be None!";
-                    loadData.DgLoadFinished.Invoke(rld);
                 }
+                ResLoaderData rld = new ResLoaderData();
+                rld.errorMsg = "ResLoaderFactory LoadRes Error! LoadData.LoaderType Can not be None!";
+                loadData.DgLoadFinished?.Invoke(rld);
                 return;
             }
             // Counters rise before the loader starts so a loader finishing synchronously, like the
