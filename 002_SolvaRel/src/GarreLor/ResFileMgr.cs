@@ -475,25 +475,18 @@ namespace GarreLor
                                         // Progress is reported again after the metadata pass and
                                         // before any downloads start.
                                         ProgressCheck.ProgressBatchGet(progressAction, successCount, listLogoInfos.Count,taskID, "");
-                                        // When nothing needs downloading, the batch finishes here.
-                                        if (reallyNeedDownLoad.Count == 0)
+                                        // When nothing needs downloading, or every download left is
+                                        // a silent refresh of a local copy already reported, the batch
+                                        // finishes here; those refreshes still run below.
+                                        if (reallyNeedDownLoad.Count == 0 || listcallBack.Count == listLogoInfos.Count)
                                         {
                                             ProgressCheck.ProgressBatchGet(progressAction, successCount, listLogoInfos.Count,taskID, "finish");
                                             if (finished != null)
                                             {
 												finished(listcallBack);
 											}
-											return;
-                                        }
-                                        // When every download left is a silent refresh of a local
-                                        // copy already reported, the batch finishes before they start.
-                                        if (listcallBack.Count == listLogoInfos.Count)
-                                        {
-                                            ProgressCheck.ProgressBatchGet(progressAction, successCount, listLogoInfos.Count,taskID, "finish");
-                                            if (finished != null)
-                                            {
-												finished(listcallBack);
-											}
+											if (reallyNeedDownLoad.Count == 0)
+												return;
                                         }
 
 
