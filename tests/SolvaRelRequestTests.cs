@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Cysharp.Threading.Tasks;
 using SolvaRel;
 using SolvaRel.Config;
 using SolvaRel.Io;
+using SolvaRel.Io.Files;
 using SolvaRel.Service;
 using SolvaRel.Tag;
 using Xunit;
@@ -115,6 +118,78 @@ namespace Tests
             Assert.Equal(batch.AssetRequests.Take(2).Sum(r => r.Asset.Size), batch.DownloadSize);
             Assert.True(batch.AssetRequests[2].IsError);
             Assert.All(batch.AssetRequests.Take(2), r => Assert.True(File.Exists(r.Asset.FilePath)));
+        }
+
+        private static void Wait(UniTask task) => TestPlayer.RunUntil(() => task.GetAwaiter().IsCompleted);
+
+        /// <summary>A file big enough that a pause lands while it is still being sent.</summary>
+        private static Uri BigFile(string name)
+        {
+            TestServer.Write(Path.Combine("files", "io", name), TestServer.Png(8, 8).Concat(new byte[8 << 20]).ToArray());
+            return new Uri(TestServer.BaseUri, "v0.1/static/io/" + name);
+        }
+
+        [Fact]
+        public void AsyncDownloadsStopAgainAfterContinueAndReplaceAnOlderFile()
+        {
+            TestPlayer.Start();
+            var uri = BigFile("async.png");
+            var thumb = new Uri(TestServer.BaseUri, $"v0.1/static/{Apple}/thumb_0.png");
+            var dir = TestPlayer.TempDir();
+            var old = new byte[] { 1 };
+            foreach (var download in new IDownloadAsync[] { new DefaultFileDownloaderAsync(uri, Path.Combine(dir, "a.png")), new HttpClientFileDownloaderAsync(uri, Path.Combine(dir, "b.png")) })
+            {
+                File.WriteAllBytes(download.DownloadedPath, old);
+                download.SendRequestAsync();
+                Wait(download.Pause());
+                var resumed = download.Continue();
+                Wait(download.Pause());
+                Wait(resumed);
+                // The resumed download was stopped too: the older file is still in place.
+                Assert.Equal(old, File.ReadAllBytes(download.DownloadedPath));
+            }
+
+            // A whole download replaces the older file.
+            foreach (var download in new IDownloadAsync[] { new DefaultFileDownloaderAsync(thumb, Path.Combine(dir, "c.png")), new HttpClientFileDownloaderAsync(thumb, Path.Combine(dir, "d.png")) })
+            {
+                File.WriteAllBytes(download.DownloadedPath, old);
+                Wait(download.SendRequestAsync());
+                Assert.Equal(AppleThumb, File.ReadAllBytes(download.DownloadedPath));
+            }
+        }
+
+        [Fact]
+        public void CoroutineDownloadPausesWithoutFailingAndNeedsNoLength()
+        {
+            TestPlayer.Start();
+            var uri = BigFile("coroutine.png");
+            var dir = TestPlayer.TempDir();
+            var finished = new List<bool>();
+            var downloaded = false;
+            var progressed = false;
+            var paused = new DefaultDownloader(uri, Path.Combine(dir, "paused.png"))
+            {
+                OnFinished = (ok, error) => finished.Add(ok),
+                OnDownloaded = _ => downloaded = true,
+                OnProgress = (done, total) => progressed = true
+            };
+            paused.Send();
+            TestPlayer.RunUntil(() => progressed);
+            paused.Pause();
+            // The aborted transfer ends before the coroutine looks again.
+            Thread.Sleep(200);
+            TestPlayer.RunUntil(() => downloaded);
+            Assert.Empty(finished);
+
+            // A server that sends no length on HEAD.
+            var noLength = new DefaultDownloader(new Uri(TestServer.BaseUri, $"v0.1/static/{Apple}/thumb_0.png?chunked=1"), Path.Combine(dir, "thumb.png"))
+            {
+                OnFinished = (ok, error) => finished.Add(ok)
+            };
+            noLength.Send();
+            TestPlayer.RunUntil(() => finished.Count > 0, 10);
+            Assert.Equal(new[] { true }, finished);
+            Assert.Equal(AppleThumb, File.ReadAllBytes(noLength.DownloadedPath));
         }
 
         [Fact]

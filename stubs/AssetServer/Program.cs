@@ -49,7 +49,8 @@
 //      ext has the tag_dimension_id and has_next_tag_path: the paths (tag_path/id) of those of its children
 //      (on a child: of itself) that have children.
 // GET, HEAD /v0.1/static/{path}[?ver=..&size=..] -> the file files/{path}, with Content-Length; a Range of
-//      bytes=N- or bytes=N-M gives 206 with Content-Range. No Authorization needed.
+//      bytes=N- or bytes=N-M gives 206 with Content-Range. No Authorization needed. With chunked=1 the
+//      answer is chunked and has no Content-Length, as a server that streams the file sends.
 //
 // Start: AssetServer <dataDir> <port> (port 0 picks a free one), or in-process: Server.Start(dataDir, port).
 using System;

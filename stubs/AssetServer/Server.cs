@@ -340,7 +340,10 @@ namespace AssetServer
                 response.StatusCode = 206;
                 response.Headers["Content-Range"] = $"bytes {start}-{end}/{length}";
             }
-            response.ContentLength64 = Math.Max(0, end - start + 1);
+            if (request.QueryString["chunked"] == "1")
+                response.SendChunked = true;
+            else
+                response.ContentLength64 = Math.Max(0, end - start + 1);
             if (request.HttpMethod == "HEAD") return;
             using (var stream = file.OpenRead())
             {

@@ -96,19 +96,21 @@ namespace SolvaRel.Io.Files
                 yield break;
             }
 
-            // Content-Length from HEAD is the total size. A missing header makes the parse throw.
-            var totalLength = long.Parse(headRequest.GetResponseHeader(LengthName));
+            // Content-Length from HEAD is the total size. Without the header it stays 0, unknown.
+            long.TryParse(headRequest.GetResponseHeader(LengthName), out var totalLength);
             var fileLength = GetCacheFileLength();
 
             _webRequest = UnityWebRequest.Get(Address);
             // The range starts at the cached byte count, and the handler appends, so the download
-            // resumes. For example, with 300 bytes cached it asks for bytes 300 onward.
-            _webRequest.SetRequestHeader("Range", "bytes=" + fileLength + "-" + totalLength);
+            // resumes. For example, with 300 bytes cached it asks for bytes 300 onward. An unknown
+            // total leaves the range open.
+            _webRequest.SetRequestHeader("Range", "bytes=" + fileLength + "-" + (totalLength > 0 ? totalLength.ToString() : ""));
             _webRequest.downloadHandler = new DownloadHandlerFile(_tempFilePath, true);
 
             _webRequest.SendWebRequest();
 
-            while (!_webRequest.isDone)
+            // A pause also ends a request that the abort has already made done.
+            while (_isAbort || !_webRequest.isDone)
             {
                 if (_isAbort)
                 {

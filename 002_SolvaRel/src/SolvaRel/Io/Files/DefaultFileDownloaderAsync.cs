@@ -156,6 +156,9 @@ namespace SolvaRel.Io.Files
         protected void RenameFile()
         {
             Path.GetDirectoryName(DownloadedPath).MakeSureDirExist();
+            // An older file at the destination is replaced by the download.
+            if (File.Exists(DownloadedPath))
+                File.Delete(DownloadedPath);
             File.Move(TempFilePath, DownloadedPath);
         }
 
@@ -215,9 +218,13 @@ namespace SolvaRel.Io.Files
 
         public async UniTask Abort()
         {
-            // Does nothing once finished. Otherwise it waits until the cancelled send has cleaned
-            // up.
-            if (IsDone) return;
+            // Once finished it only deletes the temp file that a pause kept. Otherwise it waits until
+            // the cancelled send has cleaned up.
+            if (IsDone)
+            {
+                ClearTempFile();
+                return;
+            }
             _isDeleteCache = true;
             _cancelTokenSource.Cancel();
             await UniTask.WaitUntil(() => IsDone);
@@ -234,6 +241,8 @@ namespace SolvaRel.Io.Files
         public async UniTask Continue()
         {
             _isDeleteCache = false;
+            // The resumed send runs again, so Pause and Abort must wait for it.
+            IsDone = false;
             // A cancelled source cannot be reused, so resuming needs a fresh one.
             _cancelTokenSource.Dispose();
             _cancelTokenSource = new CancellationTokenSource();

@@ -21,7 +21,7 @@ namespace SolvaRel.Io.Files
         public Action<IDownload> OnDownloaded { get; set; }
         public Uri Address { get; }
         public string DownloadedPath { get; }
-        public string Error { get; }
+        public string Error { get; private set; }
 
         public Action<bool, string> OnFinished { get; set; }
         public Action<int, int> OnProgress { get; set; }
@@ -93,6 +93,7 @@ namespace SolvaRel.Io.Files
                 error = "下载请求超时，回调为空";
             }
 
+            Error = error;
             OnFinished?.Invoke(success, error);
         }
 

@@ -134,9 +134,9 @@ namespace SolvaRel.Io.Files
 				response.EnsureSuccessStatusCode();
 				using (var source = await response.Content.ReadAsStreamAsync().ConfigureAwait(true))
 				{
-					// The length read here is only for what this response sends, so for a resumed
-					// download it counts the remaining bytes.
-					_fileLength = source.Length;
+					// The response sends only the bytes after the cached part, so those are added to
+					// its length to match the file position, which counts them too.
+					_fileLength = cacheFileLength + (response.Content.Headers.ContentLength ?? 0);
 					_fileStream = File.Open(_tempFilePath, FileMode.OpenOrCreate);
 					using (_fileStream)
 					{
@@ -171,6 +171,9 @@ namespace SolvaRel.Io.Files
 		{
 			var directoryName = Path.GetDirectoryName(DownloadedPath);
 			directoryName.MakeSureDirExist();
+			// An older file at the destination is replaced by the download.
+			if (File.Exists(DownloadedPath))
+				File.Delete(DownloadedPath);
 			File.Move(_tempFilePath, DownloadedPath);
 		}
 
@@ -223,7 +226,12 @@ namespace SolvaRel.Io.Files
 
 		public async UniTask Abort()
 		{
-			if (IsDone) return;
+			// Once finished it only deletes the temp file that a pause kept.
+			if (IsDone)
+			{
+				ClearTempFile();
+				return;
+			}
 			_isDeleteCache = true;
 			_cancelTokenSource.Cancel();
 			await global::SolvaRel.Io.Extensions.TaskExtension.WaitUntil(() => IsDone);
@@ -240,6 +248,8 @@ namespace SolvaRel.Io.Files
 		public async UniTask Continue()
 		{
 			_isDeleteCache = false;
+			// The resumed send runs again, so Pause and Abort must wait for it.
+			IsDone = false;
 			_cancelTokenSource.Dispose();
 			_cancelTokenSource = new CancellationTokenSource();
 			await SendRequestAsync();
