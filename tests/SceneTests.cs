@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using SolvaRel.Config;
 using SolvaRel.Service;
 using SolvaRel.Tag;
+using SolvaRel.Tests;
 using SolvaRel.Vfs.Zip.Tests;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -56,6 +59,20 @@ namespace Tests
             TestPlayer.Start();
             new GameObject("ZipTests").AddComponent<ZipTests>().Start();
             Assert.False(File.Exists(Path.Combine(Application.streamingAssetsPath, "1.bin")));
+        }
+
+        [Fact]
+        public void ZipTinyFileTestsLoadsTheSceneOfASceneBundle()
+        {
+            var ids = (IEnumerable<string>)typeof(ZipTinyFileTests).GetMethod("GetQuanonexResources", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            foreach (var id in ids)
+                TestServer.AddResource(id, null, ("thumb", "t.png", TestServer.Png(2, 2)), ("pc_u3d2019", "town.assetbundle", TestServer.Bundle("Assets/Town.unity")));
+            TestPlayer.Start();
+            PlayerHost.Scenes.All["ZipTinyFileTests"](Array.Empty<string>());
+            var loaded = Player.RunUntil(() => SceneManager.GetSceneByName("Town").isLoaded, 20);
+            ((global::SolvaRel.SolvaRel)global::SolvaRel.SolvaRel.Instance).Config.ZipConfig.Enable = false;
+            UnityEngine.Object.Destroy(SceneManager.GetActiveScene().GetRootGameObjects().Single(o => o.name == "ZipTinyFileTests"));
+            Assert.True(loaded);
         }
 
         [Fact]

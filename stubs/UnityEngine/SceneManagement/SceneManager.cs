@@ -110,33 +110,42 @@ namespace UnityEngine.SceneManagement
             return Add(sceneName, string.Empty);
         }
 
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Load(sceneName, mode);
+        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);
 
-        /// <summary>Loads at once; the operation is done, or null when no loaded bundle has the scene.</summary>
+        /// <summary>Loads on the next frame, as Unity does, from the bundle still loaded then; null when no
+        /// loaded bundle has the scene.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            if (!Load(sceneName, mode))
+            if (FindScene(sceneName) == null)
                 return null;
             var operation = new AsyncOperation();
-            operation.SetDone();
+            StandIn.Player.Post(() =>
+            {
+                Load(sceneName, mode);
+                operation.SetDone();
+            });
             return operation;
         }
 
-        private static bool Load(string sceneName, LoadSceneMode mode)
+        private static string FindScene(string sceneName)
         {
             var path = AssetBundle.FindScene(sceneName);
             if (path == null)
-            {
                 Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
-                return false;
-            }
+            return path;
+        }
+
+        private static void Load(string sceneName, LoadSceneMode mode)
+        {
+            var path = FindScene(sceneName);
+            if (path == null)
+                return;
             var others = mode == LoadSceneMode.Single ? s_Scenes.ToArray() : Array.Empty<Loaded>();
             var scene = Add(System.IO.Path.GetFileNameWithoutExtension(path), path);
             foreach (var other in others)
                 Unload(new Scene(other.Handle));
             if (mode == LoadSceneMode.Single)
                 s_Active = scene.m_Handle;
-            return true;
         }
 
         private static void Unload(Scene scene)

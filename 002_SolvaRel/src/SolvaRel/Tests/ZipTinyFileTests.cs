@@ -117,8 +117,8 @@ namespace SolvaRel.Tests
                 if (assetBundle.isStreamedSceneAssetBundle)
                 {
                     // Only the first scene in a scene bundle is opened, added to the open scenes
-                    // rather than replacing them.
-                    UnityEngine.SceneManagement.SceneManager.LoadScene(assetBundle.GetAllScenePaths()[0],
+                    // rather than replacing them; the bundle stays loaded until it has loaded.
+                    await UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(assetBundle.GetAllScenePaths()[0],
                         UnityEngine.SceneManagement.LoadSceneMode.Additive);
                 }
                 else
