@@ -104,6 +104,20 @@ namespace Tests
         }
 
         [Fact]
+        public void FileUtilReadsAsyncAFileThatIsOpenForReading()
+        {
+            var path = Path.Combine(TestPlayer.TempDir(), "a.bin");
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
+            using (File.OpenRead(path))
+            {
+                var read = FileUtil.ReadFileAsync(path);
+                TestPlayer.RunUntil(() => read.isReadComplete);
+                Assert.False(read.isError);
+                Assert.Equal(new byte[] { 1, 2, 3 }, read.readedBytes);
+            }
+        }
+
+        [Fact]
         public void SceenLogShowsLastLinesOnlyWhenEnabled()
         {
             var log = new GameObject("Log").AddComponent<SceenLog>();

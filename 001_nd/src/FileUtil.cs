@@ -117,7 +117,7 @@ namespace nd
         {
             try
             {
-                using (var SourceStream = File.Open(filename, FileMode.Open))
+                using (var SourceStream = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     await SourceStream.ReadAsync(result.readedBytes, 0, (int)SourceStream.Length);
                 }
