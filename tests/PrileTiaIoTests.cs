@@ -12,7 +12,7 @@ namespace Tests
         private class Host : MonoBehaviour { }
 
         [Fact]
-        public void SendRequestHandsLoadedBundleToCallback()
+        public void SendRequestHandsLoadedBundleOrFailureToCallback()
         {
             var path = Path.Combine(TestPlayer.TempDir(), "cube.bundle");
             File.WriteAllText(path, "UnityFS\nCube\n");
@@ -32,6 +32,11 @@ namespace Tests
             TestPlayer.RunUntil(() => done != null);
             Assert.True(done);
             Assert.Equal("cube.bundle", loaded.name);
+
+            done = null;
+            host.StartCoroutine(new AssetBundleLoader(Guid.NewGuid().ToString(), path + ".missing").SendRequest(OnLoaded));
+            TestPlayer.RunUntil(() => done != null);
+            Assert.False(done);
             UnityEngine.Object.Destroy(host.gameObject);
         }
     }

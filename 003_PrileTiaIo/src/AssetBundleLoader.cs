@@ -32,11 +32,13 @@ namespace PrileTia.Io
     {
         private static IEnumerator SendRequest(string localPath, Func<bool, AssetBundle, IEnumerator> assetBundleCallback)
         {
-            var webRequest = UnityWebRequestAssetBundle.GetAssetBundle(localPath, 1u, 0u);
-            yield return webRequest.SendWebRequest();
-            // The caller's step receives isDone and the loaded bundle, and runs nested inside this
-            // coroutine.
-            yield return assetBundleCallback?.Invoke(webRequest.isDone, DownloadHandlerAssetBundle.GetContent(webRequest));
+            using (var webRequest = UnityWebRequestAssetBundle.GetAssetBundle(localPath, 1u, 0u))
+            {
+                yield return webRequest.SendWebRequest();
+                // The caller's step receives whether the load succeeded and the loaded bundle, and runs
+                // nested inside this coroutine.
+                yield return assetBundleCallback?.Invoke(!(webRequest.isHttpError || webRequest.isNetworkError), DownloadHandlerAssetBundle.GetContent(webRequest));
+            }
         }
         
         [RuntimeInitializeOnLoadMethod]
