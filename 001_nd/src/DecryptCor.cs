@@ -61,7 +61,7 @@ namespace nd
             if (!m_isRunning)
             {
                 m_isRunning = true;
-                // 开始解密线程。每次线程启动执行一次就中断线程
+                // 开始解密协程。解密成功且队列已空时中断协程
                 StartCoroutine(DecryptCoroutine());
             }
 
@@ -77,8 +77,16 @@ namespace nd
             while (m_isRunning)
             {
                 // 初始化解密秘钥
-                if (m_key == null && !string.IsNullOrEmpty(m_originalKey))
-                    m_key = AESUtil.AesDecrypt(Convert.FromBase64String(m_originalKey), 0, 0);
+                try
+                {
+                    if (m_key == null && !string.IsNullOrEmpty(m_originalKey))
+                        m_key = AESUtil.AesDecrypt(Convert.FromBase64String(m_originalKey), 0, 0);
+                }
+                catch (Exception)
+                {
+                    m_isRunning = false;        // 结束解密协程，下次 DecryptAsync 重新开始
+                    throw;
+                }
 
                 DecryptInfo curInfo = null;
 
@@ -108,7 +116,7 @@ namespace nd
                             {
                                 k_fileHeader.CopyTo(curInfo.data, 0);
                                 curInfo.isSuccess = true;
-                                m_isRunning = false;
+                                m_isRunning = m_decryptList.Count > 0;
                             }
                             else
                             {
