@@ -25,10 +25,9 @@ namespace SolvaRel.Tests
             sw.Start();
             using (var srcStream = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
-                // OpenOrCreate does not truncate, so a longer older 4.bin keeps its trailing
-                // bytes.
+                // Create truncates an older 4.bin, so none of its bytes outlast the copy.
                 using (var fs = File.Open(Path.Combine(Application.streamingAssetsPath, "4.bin"),
-                           FileMode.OpenOrCreate))
+                           FileMode.Create))
                 {
                     await srcStream.CopyToAsync(fs);
                 }
