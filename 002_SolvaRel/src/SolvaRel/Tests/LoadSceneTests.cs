@@ -60,6 +60,8 @@ namespace SolvaRel.Tests
                 // Profiling only ends when a scene exists; a bundle without scenes logs nothing.
                 EndProfiler();
             }
+            else
+                myLoadedAssetBundle.Unload(false);
         }
 
         private void BeginProfiler()
