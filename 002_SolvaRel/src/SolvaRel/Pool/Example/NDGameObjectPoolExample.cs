@@ -20,7 +20,7 @@ namespace SolvaRel.Pool.Example
         {
             GUILayout.Label("Pool size: " + _pool.CountInactive);
             if (!GUILayout.Button("Create")) return;
-            var count = UnityEngine.Random.Range(1, 1);
+            var count = UnityEngine.Random.Range(1, 10);
             for (var i = 0; i < count; i++)
             {
                 var obj = _pool.Get();
