@@ -134,7 +134,14 @@ namespace SolvaRel.Tests
             }
             // Bounded by both lengths so fewer images or fewer ids never index out of range.
             for (int i = 0; i < _rawImages.Length && i < texture2Ds.Count; i++)
+            {
+                // An earlier load's texture is freed here, as a dropped reference does not free it.
+                Destroy(_rawImages[i].texture);
                 _rawImages[i].texture = texture2Ds[i];
+            }
+            // Textures beyond the images are never shown, so they are freed at once.
+            for (int i = _rawImages.Length; i < texture2Ds.Count; i++)
+                Destroy(texture2Ds[i]);
 
             _stopwatch.Stop();
             txtSeqLoad.text = $"耗时：{_stopwatch.ElapsedMilliseconds} ms";
@@ -170,7 +177,12 @@ namespace SolvaRel.Tests
                 .Select(asset => _resources.ResourceLoader.LoadTextureAsync(asset));
             Texture2D[] texture2Ds = await UniTask.WhenAll(loads);
             for (int i = 0; i < _rawImages.Length && i < texture2Ds.Length; i++)
+            {
+                Destroy(_rawImages[i].texture);
                 _rawImages[i].texture = texture2Ds[i];
+            }
+            for (int i = _rawImages.Length; i < texture2Ds.Length; i++)
+                Destroy(texture2Ds[i]);
             
             _stopwatch.Stop();
             txtConLoad.text = $"耗时：{_stopwatch.ElapsedMilliseconds} ms";
@@ -200,7 +212,12 @@ namespace SolvaRel.Tests
                 _resources.ResourceLoader.LoadTextureAsync(asset.GetAwaiter().GetResult()));
             Texture2D[] texture2Ds = await UniTask.WhenAll(loads);
             for (int i = 0; i < _rawImages.Length && i < texture2Ds.Length; i++)
+            {
+                Destroy(_rawImages[i].texture);
                 _rawImages[i].texture = texture2Ds[i];
+            }
+            for (int i = _rawImages.Length; i < texture2Ds.Length; i++)
+                Destroy(texture2Ds[i]);
 
             _stopwatch.Stop();
             txtCachingLoad.text = $"耗时：{_stopwatch.ElapsedMilliseconds} ms";
