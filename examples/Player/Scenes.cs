@@ -61,9 +61,9 @@ namespace PlayerHost
             return null;
         }
 
-        private static IEnumerator OnLoaded(bool isDone, AssetBundle bundle)
+        private static IEnumerator OnLoaded(bool isSuccess, AssetBundle bundle)
         {
-            SceenLog.AddLog(bundle != null ? $"Loaded bundle {bundle.name} (done: {isDone})" : $"No bundle (done: {isDone})");
+            SceenLog.AddLog(bundle != null ? $"Loaded bundle {bundle.name} (success: {isSuccess})" : $"No bundle (success: {isSuccess})");
             yield break;
         }
     }
