@@ -167,17 +167,22 @@ namespace Tests
             var finished = new List<bool>();
             var downloaded = false;
             var progressed = false;
-            var paused = new DefaultDownloader(uri, Path.Combine(dir, "paused.png"))
+            DefaultDownloader paused = null;
+            paused = new DefaultDownloader(uri, Path.Combine(dir, "paused.png"))
             {
                 OnFinished = (ok, error) => finished.Add(ok),
                 OnDownloaded = _ => downloaded = true,
-                OnProgress = (done, total) => progressed = true
+                // Paused at the first progress, however far the transfer got; the aborted transfer
+                // ends before the coroutine looks again.
+                OnProgress = (done, total) =>
+                {
+                    if (progressed) return;
+                    progressed = true;
+                    paused.Pause();
+                    Thread.Sleep(1000);
+                }
             };
             paused.Send();
-            TestPlayer.RunUntil(() => progressed);
-            paused.Pause();
-            // The aborted transfer ends before the coroutine looks again.
-            Thread.Sleep(200);
             TestPlayer.RunUntil(() => downloaded);
             Assert.Empty(finished);
 
