@@ -697,6 +697,13 @@ namespace Tests
 
             var byPath = Await<ResLoaderData>(done => factory.LoadResByPath(LoaderResType.Texture2D, factory.GetFilePathByResourceId(texture), d => done(d)));
             Assert.IsType<Texture2D>(byPath.Get());
+            // A prefab under Resources loads by its path, less only the extension after the last dot.
+            var resources = Path.Combine(Application.dataPath, "Resources", "UI");
+            Directory.CreateDirectory(resources);
+            File.WriteAllText(Path.Combine(resources, "Panel.v2.prefab"), "");
+            File.WriteAllText(Path.Combine(resources, "Plain.prefab"), "");
+            foreach (var path in new[] { "Assets/Resources/UI/Panel.v2.prefab", "Assets/Resources/UI/Plain" })
+                Assert.NotNull(Await<ResLoaderData>(done => factory.LoadResByPath(LoaderResType.Prefab, path, d => done(d))).Get());
             var list = Await<List<ResLoaderData>>(done => factory.LoadResList(new List<LoadData>
             {
                 new LoadData(LoaderResType.Text, text, LODValue.LOD0, ResStyle.NONE, false, "", false, null, null, false),

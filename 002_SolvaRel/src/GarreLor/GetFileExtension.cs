@@ -18,9 +18,10 @@ namespace GarreLor
                 _lastDotIndex = System.Math.Max(filePath.LastIndexOf("\\"), 0);
             }
             _fileName = filePath.Substring(_lastDotIndex, filePath.Length - _lastDotIndex);
-            // Splits at the first dot of the name, so "a.b.fbx" yields ".b.fbx"; with no dot the
-            // whole name, slash included, is returned.
-            _lastDotIndex = System.Math.Max(_fileName.IndexOf("."), 0);
+            // Splits at the last dot of the name, so "a.b.fbx" yields ".fbx"; with no dot it is empty.
+            _lastDotIndex = _fileName.LastIndexOf(".");
+            if (_lastDotIndex < 0)
+                _lastDotIndex = _fileName.Length;
             _fileFormat = _fileName.Substring(_lastDotIndex, _fileName.Length - _lastDotIndex);
             return _fileFormat;
         }
