@@ -218,6 +218,33 @@ namespace Tests
             Assert.Equal(thumb, File.ReadAllBytes(Assert.Single(several).LocalPath));
         }
 
+        // G1: a batch answers once for each logo, for two kinds of logo of one resource, and when the metadata
+        // request fails: a cached logo with its cached file, one not cached with a NetError.
+        [Fact]
+        public void BatchOfLogosAnswersOnceForEachLogo()
+        {
+            var factory = Factory;
+            var id = NewResource(null, ("thumb", "t.png", TestServer.Png(8, 8)));
+            List<DownLoadLogoData> Kinds(string of) => Await<List<DownLoadLogoData>>(done => factory.GetMultiLogoFiles(
+                new List<LogoModel> { Logo(of), new LogoModel(of, LogoType.Thumb, CameraPos.NONE, LogoSize.Size0, ImageSize.Size80, false) }, l => done(l)));
+            Assert.Equal(new[] { LogoType.PartResPreview, LogoType.Thumb }, Kinds(id).Select(k => k.logoModel.MultiLogoType).OrderBy(t => t));
+            Assert.Equal(2, Kinds(Guid.NewGuid().ToString()).Count);
+
+            var cached = factory.GetLogoPathByModel(Logo(id));
+            Assert.True(factory.ChangeEnv("Pre_Product"));
+            try
+            {
+                var batch = Await<List<DownloadData>>(done => factory.GetLogoFiles(new List<string> { id, NewImage() }, l => done(l)));
+                Assert.Equal(2, batch.Count);
+                Assert.Equal(cached, batch.Single(d => d.ResourceId == id).LocalPath);
+                Assert.Equal(ResFactoryErrorCode.NetError, batch.Single(d => d.ResourceId != id).ErrorCode);
+            }
+            finally
+            {
+                Assert.True(factory.ChangeEnv("prod"));
+            }
+        }
+
         // G3: a forced batch of logos that are all cached, and newer on the server, answers with the cached ones,
         // then refreshes them.
         [Fact]
@@ -233,6 +260,14 @@ namespace Tests
             Assert.Equal(2, Await<List<DownloadData>>(done => factory.GetLogoFiles(ids, l => done(l), ImageSize.Size80, true, p => progress = p)).Count);
             Assert.Equal(1f, progress);
             TestPlayer.RunUntil(() => ids.All(id => File.ReadAllBytes(factory.GetLogoPathByModel(Logo(id))).SequenceEqual(newer)));
+
+            // A forced batch that finds the same version asks the server again the next time.
+            Await<List<DownloadData>>(done => factory.GetLogoFiles(ids, l => done(l), ImageSize.Size80, true));
+            var newest = TestServer.Png(10, 10);
+            foreach (var id in ids)
+                TestServer.AddResource(id, new { update_time = "2024-06-01T10:00:00Z" }, ("thumb", "t.png", newest));
+            Await<List<DownloadData>>(done => factory.GetLogoFiles(ids, l => done(l), ImageSize.Size80, true));
+            TestPlayer.RunUntil(() => ids.All(id => File.ReadAllBytes(factory.GetLogoPathByModel(Logo(id))).SequenceEqual(newest)));
         }
 
         // G4
@@ -319,6 +354,9 @@ namespace Tests
             Assert.Equal("hello", File.ReadAllText(got.LocalPath));
             Assert.Equal(got.LocalPath, Await<DownloadData>(done => factory.GetFileByUrl(url, d => done(d))).LocalPath);
             Assert.Equal(got.LocalPath, factory.GetAllUrlFileInfo()[url]);
+            TestServer.Write(Path.Combine("files", "docs", name), Encoding.UTF8.GetBytes("hello again"));
+            got = Await<DownloadData>(done => factory.GetFileByUrl(url, d => done(d), null, true));
+            Assert.Equal("hello again", File.ReadAllText(got.LocalPath));
             Assert.True(factory.DelUrlCache(url));
             Assert.False(File.Exists(got.LocalPath));
 

@@ -414,10 +414,16 @@ namespace GarreLor
 									currUnit.LogoInfo.IsLocalExist = currUnit.IsLocalExist;
 									reallyNeedDownLoad.Add(currUnit.LogoInfo);
 								}
+								else
+								{
+									// Nothing to download: the metadata is dropped here, as after a
+									// download, so the next call asks the server again.
+									NetResInfoMgr.Instance.DeleteNetInfo(currUnit.LogoInfo.logoModel.ResourceID);
+								}
 								// Once an ID is found in successinfos, failInfos is not searched
-								// for it.
+								// for it, nor successinfos again.
 								isContinueFor = true;
-							
+								break;
 						}
 						else
 						{
@@ -430,6 +436,11 @@ namespace GarreLor
 					{
 						//此时直接进入下一个while逻辑
 						continue;
+					}
+					// An ID in neither list (the request itself failed) is handled as a failed one.
+					if (!failInfos.Exists(f => f.resource_id.CompareTo(currUnit.LogoInfo.logoModel.ResourceID) == 0))
+					{
+						failInfos.Add(new BatchMetasRequestError { resource_id = currUnit.LogoInfo.logoModel.ResourceID, error = error });
 					}
 					//此时说明当前的logo路径在服务器返回的数组结构中没有找到
 					for (int failNum = 0; failNum < failInfos.Count; failNum++)
@@ -469,6 +480,7 @@ namespace GarreLor
 								DelegateLogoData dataFail = new DelegateLogoData(failData2, currUnit.LogoInfo.logoModel);
 								listcallBack.Add(dataFail);
 							}
+							break;
 						}
 					}
 				}
@@ -1049,7 +1061,7 @@ namespace GarreLor
             string localPath = "";
             // A URL file is looked up with the URL itself as its resource ID, the default category
             // NONE and the current platform.
-            if (IsLocalFileExist(url, "", "", LODValue.LOD0, out localPath, resStyle))
+            if (!isAlwaysDown && IsLocalFileExist(url, "", "", LODValue.LOD0, out localPath, resStyle))
             {
                 DownloadData data = new DownloadData(id, url, LODValue.LOD0, "", localPath, "", resStyle, false, "","");
                 data.TaskID = taskID;
