@@ -12,9 +12,7 @@ namespace nd
         {
             get
             {
-                string Path = "";
-                Path = Application.streamingAssetsPath;
-                return Path;
+                return Application.streamingAssetsPath;
             }
         }
     }
