@@ -21,10 +21,7 @@ namespace PrileTia.Io
 
         public IEnumerator SendRequest(Func<bool, AssetBundle, IEnumerator> assetBundleCallback)
         {
-            // Copied to a local so a concurrent reassignment can't null it between the check and
-            // the call.
-            var callback = Callback;
-            yield return callback?.Invoke(_uri, assetBundleCallback);
+            yield return Callback?.Invoke(_uri, assetBundleCallback);
         }
     }
 
