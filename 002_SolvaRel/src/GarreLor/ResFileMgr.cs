@@ -106,7 +106,7 @@ namespace GarreLor
             else
             {
                 // The wrapper only guards against a null finished. GetLogoFile also calls finished
-                // without a null check in one place (line 182 sits inside a check).
+                // without a null check in one place (the version-match call sits inside a check).
                 GetLogoFile(logoInfo,delegate (DelegateLogoData data)
                 {
                     if (finished != null)
@@ -142,7 +142,7 @@ namespace GarreLor
             }
             // A non-null callBackData with a false result happens only for isAlwaysNew with a
             // local copy. The caller gets the local file at once, and the metadata and download
-            // below then refresh it silently. Lines 135 and 219 return early so the caller is not
+            // below then refresh it silently. The isAlwaysNew checks below return early so the caller is not
             // called a second time.
             if (callBackData != null)
             {
@@ -162,7 +162,7 @@ namespace GarreLor
                             MyDebug.Log("下载缩略图网络出现错误：：：" + logoInfo.logoModel.ResourceID, LogType.Error);
                             NetResInfoMgr.Instance.DeleteNetInfo(logoInfo.logoModel.ResourceID);
 
-                            // The local copy was already delivered at line 120, so no failure
+                            // The local copy was already delivered above, so no failure
                             // callback is sent here.
                             if (logoInfo.logoModel.isAlwaysNew && isLoalExits)
                             {
@@ -215,7 +215,7 @@ namespace GarreLor
                                             finished(loaclDataSuccess);
                                             // This return sits inside the null check. With no
                                             // callback, control falls through to the block below,
-                                            // which then ends at line 195 when the versions match
+                                            // which then returns when the versions match
                                             // as dates.
                                             return;
                                         }
@@ -259,7 +259,7 @@ namespace GarreLor
                                           }
 
                                           // For isAlwaysNew with a local copy, the caller already
-                                          // has a result from line 120, so the refreshed download
+                                          // has a result from above, so the refreshed download
                                           // is cached but not reported.
                                           if (logoInfo.logoModel.isAlwaysNew &&
                                           isLoalExits)
@@ -286,7 +286,7 @@ namespace GarreLor
         public void GetLogoFilesBatch(string taskID, List<DownLoadLogoData> listLogoInfos, GetLogosFinished finished = null, Action<float> progressAction = null)
         {
             // listcallBack gets exactly one entry per input logo in the normal flow. The batch is
-            // complete when listcallBack.Count equals listLogoInfos.Count, at line 452.
+            // complete when listcallBack.Count equals listLogoInfos.Count, checked below.
             List<DelegateLogoData> listcallBack = new List<DelegateLogoData>();
             int successCount = 0;
 
@@ -574,7 +574,7 @@ namespace GarreLor
             string paramError = "";
 
             // A null model is reported only when finished is given. Without a callback, model is
-            // dereferenced at line 502 and throws.
+            // dereferenced just below and throws.
             if (model == null)
             {
                 MyDebug.Log("传入的Model为null !", LogType.Warning);
@@ -663,7 +663,7 @@ namespace GarreLor
             else
             {
                 // Online requests go through GetAssetFile as a single download, so its size is
-                // added to the task's byte total (line 697).
+                // added to the task's byte total there.
                 GetAssetFile(taskID, model.Id, model, delegate (DownloadData data)
                 {
                     if (finished != null)
@@ -757,7 +757,7 @@ namespace GarreLor
                 {
                     // With a forced refresh and a local copy, the caller gets the local file now
                     // and queue progress for the task is stopped. The metadata request below still
-                    // runs to refresh the file, and lines 669 and 776 suppress a second callback.
+                    // runs to refresh the file, and the isAlwaysDown checks below suppress a second callback.
                     if (isAlwaysDown)
                     {
 
@@ -786,7 +786,7 @@ namespace GarreLor
                     MyDebug.Log("(下载资源)此GUID请求网络失败：：：" + model.ResourceId, LogType.Error);
                     NetResInfoMgr.Instance.DeleteNetInfo(model.ResourceId);
 
-                    // The local copy was already reported at line 657, so a failed refresh stays
+                    // The local copy was already reported above, so a failed refresh stays
                     // silent.
                     if (isAlwaysDown && isLoalExits)
                     {
@@ -909,8 +909,8 @@ namespace GarreLor
                             // plus the file name, together with the version the download reported.
                             _cacheMgr.SaveFileCache(id, model.ResourceId, "cache/file/" + GetFileName(data.LocalPath), model.Lod, model.resStyle, data.VrLifeCategory, "", data.Version, "", false);
                         }
-                        // A forced refresh over an existing local copy was already answered at
-                        // line 657, so the new result is cached but not reported.
+                        // A forced refresh over an existing local copy was already answered
+                        // above, so the new result is cached but not reported.
                         if (isAlwaysDown && isLoalExits)
                         {
                             return;
@@ -970,7 +970,7 @@ namespace GarreLor
                     else
                     {
                         // bCountCorrect means every model had a known size. Otherwise progress
-                        // moves by file count instead of bytes (line 858).
+                        // moves by file count instead of bytes (below).
                         if (result.bCountCorrect)
                         {
                             DownloadQueueMgr.Instance.UpdateBatchProgressBytes(taskID, result.bytes);
@@ -1970,8 +1970,8 @@ namespace GarreLor
                         string error1 = "网络请求异常（可能原因：传入的GUID在NDR上找不到或者网络连接有问题";
                         SingleModelSize temp = new SingleModelSize(model.ResourceId, 0, error1);
                         listSizes.Add(temp);
-                        // A failed item still adds a zero-size entry, so the count check at line
-                        // 1768 can be reached.
+                        // A failed item still adds a zero-size entry, so the count check
+                        // below can be reached.
                         isSuccess = false;
                     }
                     else
