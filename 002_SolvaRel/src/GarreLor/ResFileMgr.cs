@@ -945,8 +945,7 @@ namespace GarreLor
                 return;
             }
             List<DownloadData> needDown = new List<DownloadData>();
-            int tmpModelCount = 0;
-            tmpModelCount = models.Count;
+            int tmpModelCount = models.Count;
             // Outside pre-download mode, the total size of the batch is fetched first, so one
             // batch progress value covers the whole run and never goes backwards.
             if (!bPreDownload)//在非预下载模式下，需要其结果百分百
@@ -1099,8 +1098,8 @@ namespace GarreLor
         /// <returns>百分比进度</returns>
         public float DownLoadListProgress(int existFiles, int totalFiles)
         {
-            float a = (float)existFiles;
-            float b = (float)totalFiles;
+            float a = existFiles;
+            float b = totalFiles;
 
             // A total below 1 means nothing to count, so progress is 0 instead of a division by
             // zero.
@@ -1196,8 +1195,7 @@ namespace GarreLor
 				MyDebug.Log("(删除资源)传入GUID不合法", LogType.Warning);
 				return false;
 			}
-            bool isSuccess = _cacheMgr.DelFileCache(model);
-			return isSuccess;
+            return _cacheMgr.DelFileCache(model);
 		}
 
         /// <summary>
@@ -1217,8 +1215,7 @@ namespace GarreLor
                 MyDebug.Log("(删除资源)传入GUID不合法", LogType.Warning);
                 return false;
             }
-            bool isSuccess = _cacheMgr.DelFileCacheByModel(model);
-            return isSuccess;
+            return _cacheMgr.DelFileCacheByModel(model);
         }
 
         /// <summary>
@@ -2697,8 +2694,7 @@ namespace GarreLor
                                                            ResStyle.NONE, false, "","");
 				logoData.ErrorCode = ResFactoryErrorCode.ParameterError;
 				logoData.TaskID = logoInfo.taskID;
-				DelegateLogoData callBack = new DelegateLogoData(logoData, logoInfo.logoModel);
-                callBackData = callBack;
+				callBackData = new DelegateLogoData(logoData, logoInfo.logoModel);
                 // A true result always carries callBackData. Callers read callBackData.data
                 // without a null check.
                 return true;
@@ -2724,8 +2720,7 @@ namespace GarreLor
                                                   ResStyle.NONE, false, "","");
 					logoData.ErrorCode = ResFactoryErrorCode.ParameterError;
 					logoData.TaskID = logoInfo.taskID;
-					DelegateLogoData callBack = new DelegateLogoData(logoData, logoInfo.logoModel);
-                    callBackData = callBack;
+					callBackData = new DelegateLogoData(logoData, logoInfo.logoModel);
                     return true;
                 }
 
@@ -2742,8 +2737,7 @@ namespace GarreLor
                         temp.ErrorCode = ResFactoryErrorCode.ResourceNotFound;
                     }
 
-                    DelegateLogoData callBack = new DelegateLogoData(temp, logoInfo.logoModel);
-                    callBackData = callBack;
+                    callBackData = new DelegateLogoData(temp, logoInfo.logoModel);
                     return true;
                 }
                 else
@@ -2781,8 +2775,7 @@ namespace GarreLor
                 {
                     DownloadData loacalExitsInfo = new DownloadData(logoCache.Id, logoInfo.logoModel.ResourceID, LODValue.LOD0, logoCache.Version, localPath, "", ResStyle.NONE, true, "","");
 					loacalExitsInfo.TaskID = logoInfo.taskID;
-					DelegateLogoData loaclDataSuccess = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
-                    callBack = loaclDataSuccess;
+					callBack = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
                     return true;
                 }
                 // isAlwaysNew hands back the local logo but returns false, so the caller still
@@ -2792,8 +2785,7 @@ namespace GarreLor
                 {
                     DownloadData loacalExitsInfo = new DownloadData(logoCache.Id, logoInfo.logoModel.ResourceID, LODValue.LOD0, logoCache.Version, localPath, "", ResStyle.NONE, true, "","");
 					loacalExitsInfo.TaskID = logoInfo.taskID;
-					DelegateLogoData loaclDataSuccess = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
-                    logoKind = loaclDataSuccess;
+					logoKind = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
                     //这种模式下不进行多余的进度条更新
                     DownloadQueueMgr.Instance.SetProgressNull(logoInfo.taskID);
                 }
