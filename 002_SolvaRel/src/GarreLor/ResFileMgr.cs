@@ -397,10 +397,10 @@ namespace GarreLor
 											DownloadData successData = new DownloadData(currUnit.LogoCache.Id, currUnit.LogoInfo.logoModel.ResourceID, LODValue.LOD0,
 																				 "", currUnit.LocalPath, "", ResStyle.NONE, true, "","");
 											successData.TaskID = currUnit.LogoInfo.taskID;
-											DelegateLogoData emepty = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
+											DelegateLogoData successLogo = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
                                             NetResInfoMgr.Instance.DeleteNetInfo(currUnit.LogoInfo.logoModel.ResourceID);
 											successCount++;
-											listcallBack.Add(emepty);
+											listcallBack.Add(successLogo);
 										}
                                         }
 
@@ -466,9 +466,9 @@ namespace GarreLor
 								DownloadData successData = new DownloadData(currUnit.LogoCache.Id, currUnit.LogoInfo.logoModel.ResourceID, LODValue.LOD0,
 																	  "", currUnit.LocalPath, "", ResStyle.NONE, true, "", "");
 								successData.TaskID = currUnit.LogoInfo.taskID;
-								DelegateLogoData emepty = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
+								DelegateLogoData successLogo = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
 								successCount++;
-								listcallBack.Add(emepty);
+								listcallBack.Add(successLogo);
 							}
 							else
 							{
@@ -1098,18 +1098,18 @@ namespace GarreLor
         /// <returns>百分比进度</returns>
         public float DownLoadListProgress(int existFiles, int totalFiles)
         {
-            float a = existFiles;
-            float b = totalFiles;
+            float existCount = existFiles;
+            float totalCount = totalFiles;
 
             // A total below 1 means nothing to count, so progress is 0 instead of a division by
             // zero.
-            if (b < 1)
+            if (totalCount < 1)
             {
                 return 0;
             }
             // The result is capped at 1 and rounded to two decimals. For example, 3 of 7 gives
             // 0.43, and 9 of 7 gives 1.
-            float p = Math.Min((a / b), 1);
+            float p = Math.Min((existCount / totalCount), 1);
 
             return (float)Math.Round(p, 2);
         }
@@ -1279,9 +1279,9 @@ namespace GarreLor
         public void IsResExist(BasicModel modelInfo, CheckResExistFinish finished, string strCoverage)
         {
             // A missing root file answers false at once, without resolving dependencies.
-            string extraData = GetFilePathByResourceId(modelInfo.ResourceId, modelInfo.Category, modelInfo.Platform,
+            string rootPath = GetFilePathByResourceId(modelInfo.ResourceId, modelInfo.Category, modelInfo.Platform,
                                           modelInfo.Version, modelInfo.Lod, modelInfo.resStyle,modelInfo.ExactMatch);
-            if (!File.Exists(extraData))
+            if (!File.Exists(rootPath))
             {
                 finished(false);
                 return;
@@ -2766,7 +2766,7 @@ namespace GarreLor
             // non-null even when isLoalExits is false.
             logoCache = _cacheMgr.FindLogoCacheByModel(logoInfo.logoModel);
             isLoalExits = LocalLogoExists(logoCache, out localPath);
-            DelegateLogoData logoKind = null;
+            DelegateLogoData localLogo = null;
             if (isLoalExits)
             {
                 // With update checks off, an existing local logo is final (true). The caller
@@ -2785,16 +2785,16 @@ namespace GarreLor
                 {
                     DownloadData loacalExitsInfo = new DownloadData(logoCache.Id, logoInfo.logoModel.ResourceID, LODValue.LOD0, logoCache.Version, localPath, "", ResStyle.NONE, true, "","");
 					loacalExitsInfo.TaskID = logoInfo.taskID;
-					logoKind = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
+					localLogo = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
                     //这种模式下不进行多余的进度条更新
                     DownloadQueueMgr.Instance.SetProgressNull(logoInfo.taskID);
                 }
             }  
-            callBack = logoKind;
+            callBack = localLogo;
             return false;
         }
 
-		private void UpdatePreDownData(string taskID, DownloadModel model, InterFaceType interfaceType,List<QUANONEXAsset> tiItems = null, VelnoTix resource = null)
+		private void UpdatePreDownData(string taskID, DownloadModel model, InterFaceType interfaceType,List<QUANONEXAsset> assets = null, VelnoTix resource = null)
 		{
             // Without a resource passed in, the metadata cached by NetResInfoMgr is used. Callers
             // must run this before DeleteNetInfo for the same ID, or it does nothing.
@@ -2824,7 +2824,7 @@ namespace GarreLor
 		/// <param name="NowModels">现在的对象</param>
 		/// <param name="model">需要对比的操作</param>
 		/// <returns>返回对比成功不成功的结果</returns>
-		private bool CompareMode1(List<DownloadModel> NowModels, DownloadModel model)
+		private bool IsModelAbsent(List<DownloadModel> NowModels, DownloadModel model)
 		{
 			// Returns true when no entry with the same ID, LOD and style is in the list. Category
 			// is ignored.
@@ -2866,12 +2866,12 @@ namespace GarreLor
                 {
 					//先判断一下是否操作过，假如操作过那么不进行。完，可以有错误，但是不能重复依靠，此时就不关心返回结果了，因此应该直接结束
 					//忽略父级结点
-					bool isChange = false;
+					bool isVisited = false;
 					// A resource that was already expanded is not expanded again. Its dependencies
 					// are already in the result.
 					if (isCheckOver.ContainsKey(model.ResourceId))
 					{
-						isChange = true;
+						isVisited = true;
 					}
 
                     DownloadListIDInfo listIds = new DownloadListIDInfo();
@@ -2880,7 +2880,7 @@ namespace GarreLor
                        listIds = ParsingInfo(model.RequestResourceID, info.GetDirectDependencies(), model.ExactMatch);
                     }
                     // A leaf or an already visited node reports its empty list at once.
-                    if (listIds.ListID.Count == 0 || isChange)
+                    if (listIds.ListID.Count == 0 || isVisited)
                     {
                         //此时已经到达末端了，应该立即结束，理论上是可以正常运行到此时的，因为其余的错误应该在解析的时候进行过
                         finished(listLinkModels);
@@ -2912,16 +2912,16 @@ namespace GarreLor
 									{
 										// Nested results are merged without duplicates by ID, LOD
 										// and style.
-										if (CompareMode1(listLinkModels, ret[j]))
+										if (IsModelAbsent(listLinkModels, ret[j]))
 										{
 											DownloadModel tmpModel = ret[j];
 											listLinkModels.Add(tmpModel);
 										}
 									}
 
-									// CompareMode1 returns false when infoModel is present, so
+									// IsModelAbsent returns false when infoModel is present, so
 									// this removes the finished child from the pending list.
-									if (!CompareMode1(listTaskModels, infoModel))
+									if (!IsModelAbsent(listTaskModels, infoModel))
 									{
 										//当前判断的信息中有重复的值，应该冲父级数组中去掉
 										listTaskModels.Remove(infoModel);
@@ -3161,11 +3161,11 @@ namespace GarreLor
         {
             // Both values are parsed with the current culture, so version strings that differ only
             // in format compare as equal.
-            DateTime temp = new DateTime();
+            DateTime versionDate = new DateTime();
             DateTime lastUpdate = new DateTime();
             try
             {
-                temp = Convert.ToDateTime(versionTime);
+                versionDate = Convert.ToDateTime(versionTime);
                 lastUpdate = Convert.ToDateTime(last_updateTime);
             }
             catch(Exception ex)
@@ -3175,7 +3175,7 @@ namespace GarreLor
                 MyDebug.Log(ex.Message + "__ 此错误是version时间格式版本不对", LogType.Error);
                 return false;
             }
-            if (temp.CompareTo(lastUpdate) == 0)
+            if (versionDate.CompareTo(lastUpdate) == 0)
             {
                 return true;
             }
