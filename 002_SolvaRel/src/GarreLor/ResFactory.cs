@@ -278,10 +278,9 @@ namespace GarreLor
             }
             string host = "";
             string csHost = "";
-            bool isSuccess = false;
             // The hosts are updated only when the key resolves in the config. On failure the
             // current environment is left untouched.
-            isSuccess = _initInfo.SetProductInfo(jsonKey, out host, out csHost);
+            bool isSuccess = _initInfo.SetProductInfo(jsonKey, out host, out csHost);
             if (isSuccess)
             {
                 _initInfo.CsHost = csHost;
@@ -1550,8 +1549,7 @@ namespace GarreLor
         /// <returns></returns>
         public bool DelFileCacheWithInfo(BasicModel modelInfo)
         {
-            bool result = _fileMgr.DelFileCachePrivate(modelInfo);
-            return result;
+            return _fileMgr.DelFileCachePrivate(modelInfo);
         }
 
         /// <summary>
@@ -1607,8 +1605,7 @@ namespace GarreLor
                 MyDebug.Log("资源ID格式不规范", LogType.Error);
                 return false;
             }
-            bool result = _fileMgr.DelLogoRes(model);
-            return result;
+            return _fileMgr.DelLogoRes(model);
         }
 
         /// <summary>
@@ -1719,8 +1716,7 @@ namespace GarreLor
             if (models == null || models.Count == 0)
             {
                 MyDebug.Log("You Input is null", LogType.Warning);
-                listLocalPaths = null;
-                return listLocalPaths;
+                return null;
             }
 
             for (int i = 0; i < models.Count; i++)
@@ -2548,8 +2544,7 @@ namespace GarreLor
         private static string GetPrefabPathByMoudle(string moudle, string assetName)
         {
             // The Resources path is module/assetName with no extension, as Resources.Load expects.
-            string abpath = moudle + "/" + assetName;//路径方式 LogSystemLoadGetJSON/prefab_name
-            return abpath;
+            return moudle + "/" + assetName;//路径方式 LogSystemLoadGetJSON/prefab_name
         }
 
         /// <summary>
@@ -2578,7 +2573,6 @@ namespace GarreLor
         private static string GetABPathByMoudle(string moudle, string assetName)
         {
             string abpath = Application.streamingAssetsPath + "/" + moudle + "/" + assetName;//路径方式 LogSystemLoadGetJSON/prefab_name
-            string returnpath = "";
             // A name that already carries a bundle extension is used as given.
             if (assetName.Contains(ResourceABPackage) || assetName.Contains(ResourceAseBundlePackage))
             {
@@ -2598,8 +2592,7 @@ namespace GarreLor
                 return abpath;
             }
             MyDebug.Log("There is None AB you want", LogType.Warning);
-            returnpath = "Error";
-            return returnpath;
+            return "Error";
         }
 
         private static string GetABPathByMoudle(string assetPath)
@@ -2620,7 +2613,6 @@ namespace GarreLor
                 abpath = Application.streamingAssetsPath + "/" + assetPath;
             }//IOS没确认 根据原来的加载方式来的
 
-            string returnpath = "";
             if (assetPath.Contains(ResourceABPackage) || assetPath.Contains(ResourceAseBundlePackage))
             {
                 return abpath;
@@ -2643,8 +2635,7 @@ namespace GarreLor
                 return abpath;
             }
             MyDebug.Log("There is None AB you want", LogType.Warning);
-            returnpath = "Error";
-            return returnpath;
+            return "Error";
         }
         #region 保留对外接口  有需要的话使用
 
@@ -2727,11 +2718,10 @@ namespace GarreLor
             }
         private string CheckCachePath(string tmpCachePath)
             {
-                string cachePathTmp = "";
                 if (string.IsNullOrEmpty(tmpCachePath))
                 {
                     MyDebug.Log("缓存文件目录不存在（为空）", LogType.Error);
-                    return cachePathTmp;
+                    return "";
                 }
                 // A path containing CJK characters only triggers a warning and is still used.
                 if (Regex.IsMatch(tmpCachePath, @"[\u4e00-\u9fa5]+"))
@@ -2748,8 +2738,7 @@ namespace GarreLor
                 {
                     tmpCachePath += "/";
                 }
-                cachePathTmp = tmpCachePath;
-                return cachePathTmp;
+                return tmpCachePath;
             }
 
             private void SetCacheHoldTime(float num)
