@@ -106,7 +106,7 @@ namespace GarreLor
             else
             {
                 // The wrapper only guards against a null finished. GetLogoFile also calls finished
-                // without a null check in one place (line 182 sits inside a check).
+                // without a null check in one place (the version-match call sits inside a check).
                 GetLogoFile(logoInfo,delegate (DelegateLogoData data)
                 {
                     if (finished != null)
@@ -142,7 +142,7 @@ namespace GarreLor
             }
             // A non-null callBackData with a false result happens only for isAlwaysNew with a
             // local copy. The caller gets the local file at once, and the metadata and download
-            // below then refresh it silently. Lines 135 and 219 return early so the caller is not
+            // below then refresh it silently. The isAlwaysNew checks below return early so the caller is not
             // called a second time.
             if (callBackData != null)
             {
@@ -162,7 +162,7 @@ namespace GarreLor
                             MyDebug.Log("下载缩略图网络出现错误：：：" + logoInfo.logoModel.ResourceID, LogType.Error);
                             NetResInfoMgr.Instance.DeleteNetInfo(logoInfo.logoModel.ResourceID);
 
-                            // The local copy was already delivered at line 120, so no failure
+                            // The local copy was already delivered above, so no failure
                             // callback is sent here.
                             if (logoInfo.logoModel.isAlwaysNew && isLoalExits)
                             {
@@ -215,7 +215,7 @@ namespace GarreLor
                                             finished(loaclDataSuccess);
                                             // This return sits inside the null check. With no
                                             // callback, control falls through to the block below,
-                                            // which then ends at line 195 when the versions match
+                                            // which then returns when the versions match
                                             // as dates.
                                             return;
                                         }
@@ -259,7 +259,7 @@ namespace GarreLor
                                           }
 
                                           // For isAlwaysNew with a local copy, the caller already
-                                          // has a result from line 120, so the refreshed download
+                                          // has a result from above, so the refreshed download
                                           // is cached but not reported.
                                           if (logoInfo.logoModel.isAlwaysNew &&
                                           isLoalExits)
@@ -286,7 +286,7 @@ namespace GarreLor
         public void GetLogoFilesBatch(string taskID, List<DownLoadLogoData> listLogoInfos, GetLogosFinished finished = null, Action<float> progressAction = null)
         {
             // listcallBack gets exactly one entry per input logo in the normal flow. The batch is
-            // complete when listcallBack.Count equals listLogoInfos.Count, at line 452.
+            // complete when listcallBack.Count equals listLogoInfos.Count, checked below.
             List<DelegateLogoData> listcallBack = new List<DelegateLogoData>();
             int successCount = 0;
 
@@ -397,10 +397,10 @@ namespace GarreLor
 											DownloadData successData = new DownloadData(currUnit.LogoCache.Id, currUnit.LogoInfo.logoModel.ResourceID, LODValue.LOD0,
 																				 "", currUnit.LocalPath, "", ResStyle.NONE, true, "","");
 											successData.TaskID = currUnit.LogoInfo.taskID;
-											DelegateLogoData emepty = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
+											DelegateLogoData successLogo = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
                                             NetResInfoMgr.Instance.DeleteNetInfo(currUnit.LogoInfo.logoModel.ResourceID);
 											successCount++;
-											listcallBack.Add(emepty);
+											listcallBack.Add(successLogo);
 										}
                                         }
 
@@ -466,9 +466,9 @@ namespace GarreLor
 								DownloadData successData = new DownloadData(currUnit.LogoCache.Id, currUnit.LogoInfo.logoModel.ResourceID, LODValue.LOD0,
 																	  "", currUnit.LocalPath, "", ResStyle.NONE, true, "", "");
 								successData.TaskID = currUnit.LogoInfo.taskID;
-								DelegateLogoData emepty = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
+								DelegateLogoData successLogo = new DelegateLogoData(successData, currUnit.LogoInfo.logoModel);
 								successCount++;
-								listcallBack.Add(emepty);
+								listcallBack.Add(successLogo);
 							}
 							else
 							{
@@ -574,7 +574,7 @@ namespace GarreLor
             string paramError = "";
 
             // A null model is reported only when finished is given. Without a callback, model is
-            // dereferenced at line 502 and throws.
+            // dereferenced just below and throws.
             if (model == null)
             {
                 MyDebug.Log("传入的Model为null !", LogType.Warning);
@@ -663,7 +663,7 @@ namespace GarreLor
             else
             {
                 // Online requests go through GetAssetFile as a single download, so its size is
-                // added to the task's byte total (line 697).
+                // added to the task's byte total there.
                 GetAssetFile(taskID, model.Id, model, delegate (DownloadData data)
                 {
                     if (finished != null)
@@ -757,7 +757,7 @@ namespace GarreLor
                 {
                     // With a forced refresh and a local copy, the caller gets the local file now
                     // and queue progress for the task is stopped. The metadata request below still
-                    // runs to refresh the file, and lines 669 and 776 suppress a second callback.
+                    // runs to refresh the file, and the isAlwaysDown checks below suppress a second callback.
                     if (isAlwaysDown)
                     {
 
@@ -786,7 +786,7 @@ namespace GarreLor
                     MyDebug.Log("(下载资源)此GUID请求网络失败：：：" + model.ResourceId, LogType.Error);
                     NetResInfoMgr.Instance.DeleteNetInfo(model.ResourceId);
 
-                    // The local copy was already reported at line 657, so a failed refresh stays
+                    // The local copy was already reported above, so a failed refresh stays
                     // silent.
                     if (isAlwaysDown && isLoalExits)
                     {
@@ -909,8 +909,8 @@ namespace GarreLor
                             // plus the file name, together with the version the download reported.
                             _cacheMgr.SaveFileCache(id, model.ResourceId, "cache/file/" + GetFileName(data.LocalPath), model.Lod, model.resStyle, data.VrLifeCategory, "", data.Version, "", false);
                         }
-                        // A forced refresh over an existing local copy was already answered at
-                        // line 657, so the new result is cached but not reported.
+                        // A forced refresh over an existing local copy was already answered
+                        // above, so the new result is cached but not reported.
                         if (isAlwaysDown && isLoalExits)
                         {
                             return;
@@ -945,8 +945,7 @@ namespace GarreLor
                 return;
             }
             List<DownloadData> needDown = new List<DownloadData>();
-            int tmpModelCount = 0;
-            tmpModelCount = models.Count;
+            int tmpModelCount = models.Count;
             // Outside pre-download mode, the total size of the batch is fetched first, so one
             // batch progress value covers the whole run and never goes backwards.
             if (!bPreDownload)//在非预下载模式下，需要其结果百分百
@@ -970,7 +969,7 @@ namespace GarreLor
                     else
                     {
                         // bCountCorrect means every model had a known size. Otherwise progress
-                        // moves by file count instead of bytes (line 858).
+                        // moves by file count instead of bytes (below).
                         if (result.bCountCorrect)
                         {
                             DownloadQueueMgr.Instance.UpdateBatchProgressBytes(taskID, result.bytes);
@@ -1099,18 +1098,18 @@ namespace GarreLor
         /// <returns>百分比进度</returns>
         public float DownLoadListProgress(int existFiles, int totalFiles)
         {
-            float a = (float)existFiles;
-            float b = (float)totalFiles;
+            float existCount = existFiles;
+            float totalCount = totalFiles;
 
             // A total below 1 means nothing to count, so progress is 0 instead of a division by
             // zero.
-            if (b < 1)
+            if (totalCount < 1)
             {
                 return 0;
             }
             // The result is capped at 1 and rounded to two decimals. For example, 3 of 7 gives
             // 0.43, and 9 of 7 gives 1.
-            float p = Math.Min((a / b), 1);
+            float p = Math.Min((existCount / totalCount), 1);
 
             return (float)Math.Round(p, 2);
         }
@@ -1196,8 +1195,7 @@ namespace GarreLor
 				MyDebug.Log("(删除资源)传入GUID不合法", LogType.Warning);
 				return false;
 			}
-            bool isSuccess = _cacheMgr.DelFileCache(model);
-			return isSuccess;
+            return _cacheMgr.DelFileCache(model);
 		}
 
         /// <summary>
@@ -1217,8 +1215,7 @@ namespace GarreLor
                 MyDebug.Log("(删除资源)传入GUID不合法", LogType.Warning);
                 return false;
             }
-            bool isSuccess = _cacheMgr.DelFileCacheByModel(model);
-            return isSuccess;
+            return _cacheMgr.DelFileCacheByModel(model);
         }
 
         /// <summary>
@@ -1282,9 +1279,9 @@ namespace GarreLor
         public void IsResExist(BasicModel modelInfo, CheckResExistFinish finished, string strCoverage)
         {
             // A missing root file answers false at once, without resolving dependencies.
-            string extraData = GetFilePathByResourceId(modelInfo.ResourceId, modelInfo.Category, modelInfo.Platform,
+            string rootPath = GetFilePathByResourceId(modelInfo.ResourceId, modelInfo.Category, modelInfo.Platform,
                                           modelInfo.Version, modelInfo.Lod, modelInfo.resStyle,modelInfo.ExactMatch);
-            if (!File.Exists(extraData))
+            if (!File.Exists(rootPath))
             {
                 finished(false);
                 return;
@@ -1970,8 +1967,8 @@ namespace GarreLor
                         string error1 = "网络请求异常（可能原因：传入的GUID在NDR上找不到或者网络连接有问题";
                         SingleModelSize temp = new SingleModelSize(model.ResourceId, 0, error1);
                         listSizes.Add(temp);
-                        // A failed item still adds a zero-size entry, so the count check at line
-                        // 1768 can be reached.
+                        // A failed item still adds a zero-size entry, so the count check
+                        // below can be reached.
                         isSuccess = false;
                     }
                     else
@@ -2697,8 +2694,7 @@ namespace GarreLor
                                                            ResStyle.NONE, false, "","");
 				logoData.ErrorCode = ResFactoryErrorCode.ParameterError;
 				logoData.TaskID = logoInfo.taskID;
-				DelegateLogoData callBack = new DelegateLogoData(logoData, logoInfo.logoModel);
-                callBackData = callBack;
+				callBackData = new DelegateLogoData(logoData, logoInfo.logoModel);
                 // A true result always carries callBackData. Callers read callBackData.data
                 // without a null check.
                 return true;
@@ -2724,8 +2720,7 @@ namespace GarreLor
                                                   ResStyle.NONE, false, "","");
 					logoData.ErrorCode = ResFactoryErrorCode.ParameterError;
 					logoData.TaskID = logoInfo.taskID;
-					DelegateLogoData callBack = new DelegateLogoData(logoData, logoInfo.logoModel);
-                    callBackData = callBack;
+					callBackData = new DelegateLogoData(logoData, logoInfo.logoModel);
                     return true;
                 }
 
@@ -2742,8 +2737,7 @@ namespace GarreLor
                         temp.ErrorCode = ResFactoryErrorCode.ResourceNotFound;
                     }
 
-                    DelegateLogoData callBack = new DelegateLogoData(temp, logoInfo.logoModel);
-                    callBackData = callBack;
+                    callBackData = new DelegateLogoData(temp, logoInfo.logoModel);
                     return true;
                 }
                 else
@@ -2772,7 +2766,7 @@ namespace GarreLor
             // non-null even when isLoalExits is false.
             logoCache = _cacheMgr.FindLogoCacheByModel(logoInfo.logoModel);
             isLoalExits = LocalLogoExists(logoCache, out localPath);
-            DelegateLogoData logoKind = null;
+            DelegateLogoData localLogo = null;
             if (isLoalExits)
             {
                 // With update checks off, an existing local logo is final (true). The caller
@@ -2781,8 +2775,7 @@ namespace GarreLor
                 {
                     DownloadData loacalExitsInfo = new DownloadData(logoCache.Id, logoInfo.logoModel.ResourceID, LODValue.LOD0, logoCache.Version, localPath, "", ResStyle.NONE, true, "","");
 					loacalExitsInfo.TaskID = logoInfo.taskID;
-					DelegateLogoData loaclDataSuccess = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
-                    callBack = loaclDataSuccess;
+					callBack = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
                     return true;
                 }
                 // isAlwaysNew hands back the local logo but returns false, so the caller still
@@ -2792,17 +2785,16 @@ namespace GarreLor
                 {
                     DownloadData loacalExitsInfo = new DownloadData(logoCache.Id, logoInfo.logoModel.ResourceID, LODValue.LOD0, logoCache.Version, localPath, "", ResStyle.NONE, true, "","");
 					loacalExitsInfo.TaskID = logoInfo.taskID;
-					DelegateLogoData loaclDataSuccess = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
-                    logoKind = loaclDataSuccess;
+					localLogo = new DelegateLogoData(loacalExitsInfo, logoInfo.logoModel);
                     //这种模式下不进行多余的进度条更新
                     DownloadQueueMgr.Instance.SetProgressNull(logoInfo.taskID);
                 }
             }  
-            callBack = logoKind;
+            callBack = localLogo;
             return false;
         }
 
-		private void UpdatePreDownData(string taskID, DownloadModel model, InterFaceType interfaceType,List<QUANONEXAsset> tiItems = null, VelnoTix resource = null)
+		private void UpdatePreDownData(string taskID, DownloadModel model, InterFaceType interfaceType,List<QUANONEXAsset> assets = null, VelnoTix resource = null)
 		{
             // Without a resource passed in, the metadata cached by NetResInfoMgr is used. Callers
             // must run this before DeleteNetInfo for the same ID, or it does nothing.
@@ -2832,7 +2824,7 @@ namespace GarreLor
 		/// <param name="NowModels">现在的对象</param>
 		/// <param name="model">需要对比的操作</param>
 		/// <returns>返回对比成功不成功的结果</returns>
-		private bool CompareMode1(List<DownloadModel> NowModels, DownloadModel model)
+		private bool IsModelAbsent(List<DownloadModel> NowModels, DownloadModel model)
 		{
 			// Returns true when no entry with the same ID, LOD and style is in the list. Category
 			// is ignored.
@@ -2874,12 +2866,12 @@ namespace GarreLor
                 {
 					//先判断一下是否操作过，假如操作过那么不进行。完，可以有错误，但是不能重复依靠，此时就不关心返回结果了，因此应该直接结束
 					//忽略父级结点
-					bool isChange = false;
+					bool isVisited = false;
 					// A resource that was already expanded is not expanded again. Its dependencies
 					// are already in the result.
 					if (isCheckOver.ContainsKey(model.ResourceId))
 					{
-						isChange = true;
+						isVisited = true;
 					}
 
                     DownloadListIDInfo listIds = new DownloadListIDInfo();
@@ -2888,7 +2880,7 @@ namespace GarreLor
                        listIds = ParsingInfo(model.RequestResourceID, info.GetDirectDependencies(), model.ExactMatch);
                     }
                     // A leaf or an already visited node reports its empty list at once.
-                    if (listIds.ListID.Count == 0 || isChange)
+                    if (listIds.ListID.Count == 0 || isVisited)
                     {
                         //此时已经到达末端了，应该立即结束，理论上是可以正常运行到此时的，因为其余的错误应该在解析的时候进行过
                         finished(listLinkModels);
@@ -2920,16 +2912,16 @@ namespace GarreLor
 									{
 										// Nested results are merged without duplicates by ID, LOD
 										// and style.
-										if (CompareMode1(listLinkModels, ret[j]))
+										if (IsModelAbsent(listLinkModels, ret[j]))
 										{
 											DownloadModel tmpModel = ret[j];
 											listLinkModels.Add(tmpModel);
 										}
 									}
 
-									// CompareMode1 returns false when infoModel is present, so
+									// IsModelAbsent returns false when infoModel is present, so
 									// this removes the finished child from the pending list.
-									if (!CompareMode1(listTaskModels, infoModel))
+									if (!IsModelAbsent(listTaskModels, infoModel))
 									{
 										//当前判断的信息中有重复的值，应该冲父级数组中去掉
 										listTaskModels.Remove(infoModel);
@@ -3169,11 +3161,11 @@ namespace GarreLor
         {
             // Both values are parsed with the current culture, so version strings that differ only
             // in format compare as equal.
-            DateTime temp = new DateTime();
+            DateTime versionDate = new DateTime();
             DateTime lastUpdate = new DateTime();
             try
             {
-                temp = Convert.ToDateTime(versionTime);
+                versionDate = Convert.ToDateTime(versionTime);
                 lastUpdate = Convert.ToDateTime(last_updateTime);
             }
             catch(Exception ex)
@@ -3183,7 +3175,7 @@ namespace GarreLor
                 MyDebug.Log(ex.Message + "__ 此错误是version时间格式版本不对", LogType.Error);
                 return false;
             }
-            if (temp.CompareTo(lastUpdate) == 0)
+            if (versionDate.CompareTo(lastUpdate) == 0)
             {
                 return true;
             }
