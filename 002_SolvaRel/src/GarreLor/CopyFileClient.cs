@@ -395,8 +395,7 @@ namespace GarreLor
         {
             if (!File.Exists(srcFile))
             {
-                string errMsg = srcFile + "文件不存在";
-                return errMsg;
+                return srcFile + "文件不存在";
             }
             try
             {

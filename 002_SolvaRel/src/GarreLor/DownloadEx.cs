@@ -235,7 +235,6 @@ namespace GarreLor
                 // "a/b/m.fbx?ver=3&size=9" becomes "m.fbx".
                 string filePath = Url.Replace("\\", "/");
                 int _lastSlashIndex;
-                string _fileName;
                 if (filePath.Contains("&size="))
                 {
                     int _lastIndex = filePath.LastIndexOf("&");
@@ -247,8 +246,7 @@ namespace GarreLor
                     filePath = filePath.Substring(0, _lastIndex);
                 }
                 _lastSlashIndex = filePath.LastIndexOf("/") + 1;
-                _fileName = filePath.Substring(_lastSlashIndex, filePath.Length - _lastSlashIndex);
-                return _fileName;
+                return filePath.Substring(_lastSlashIndex, filePath.Length - _lastSlashIndex);
             }
         }
 
@@ -285,12 +283,11 @@ namespace GarreLor
                 // name is returned.
                 _lastDotIndex = System.Math.Max(_fileName.IndexOf("."), 0);
                 var _fileFormat = _fileName.Substring(_lastDotIndex, _fileName.Length - _lastDotIndex);
-                string temp = _fileFormat;
                 // Drops any query string still attached after the extension.
-                int index = temp.IndexOf('?');
+                int index = _fileFormat.IndexOf('?');
                 if (index != -1)
-                    temp = temp.Remove(index);
-                return temp;
+                    _fileFormat = _fileFormat.Remove(index);
+                return _fileFormat;
             }
         }
 

@@ -33,11 +33,7 @@ namespace GarreLor
         //获取可访问的下载地址
         public static Uri GetFullUri(string relativeUrl)
         {
-            string newPageUrl = relativeUrl;
-            newPageUrl = GetRealDownUrl(relativeUrl, string.Empty);
-
-            var uriDownload = new Uri(newPageUrl);
-            return uriDownload;
+            return new Uri(GetRealDownUrl(relativeUrl, string.Empty));
         }
 
         #region 初始化
@@ -426,8 +422,7 @@ namespace GarreLor
             {
                 return "";
             }
-            string temp = GetLogoUrlByPreview(preview_info, key, ImageSizeModel.GetImageSize(imageSize));
-            return temp;
+            return GetLogoUrlByPreview(preview_info, key, ImageSizeModel.GetImageSize(imageSize));
         }
 
         private string GetLogoUrlByPreview(IReadOnlyDictionary<string, string> preview_info, string key, string imagesize)

@@ -545,8 +545,7 @@ namespace GarreLor
             }
 
             // Returns the stored progress, or 0 when the task is missing.
-            var progress = taskItem.GetProgress.DataBytes.progress;
-            return progress;
+            return taskItem.GetProgress.DataBytes.progress;
         }
         
         /// <summary>

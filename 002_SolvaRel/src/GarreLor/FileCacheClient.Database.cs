@@ -143,8 +143,7 @@ namespace GarreLor
         {
             // An absolute path under DataPath becomes relative to it, e.g.
             // "<data>/cache/file/a.bin" becomes "cache/file/a.bin".
-            string tempHold = FileUtility.GeRelativeFilePath(DataPath, AbsoloutHandle);
-            return tempHold;
+            return FileUtility.GeRelativeFilePath(DataPath, AbsoloutHandle);
         }
 
         #endregion

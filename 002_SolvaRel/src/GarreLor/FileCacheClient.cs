@@ -165,8 +165,7 @@ namespace GarreLor
         public List<FileCacheData> GetAllCacheDatas()
         {
             // Returns a copy, so callers can change the list without affecting the cache.
-            List<FileCacheData> ret = new List<FileCacheData>(cacheAllData.ToArray());
-            return ret;
+            return new List<FileCacheData>(cacheAllData.ToArray());
         }
 
         private void LoadAllCache()

@@ -801,8 +801,7 @@ namespace GarreLor
             for (int i = 0; i < cacheDatas.Count; i++)
             {
                 FileCacheData cacheModel = cacheDatas[i];
-                string str = _fileCacheClient.GetDataPath() + cacheModel.FilePath;
-                filePaths.Add(str);
+                filePaths.Add(_fileCacheClient.GetDataPath() + cacheModel.FilePath);
             }
 
             return filePaths;
@@ -1044,8 +1043,7 @@ namespace GarreLor
         
         public string GetFilePath(FileCacheData cacheData)
         {
-            var cacheModel = cacheData;
-            return cacheModel == null ? "" : _fileCacheClient.GetDataPath() + cacheModel.FilePath;
+            return cacheData == null ? "" : _fileCacheClient.GetDataPath() + cacheData.FilePath;
         }
         /// <summary>
         /// 关闭数据库
@@ -1072,8 +1070,7 @@ namespace GarreLor
         /// </summary>
         private string GetDefaultCategory()
         {
-            var defaultCategory = FileCategory.NONE.ToString();
-            return defaultCategory;
+            return FileCategory.NONE.ToString();
         }
 
         /// <summary>

@@ -372,8 +372,7 @@ namespace GarreLor
                 MyDebug.Log("不是正确的GUID格式，无法获取到对应的MD5", LogType.Warning);
                 return "";
             }
-            string MD5 = _cacheMgr.GetMd5CodeByResourceId(resID);
-            return MD5;
+            return _cacheMgr.GetMd5CodeByResourceId(resID);
         }
         //是否路径错误
        public string CheckResPath(string resPath)
@@ -415,13 +414,11 @@ namespace GarreLor
         //文件中得数据
         string  GetCacheDataFormFile(string srcPath, out List<ResCacheData> listResCache)
         {
-            string errMsg = "";
             // The list is initialised before the read, so callers always receive a non-null list
             // even if the read fails.
             listResCache = new List<ResCacheData>();
             ResCacheXmlParse resCacheXmlParse = new ResCacheXmlParse();
-            errMsg = resCacheXmlParse.ReadResCacheFromXML(srcPath, out listResCache);
-            return errMsg;
+            return resCacheXmlParse.ReadResCacheFromXML(srcPath, out listResCache);
         }
         //缓存数据写缓存db
         void ImportResCacheInfor(List<ResCacheData> listResCache)
@@ -523,9 +520,7 @@ namespace GarreLor
         //返回文件名
         private string GetFileNameFromCacheData(string cacheFilePath)
         {
-            string fileName = "";
-            fileName = Path.GetFileName(cacheFilePath);
-            return fileName;
+            return Path.GetFileName(cacheFilePath);
         }
         //在路径中查找 文件
         private string GetFilePathFromPath(string dirPath,string fileName)
@@ -765,8 +760,7 @@ namespace GarreLor
             int fileCount = GetFilesCount(dirPath);
             // For example, 2048 bytes in 3 files gives "2048+3". This string is stored in the MD5
             // field even though it is not a hash.
-            string md5 = fileSize.ToString() + "+" + fileCount;
-            return md5;
+            return fileSize.ToString() + "+" + fileCount;
         }
         //查找制定资源
         private List<ResCacheData> FindAppointedRes(List<ResCacheData> listResCache, List<BasicModel> listResID, bool bAccurate)

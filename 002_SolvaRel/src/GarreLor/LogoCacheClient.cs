@@ -217,8 +217,7 @@ namespace GarreLor
         public List<LogoCacheData> GetAllCacheDatas()
         {
             // Returns a copy of the list.
-            List<LogoCacheData> ret = new List<LogoCacheData>(logoCacheAllDatas.ToArray());
-            return ret;
+            return new List<LogoCacheData>(logoCacheAllDatas.ToArray());
         }
     }
 }
