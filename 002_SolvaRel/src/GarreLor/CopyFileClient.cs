@@ -344,15 +344,15 @@ namespace GarreLor
         /// <returns></returns>
         float CountCopyProgress(long existFiles, long totalFiles)
         {
-            float exist = (float)existFiles;
-            float total = (float)totalFiles;
+            float exist = existFiles;
+            float total = totalFiles;
             // Guards against division by zero. An empty total reports 0, not NaN.
             if (total < 1)
             {
                 return 0;
             }
             // Progress is clamped to at most 1 and rounded to two decimals, so 1 of 3 gives 0.33.
-            float result = (float)System.Math.Min(exist / total, 1);
+            float result = System.Math.Min(exist / total, 1);
             return (float)System.Math.Round(result, 2);
         }
 
