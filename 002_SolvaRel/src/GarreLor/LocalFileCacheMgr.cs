@@ -134,7 +134,7 @@ namespace GarreLor
         public void ExportResCache(string taskID, List<BasicModel> listGuid, string destPath, ExportCacheFinishs finish, bool IsAccurate)
         {
             // Only the last invalid GUID's message is kept. It is logged but not returned, because
-            // errMsg is overwritten on line 131.
+            // errMsg is overwritten below.
             string errMsg = "";
             List<BasicModel> listResIDs = new List<BasicModel>();
             for (int i = 0; i < listGuid.Count; i++)
