@@ -500,16 +500,16 @@ namespace GarreLor
             }
             if(Directory.GetFiles(path).Length!=0)
             {
-                var dirs = Directory.GetFiles(path);
-                for (int i = 0; i < dirs.Length; i++)
+                var files = Directory.GetFiles(path);
+                for (int i = 0; i < files.Length; i++)
                 {
                     try
                     {
-                        if (File.GetAttributes(dirs[i]).ToString().IndexOf("ReadOnly") != -1)
+                        if (File.GetAttributes(files[i]).ToString().IndexOf("ReadOnly") != -1)
                         {
-                            File.SetAttributes(dirs[i], FileAttributes.Normal);
+                            File.SetAttributes(files[i], FileAttributes.Normal);
                         }
-                        File.Delete(dirs[i]);
+                        File.Delete(files[i]);
                     }
                     catch (Exception ex)
                     {
@@ -551,11 +551,11 @@ namespace GarreLor
                 // The file is deleted here; DelFileCache then drops the row from memory and the
                 // database.
                 string delFilePath = _fileCacheClient.GetDataPath() + cacheData.FilePath;
-                bool b = DeleteFile(delFilePath);
+                bool fileDeleted = DeleteFile(delFilePath);
                 // The row is removed even when the file delete failed, so the return value reports
                 // only the file delete.
                 _fileCacheClient.DelFileCache(cacheData);
-                return b;
+                return fileDeleted;
             }
             else
             {
@@ -574,9 +574,9 @@ namespace GarreLor
             if (cacheData != null)
             {
                 string delFilePath = _fileCacheClient.GetDataPath() + cacheData.FilePath;
-                bool b = DeleteFile(delFilePath);
+                bool fileDeleted = DeleteFile(delFilePath);
                 _fileCacheClient.DelFileCache(cacheData);
-                return b;
+                return fileDeleted;
             }
             else
             {
@@ -595,9 +595,9 @@ namespace GarreLor
             if (cacheData != null)
             {
                 string delFilePath = _fileCacheClient.GetDataPath() + cacheData.FilePath;
-                bool b = DeleteFile(delFilePath);
+                bool fileDeleted = DeleteFile(delFilePath);
                 _fileCacheClient.DelFileCache(cacheData);
-                return b;
+                return fileDeleted;
             }
             else
             {
@@ -617,9 +617,9 @@ namespace GarreLor
                 // The logo path is joined to the logo client's data path, which is separate from
                 // the file client's path.
                 string delFilePath = _logoCacheClient.GetDataPath() + cacheData.LogoPath;
-                bool b = DeleteFile(delFilePath);
+                bool fileDeleted = DeleteFile(delFilePath);
                 _logoCacheClient.DelLogoCache(cacheData);
-                return b;
+                return fileDeleted;
             }
             else
             {
@@ -639,9 +639,9 @@ namespace GarreLor
                 // The path is built from the logo client's root but the row belongs to the file
                 // client; this works only while both roots are the same.
                 string delFilePath = _logoCacheClient.GetDataPath() + cacheData.FilePath;
-                bool b = DeleteFile(delFilePath);
+                bool fileDeleted = DeleteFile(delFilePath);
                 _fileCacheClient.DelFileCache(cacheData);
-                return b;
+                return fileDeleted;
             }
             else
             {
@@ -851,12 +851,12 @@ namespace GarreLor
             }
             //提取当前文件名
             FileInfo info = new FileInfo(sourcePath);
-            string sourceFileName = "";
+            string sourceExtension = "";
             // If the source file is missing, its extension stays empty and the first MD5 match is
             // accepted whatever its extension.
             if (File.Exists(sourcePath))
             {
-                sourceFileName = GetFileExtension.GetExtensionName(sourcePath);
+                sourceExtension = GetFileExtension.GetExtensionName(sourcePath);
             }
 
             //提取最佳扩展名匹配
@@ -868,13 +868,13 @@ namespace GarreLor
             {
                 foundPath = _fileCacheClient.GetDataPath() + filteredCaches[i].FilePath;
                
-                string thisName = GetFileExtension.GetExtensionName(foundPath);
-                if (string.IsNullOrEmpty(sourceFileName))
+                string foundExtension = GetFileExtension.GetExtensionName(foundPath);
+                if (string.IsNullOrEmpty(sourceExtension))
                 {
                     foundResID = filteredCaches[i].ResourceId;
                     break;
                 }
-                if (sourceFileName.CompareTo(thisName) == 0)
+                if (sourceExtension.CompareTo(foundExtension) == 0)
                 {
                     foundResID = filteredCaches[i].ResourceId;
                     break;
