@@ -110,11 +110,11 @@ namespace GarreLor
                             // not in the copy results receives no entry.
                             if (duplicateFiles[j].m_md5 == md5)
                             {
-                                LocalResInfo reply1 = new LocalResInfo(copyResult._listResult[i]._SourceRes);
-                                reply1.m_ResourceId = guid;
-                                reply1.m_filePath = _cacheMgr.GetDataPath() + filePath;
-                                reply1.m_SourceResPath = duplicateFiles[j].m_SourceResPath;
-                                dicFiles.Add(reply1);
+                                LocalResInfo duplicateReply = new LocalResInfo(copyResult._listResult[i]._SourceRes);
+                                duplicateReply.m_ResourceId = guid;
+                                duplicateReply.m_filePath = _cacheMgr.GetDataPath() + filePath;
+                                duplicateReply.m_SourceResPath = duplicateFiles[j].m_SourceResPath;
+                                dicFiles.Add(duplicateReply);
                             }
                         }
                         // finish is called once, after the last result has been processed, and it
@@ -606,15 +606,15 @@ namespace GarreLor
                 // The lookup is by content hash. filePath receives the cached copy's path when a
                 // match exists.
                 string resGuid = _cacheMgr.GetResourceIdByMd5Code(resMd5, param._listFiles[i].FilePath,out filePath);
-                LocalResInfo tmpEnd = new LocalResInfo(param._listFiles[i]);
-                tmpEnd.m_ResourceId = resGuid;
-                tmpEnd.m_md5 = resMd5;
-                tmpEnd.m_filePath = param._listFiles[i].FilePath;
+                LocalResInfo resInfo = new LocalResInfo(param._listFiles[i]);
+                resInfo.m_ResourceId = resGuid;
+                resInfo.m_md5 = resMd5;
+                resInfo.m_filePath = param._listFiles[i].FilePath;
                 //用于上传缓存 查找缓存的文件路径是否存在
                 if (!string.IsNullOrEmpty(resGuid) && !string.IsNullOrEmpty(filePath) && File.Exists(filePath))
                 {
-                    tmpEnd.m_filePath = filePath;
-                    dicHasFils.Add(tmpEnd);
+                    resInfo.m_filePath = filePath;
+                    dicHasFils.Add(resInfo);
                     continue;
                 }
                 bool bhas = false;
@@ -622,7 +622,7 @@ namespace GarreLor
                 // duplicate status.
                 for (int j = 0; j < dicTaskFiles.Count; j++)
                 {
-                    bhas = dicTaskFiles[j].Equal(tmpEnd);
+                    bhas = dicTaskFiles[j].Equal(resInfo);
                     if (bhas)
                     {
                         break;
@@ -634,19 +634,19 @@ namespace GarreLor
                 {
                     if (!bhas)
                     {
-                        dicTaskFiles.Add(tmpEnd);
+                        dicTaskFiles.Add(resInfo);
                     }
                     else
                     {
-                        tmpEnd.m_bDuplicate = true;
-                        dicTaskFiles.Add(tmpEnd);
+                        resInfo.m_bDuplicate = true;
+                        dicTaskFiles.Add(resInfo);
                     }
                 }
                 else   //不需要包含重复的数据
                 {
                     if (!bhas)
                     {
-                        dicTaskFiles.Add(tmpEnd);
+                        dicTaskFiles.Add(resInfo);
                     }
                 }
             }
