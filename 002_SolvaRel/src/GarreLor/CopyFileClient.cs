@@ -148,10 +148,10 @@ namespace GarreLor
                     return;
                 }
                 nCount++;
-                string gid = ResFactory.Instance.GetFilePathByResourceId(res._GUID);
+                string cachedPath = ResFactory.Instance.GetFilePathByResourceId(res._GUID);
                 // A resource that already resolves to a path is counted as done without being
                 // copied.
-                if (!string.IsNullOrEmpty(gid))
+                if (!string.IsNullOrEmpty(cachedPath))
                 {
                     param._errMsg = "";
                 }
@@ -250,9 +250,9 @@ namespace GarreLor
                     if (maxBufferSzie < srcStream.Length)
                     {
                         byte[] buffer = new byte[maxBufferSzie];
-                        long k = 0;
+                        long copiedBytes = 0;
                         //文件比较大,分片复制
-                        while (k <= srcStream.Length - maxBufferSzie)
+                        while (copiedBytes <= srcStream.Length - maxBufferSzie)
                         {
                             //复制取消
                             if (param._status == CopyStatus.Stop)
@@ -270,13 +270,13 @@ namespace GarreLor
                             // Keeps the destination position in step with the source after each chunk.
                             destStream.Position = srcStream.Position;
 
-                            k += nLength;
+                            copiedBytes += nLength;
 
                             // Here progress is bytes copied over file length, not a file count.
-                            param._progress = CountCopyProgress(k, srcStream.Length);
+                            param._progress = CountCopyProgress(copiedBytes, srcStream.Length);
                             SaveCopyTaskToDic(param._taskID, param);
                         }
-                        int remain = (int)(srcStream.Length - k);
+                        int remain = (int)(srcStream.Length - copiedBytes);
                         nLength = srcStream.Read(buffer, 0, remain);
                         srcStream.Flush();
                         destStream.Write(buffer, 0, remain);
