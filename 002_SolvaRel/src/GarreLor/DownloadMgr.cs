@@ -278,9 +278,9 @@ namespace GarreLor
                 else 
                 {
                     string fileCategory = string.Empty;
-                    QUANONEXAsset asset1 = null;
-                    url = UtilityMethod.GetAssetStorage(info, downloadInfo.VrLifeCategory, downloadInfo.Platform, downloadInfo.UnityVersion, downloadInfo.Lod, downloadInfo.ResStyle, downloadInfo.ExactMatch, out fileCategory, out asset1);
-                    Debug.Log("{" + string.Format("{0}", asset1) + "}");
+                    QUANONEXAsset asset = null;
+                    url = UtilityMethod.GetAssetStorage(info, downloadInfo.VrLifeCategory, downloadInfo.Platform, downloadInfo.UnityVersion, downloadInfo.Lod, downloadInfo.ResStyle, downloadInfo.ExactMatch, out fileCategory, out asset);
+                    Debug.Log("{" + string.Format("{0}", asset) + "}");
                     // The asset's own category is adopted only when the caller asked for none and
                     // an asset was found.
                     if (!string.IsNullOrEmpty(url) && downloadInfo.VrLifeCategory == FileCategory.NONE.ToString())
@@ -358,9 +358,9 @@ namespace GarreLor
                 }
             };
 
-            var d = CSService.Instance.Download(downloadInfo, downloadInfo.LocalPath, callback);
+            var download = CSService.Instance.Download(downloadInfo, downloadInfo.LocalPath, callback);
             // Registered with the queue so StopAllDownloadTask can abort it.
-            DownloadQueueMgr.Instance.AddCsHttpRequest(downloadInfo.TaskID, downloadInfo.Id, d);
+            DownloadQueueMgr.Instance.AddCsHttpRequest(downloadInfo.TaskID, downloadInfo.Id, download);
         }
         /// <summary>
         /// Builds host + "/v0.1/static/" + location minus its first segment, putting "?ver=" before
@@ -397,15 +397,15 @@ namespace GarreLor
         /// </summary>
         private string GetUrlPathByPreviewInfo(IReadOnlyDictionary<string, string> preview_info,LogoModel logoModel,ImageSize imageSize)
         {
-            string a = "_";
+            string separator = "_";
             string key = "";
             if (logoModel.SizeValue != LogoSize.NONE && logoModel.CameraPosition != CameraPos.NONE && logoModel.MultiLogoType == LogoType.Preview)
             {
-                key = logoModel.MultiLogoType.ToString() + a + logoModel.CameraPosition.ToString() + a + logoModel.SizeValue.ToString();
+                key = logoModel.MultiLogoType.ToString() + separator + logoModel.CameraPosition.ToString() + separator + logoModel.SizeValue.ToString();
             }
             else if (logoModel.SizeValue != LogoSize.NONE && logoModel.CameraPosition == CameraPos.NONE && logoModel.MultiLogoType == LogoType.Thumb)
             {
-                key = logoModel.MultiLogoType.ToString() + a + logoModel.SizeValue.ToString();
+                key = logoModel.MultiLogoType.ToString() + separator + logoModel.SizeValue.ToString();
             }
             else if (logoModel.SizeValue == LogoSize.NONE && logoModel.CameraPosition == CameraPos.NONE && logoModel.MultiLogoType != LogoType.Preview && logoModel.MultiLogoType != LogoType.Thumb)
             {

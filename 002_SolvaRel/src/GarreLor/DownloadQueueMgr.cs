@@ -636,7 +636,7 @@ namespace GarreLor
                 return null;
             }
 
-            string str = "";
+            string errorText = "";
             switch (taskItem.Status)
             {
                 // Only a paused task can continue. In this case the returned item is non-null,
@@ -658,12 +658,12 @@ namespace GarreLor
                     data.progress = taskItem.GetProgress.DataBytes.progress;
                     data.totalDownloadedBytes = taskItem.GetProgress.DataBytes.totalDownloadedBytes;
                     data.downloadedBytes = taskItem.GetProgress.DataBytes.downloadedBytes;
-                    str = "当前任务状态为：" + taskItem.Status + " 不能再改变成《 Continue 》状态";
+                    errorText = "当前任务状态为：" + taskItem.Status + " 不能再改变成《 Continue 》状态";
                     taskItem = null;
                     break;
             }
 
-            error = str;
+            error = errorText;
             return taskItem;
         }
         
