@@ -33,11 +33,7 @@ namespace GarreLor
         //获取可访问的下载地址
         public static Uri GetFullUri(string relativeUrl)
         {
-            string newPageUrl = relativeUrl;
-            newPageUrl = GetRealDownUrl(relativeUrl, string.Empty);
-
-            var uriDownload = new Uri(newPageUrl);
-            return uriDownload;
+            return new Uri(GetRealDownUrl(relativeUrl, string.Empty));
         }
 
         #region 初始化
@@ -282,9 +278,9 @@ namespace GarreLor
                 else 
                 {
                     string fileCategory = string.Empty;
-                    QUANONEXAsset asset1 = null;
-                    url = UtilityMethod.GetAssetStorage(info, downloadInfo.VrLifeCategory, downloadInfo.Platform, downloadInfo.UnityVersion, downloadInfo.Lod, downloadInfo.ResStyle, downloadInfo.ExactMatch, out fileCategory, out asset1);
-                    Debug.Log("{" + string.Format("{0}", asset1) + "}");
+                    QUANONEXAsset asset = null;
+                    url = UtilityMethod.GetAssetStorage(info, downloadInfo.VrLifeCategory, downloadInfo.Platform, downloadInfo.UnityVersion, downloadInfo.Lod, downloadInfo.ResStyle, downloadInfo.ExactMatch, out fileCategory, out asset);
+                    Debug.Log("{" + string.Format("{0}", asset) + "}");
                     // The asset's own category is adopted only when the caller asked for none and
                     // an asset was found.
                     if (!string.IsNullOrEmpty(url) && downloadInfo.VrLifeCategory == FileCategory.NONE.ToString())
@@ -362,9 +358,9 @@ namespace GarreLor
                 }
             };
 
-            var d = CSService.Instance.Download(downloadInfo, downloadInfo.LocalPath, callback);
+            var download = CSService.Instance.Download(downloadInfo, downloadInfo.LocalPath, callback);
             // Registered with the queue so StopAllDownloadTask can abort it.
-            DownloadQueueMgr.Instance.AddCsHttpRequest(downloadInfo.TaskID, downloadInfo.Id, d);
+            DownloadQueueMgr.Instance.AddCsHttpRequest(downloadInfo.TaskID, downloadInfo.Id, download);
         }
         /// <summary>
         /// Builds host + "/v0.1/static/" + location minus its first segment, putting "?ver=" before
@@ -401,15 +397,15 @@ namespace GarreLor
         /// </summary>
         private string GetUrlPathByPreviewInfo(IReadOnlyDictionary<string, string> preview_info,LogoModel logoModel,ImageSize imageSize)
         {
-            string a = "_";
+            string separator = "_";
             string key = "";
             if (logoModel.SizeValue != LogoSize.NONE && logoModel.CameraPosition != CameraPos.NONE && logoModel.MultiLogoType == LogoType.Preview)
             {
-                key = logoModel.MultiLogoType.ToString() + a + logoModel.CameraPosition.ToString() + a + logoModel.SizeValue.ToString();
+                key = logoModel.MultiLogoType.ToString() + separator + logoModel.CameraPosition.ToString() + separator + logoModel.SizeValue.ToString();
             }
             else if (logoModel.SizeValue != LogoSize.NONE && logoModel.CameraPosition == CameraPos.NONE && logoModel.MultiLogoType == LogoType.Thumb)
             {
-                key = logoModel.MultiLogoType.ToString() + a + logoModel.SizeValue.ToString();
+                key = logoModel.MultiLogoType.ToString() + separator + logoModel.SizeValue.ToString();
             }
             else if (logoModel.SizeValue == LogoSize.NONE && logoModel.CameraPosition == CameraPos.NONE && logoModel.MultiLogoType != LogoType.Preview && logoModel.MultiLogoType != LogoType.Thumb)
             {
@@ -426,8 +422,7 @@ namespace GarreLor
             {
                 return "";
             }
-            string temp = GetLogoUrlByPreview(preview_info, key, ImageSizeModel.GetImageSize(imageSize));
-            return temp;
+            return GetLogoUrlByPreview(preview_info, key, ImageSizeModel.GetImageSize(imageSize));
         }
 
         private string GetLogoUrlByPreview(IReadOnlyDictionary<string, string> preview_info, string key, string imagesize)

@@ -110,11 +110,11 @@ namespace GarreLor
                             // not in the copy results receives no entry.
                             if (duplicateFiles[j].m_md5 == md5)
                             {
-                                LocalResInfo reply1 = new LocalResInfo(copyResult._listResult[i]._SourceRes);
-                                reply1.m_ResourceId = guid;
-                                reply1.m_filePath = _cacheMgr.GetDataPath() + filePath;
-                                reply1.m_SourceResPath = duplicateFiles[j].m_SourceResPath;
-                                dicFiles.Add(reply1);
+                                LocalResInfo duplicateReply = new LocalResInfo(copyResult._listResult[i]._SourceRes);
+                                duplicateReply.m_ResourceId = guid;
+                                duplicateReply.m_filePath = _cacheMgr.GetDataPath() + filePath;
+                                duplicateReply.m_SourceResPath = duplicateFiles[j].m_SourceResPath;
+                                dicFiles.Add(duplicateReply);
                             }
                         }
                         // finish is called once, after the last result has been processed, and it
@@ -134,7 +134,7 @@ namespace GarreLor
         public void ExportResCache(string taskID, List<BasicModel> listGuid, string destPath, ExportCacheFinishs finish, bool IsAccurate)
         {
             // Only the last invalid GUID's message is kept. It is logged but not returned, because
-            // errMsg is overwritten on line 131.
+            // errMsg is overwritten below.
             string errMsg = "";
             List<BasicModel> listResIDs = new List<BasicModel>();
             for (int i = 0; i < listGuid.Count; i++)
@@ -372,8 +372,7 @@ namespace GarreLor
                 MyDebug.Log("不是正确的GUID格式，无法获取到对应的MD5", LogType.Warning);
                 return "";
             }
-            string MD5 = _cacheMgr.GetMd5CodeByResourceId(resID);
-            return MD5;
+            return _cacheMgr.GetMd5CodeByResourceId(resID);
         }
         //是否路径错误
        public string CheckResPath(string resPath)
@@ -415,13 +414,11 @@ namespace GarreLor
         //文件中得数据
         string  GetCacheDataFormFile(string srcPath, out List<ResCacheData> listResCache)
         {
-            string errMsg = "";
             // The list is initialised before the read, so callers always receive a non-null list
             // even if the read fails.
             listResCache = new List<ResCacheData>();
             ResCacheXmlParse resCacheXmlParse = new ResCacheXmlParse();
-            errMsg = resCacheXmlParse.ReadResCacheFromXML(srcPath, out listResCache);
-            return errMsg;
+            return resCacheXmlParse.ReadResCacheFromXML(srcPath, out listResCache);
         }
         //缓存数据写缓存db
         void ImportResCacheInfor(List<ResCacheData> listResCache)
@@ -523,9 +520,7 @@ namespace GarreLor
         //返回文件名
         private string GetFileNameFromCacheData(string cacheFilePath)
         {
-            string fileName = "";
-            fileName = Path.GetFileName(cacheFilePath);
-            return fileName;
+            return Path.GetFileName(cacheFilePath);
         }
         //在路径中查找 文件
         private string GetFilePathFromPath(string dirPath,string fileName)
@@ -611,15 +606,15 @@ namespace GarreLor
                 // The lookup is by content hash. filePath receives the cached copy's path when a
                 // match exists.
                 string resGuid = _cacheMgr.GetResourceIdByMd5Code(resMd5, param._listFiles[i].FilePath,out filePath);
-                LocalResInfo tmpEnd = new LocalResInfo(param._listFiles[i]);
-                tmpEnd.m_ResourceId = resGuid;
-                tmpEnd.m_md5 = resMd5;
-                tmpEnd.m_filePath = param._listFiles[i].FilePath;
+                LocalResInfo resInfo = new LocalResInfo(param._listFiles[i]);
+                resInfo.m_ResourceId = resGuid;
+                resInfo.m_md5 = resMd5;
+                resInfo.m_filePath = param._listFiles[i].FilePath;
                 //用于上传缓存 查找缓存的文件路径是否存在
                 if (!string.IsNullOrEmpty(resGuid) && !string.IsNullOrEmpty(filePath) && File.Exists(filePath))
                 {
-                    tmpEnd.m_filePath = filePath;
-                    dicHasFils.Add(tmpEnd);
+                    resInfo.m_filePath = filePath;
+                    dicHasFils.Add(resInfo);
                     continue;
                 }
                 bool bhas = false;
@@ -627,7 +622,7 @@ namespace GarreLor
                 // duplicate status.
                 for (int j = 0; j < dicTaskFiles.Count; j++)
                 {
-                    bhas = dicTaskFiles[j].Equal(tmpEnd);
+                    bhas = dicTaskFiles[j].Equal(resInfo);
                     if (bhas)
                     {
                         break;
@@ -639,19 +634,19 @@ namespace GarreLor
                 {
                     if (!bhas)
                     {
-                        dicTaskFiles.Add(tmpEnd);
+                        dicTaskFiles.Add(resInfo);
                     }
                     else
                     {
-                        tmpEnd.m_bDuplicate = true;
-                        dicTaskFiles.Add(tmpEnd);
+                        resInfo.m_bDuplicate = true;
+                        dicTaskFiles.Add(resInfo);
                     }
                 }
                 else   //不需要包含重复的数据
                 {
                     if (!bhas)
                     {
-                        dicTaskFiles.Add(tmpEnd);
+                        dicTaskFiles.Add(resInfo);
                     }
                 }
             }
@@ -765,8 +760,7 @@ namespace GarreLor
             int fileCount = GetFilesCount(dirPath);
             // For example, 2048 bytes in 3 files gives "2048+3". This string is stored in the MD5
             // field even though it is not a hash.
-            string md5 = fileSize.ToString() + "+" + fileCount;
-            return md5;
+            return fileSize.ToString() + "+" + fileCount;
         }
         //查找制定资源
         private List<ResCacheData> FindAppointedRes(List<ResCacheData> listResCache, List<BasicModel> listResID, bool bAccurate)
