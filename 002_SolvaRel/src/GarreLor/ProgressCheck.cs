@@ -12,11 +12,11 @@ namespace GarreLor
         internal static void ProgressSingleGet(Action<DownloadProgress> progressAction, string errmsg, string taskID)
         {
             TaskItem task = DownloadQueueMgr.Instance.FindDonwLoadTask(taskID);
-            DownloadProgress _ddBytes = null;
+            DownloadProgress progress = null;
             if (!string.IsNullOrEmpty(errmsg))
             {
                 DownloadQueueMgr.Instance.ChangeTaskState(taskID, ResDownloadStatus.Failded, false, task);
-                _ddBytes = new DownloadProgress(() =>
+                progress = new DownloadProgress(() =>
                 {
                     return 0;
                 });
@@ -24,7 +24,7 @@ namespace GarreLor
             else
             {
                 DownloadQueueMgr.Instance.ChangeTaskState(taskID, ResDownloadStatus.Success, true, task);
-                _ddBytes = new DownloadProgress(() =>
+                progress = new DownloadProgress(() =>
                 {
                     return 1;
                 });
@@ -38,7 +38,7 @@ namespace GarreLor
                 {
                     return;
                 }
-                progressAction(_ddBytes);
+                progressAction(progress);
             }
 
         }
@@ -88,15 +88,15 @@ namespace GarreLor
         /// </summary>
         public static float DownLoadListProgress(int existFiles, int totalFiles)
         {
-            float zj = existFiles;
-            float bj = totalFiles;
-            if (bj < 1)
+            float exist = existFiles;
+            float total = totalFiles;
+            if (total < 1)
             {
                 return 0;
             }
 
-            float f1 = Math.Min(zj / bj, 1f);
-            return (float)System.Math.Round(f1, 2);
+            float ratio = Math.Min(exist / total, 1f);
+            return (float)System.Math.Round(ratio, 2);
         }
     }
 

@@ -58,7 +58,7 @@ namespace GarreLor
             }
             if (curAbloadCount < maxAbLoadCount)
             {
-                bool flag = false;
+                bool foundImportant = false;
                 if (ListAbLoaderDatas.Count > 0)
                 {
                     //加载重要的
@@ -66,7 +66,7 @@ namespace GarreLor
                     {
                         if (ListAbLoaderDatas[i].Important)
                         {
-                            flag = true;
+                            foundImportant = true;
                             LoadData loadData = ListAbLoaderDatas[i];
                             ListAbLoaderDatas.RemoveAt(i);
                             LoadRes(loadData);
@@ -74,7 +74,7 @@ namespace GarreLor
                         }
                     }
                     //如果没有重要的，且非重要的加载的小于1个,加载非重要的
-                    if (!flag && curAbloadCount < maxNotImportantAbLoadCount)
+                    if (!foundImportant && curAbloadCount < maxNotImportantAbLoadCount)
                     {
                         LoadData loadData = ListAbLoaderDatas[0];
                         ListAbLoaderDatas.RemoveAt(0);
