@@ -187,8 +187,7 @@ namespace GarreLor
         {
             DateTimeFormatInfo formatInfo = new DateTimeFormatInfo();
             formatInfo.ShortDatePattern = "yyyy-MM-dd HH:mm:ss.fff";
-            DateTime now = Convert.ToDateTime(strTime, formatInfo);
-            return now;
+            return Convert.ToDateTime(strTime, formatInfo);
         }
     }
 }

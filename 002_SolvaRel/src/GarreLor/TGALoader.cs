@@ -21,8 +21,7 @@ namespace GarreLor
 
         public static Stream BytesToStream(byte[] bytes)
         {
-            Stream stream = new MemoryStream(bytes);
-            return stream;
+            return new MemoryStream(bytes);
         }
         public static Texture2D LoadTGA(byte[] bytes)
         {

@@ -46,8 +46,7 @@ namespace GarreLor
             // Resources.Load needs a path relative to a Resources folder with no extension; for
             // example "Assets/Resources/UI/Panel.prefab" becomes "UI/Panel".
             string loadpath = RemoveResourcespath(path);
-            GameObject obj = Resources.Load<GameObject>(loadpath);
-            m_go = obj;
+            m_go = Resources.Load<GameObject>(loadpath);
             ResLoaderFinish();
         }
 
