@@ -165,7 +165,7 @@ namespace GarreLor
             // A repository set by ResFactory.SetResRepo for this resource id takes the environment's place.
             var repo = TenantInfoMgr.Instance.GetResRepo(ResourceId);
             Tenant_Id = repo?.Tenant ?? tenantData.tenant_id;
-            StrCoverage = repo?.Container ?? "00000000-0000-0000-0000-000000000000";
+            StrCoverage = repo?.Container ?? CoverageType.ORG_ND;
         }
 
         private bool IsGuid(string str)
