@@ -87,7 +87,7 @@ namespace GarreLor
             {
                 string extensionPath1 = GetFileExtension.GetExtensionName(m_filePath);
                 string extensionPath2 = GetFileExtension.GetExtensionName(other.m_filePath);
-                // Equal md5 alone is not enough: the extension from the first dot of the file name
+                // Equal md5 alone is not enough: the extension from the last dot of the file name
                 // must also match, e.g. ".fbx" vs ".fbx".
                 if (m_md5 == other.m_md5 && extensionPath1.CompareTo(extensionPath2) == 0)  //md5校验码相同 并且后缀名相同
                 {
