@@ -205,14 +205,13 @@ namespace SolvaRel.Service
         public static QUANONEXAsset Create(this QUANONEXAssetMeta meta)
         {
             if (meta == null) throw new ArgumentNullException(nameof(meta));
-            var asset = new QUANONEXAsset(
+            return new QUANONEXAsset(
                 meta.ti_storage, meta.Format, meta.ti_size, meta.ti_md5, meta.ti_file_flag
             )
             {
                 ExtendedData = JsonUtility.ToJson(meta.custom_properties),
                 Meta = meta,
             };
-            return asset;
         }
     }
 }

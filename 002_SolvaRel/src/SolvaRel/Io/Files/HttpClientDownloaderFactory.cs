@@ -18,11 +18,10 @@ namespace SolvaRel.Io.Files
         public IDownloadAsync Create(Uri address, string downloadedPath,
             Action<IDownloadAsync, float> progressCallbackCallback = null)
         {
-            var downloader = new HttpClientFileDownloaderAsync(address, downloadedPath)
+            return new HttpClientFileDownloaderAsync(address, downloadedPath)
             {
                 ProgressCallback = progressCallbackCallback
             };
-            return downloader;
         }
     }
 }

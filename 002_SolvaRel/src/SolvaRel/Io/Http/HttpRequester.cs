@@ -140,8 +140,7 @@ namespace SolvaRel.Io.Http
         /// </summary>
         private static string GetResponseData(NDHttpRequest request, NDHttpResponse response)
         {
-            var responseDataString = string.IsNullOrEmpty(HttpError(request)) ? response.DataAsText : string.Empty;
-            return responseDataString;
+            return string.IsNullOrEmpty(HttpError(request)) ? response.DataAsText : string.Empty;
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace SolvaRel.Service.Asset
             // Returns the asset's own Meta instance, not a copy, so edits to it change the asset.
             if (asset.Meta != null) return asset.Meta;
 
-            var meta = new QUANONEXAssetMeta
+            return new QUANONEXAssetMeta
             {
                 ti_md5 = asset.Md5,
                 ti_format = asset.Format,
@@ -77,7 +77,6 @@ namespace SolvaRel.Service.Asset
                 ti_storage = asset.Location,
                 ti_file_flag = asset.Flag
             };
-            return meta;
         }
 
         public static QUANONEXAssetMeta CreatePicture(string name, string storage, string version)
@@ -93,14 +92,13 @@ namespace SolvaRel.Service.Asset
 
             // ti_md5 is built from name, size and version, so each size and version pair gets its
             // own value. ti_file_flag uses only name and size flag.
-            var meta = new QUANONEXAssetMeta
+            return new QUANONEXAssetMeta
             {
                 ti_md5 = sizeType.GetPictureName(name, version),
                 ti_storage = sizeType.GetPicStorage(storage),
                 ti_file_flag = sizeType.GetPictureName(name),
                 ti_size = 1024
             };
-            return meta;
         }
     }
 }

@@ -13,8 +13,7 @@ namespace SolvaRel.Service.Protocol
         {
             // The leading "/" makes the Uri resolve from the host root, so any path already on
             // csHost is replaced.
-            var uri = new Uri(csHost, "/v0.1/static/" + RemoveCsPathFlag(relPath));
-            return uri;
+            return new Uri(csHost, "/v0.1/static/" + RemoveCsPathFlag(relPath));
         }
 
         /// <summary>

@@ -36,9 +36,7 @@ namespace SolvaRel.Service.Protocol
         /// </summary>
         public static string GetAllMetaProtocol(this QUANONEXRepo repo, VelnoTixId resourceId)
         {
-            var relPath =
-                $"/v1.0/{repo.Tenant}/resources/{resourceId}/meta?res_version=0&ti_file_flag=&container_id={repo.Container}&include=TI,CP,TAG,ST,ACT,RC_CP";
-            return relPath;
+            return $"/v1.0/{repo.Tenant}/resources/{resourceId}/meta?res_version=0&ti_file_flag=&container_id={repo.Container}&include=TI,CP,TAG,ST,ACT,RC_CP";
         }
 
         /// <summary>
@@ -157,14 +155,7 @@ namespace SolvaRel.Service.Protocol
         /// </summary>
         internal static string GetToken(this QUANONEXRepo repo, string httpMethod, string absoluteUrl)
         {
-            var authorization =
-                Authorization.Instance;
-
-            var fullPath = absoluteUrl;
-
-            var token =
-                authorization.GetToken(repo.Tenant, httpMethod, fullPath, repo.AccessKey, repo.SecretKey);
-            return token;
+            return Authorization.Instance.GetToken(repo.Tenant, httpMethod, absoluteUrl, repo.AccessKey, repo.SecretKey);
         }
     }
 }
