@@ -144,15 +144,15 @@ namespace SolvaRel.Service
 
         void AddStatusFilter(ResLifeCycleStatus status, GqlHelper gqlHelper)
         {
-            var tmp = GetStatus(status);
+            var statuses = GetStatus(status);
             // Several statuses become an "in" condition and a single status becomes "eq". A null
             // list, from ALL, matches neither branch.
-            if (tmp?.Count > 1)
+            if (statuses?.Count > 1)
             {
-                gqlHelper?.AddInParams("resource_container.status",tmp);
-            }else if (tmp?.Count == 1)
+                gqlHelper?.AddInParams("resource_container.status",statuses);
+            }else if (statuses?.Count == 1)
             {
-                gqlHelper?.AddParam("resource_container.status",tmp[0],"eq");
+                gqlHelper?.AddParam("resource_container.status",statuses[0],"eq");
             }
         }
 

@@ -119,7 +119,7 @@ namespace SolvaRel.Service
                 return;
             }
 
-            var meta = new MetaRequester(Context.Instance);
+            var requester = new MetaRequester(Context.Instance);
             // Both codes empty is reported as a failed response, not sent to the server.
             if (string.IsNullOrEmpty(tagDimensionID) && string.IsNullOrEmpty(tagID))
             {
@@ -131,15 +131,15 @@ namespace SolvaRel.Service
             }
             else if (!string.IsNullOrEmpty(tagID))
             {
-                meta.GetChildTagsList(repo, tagID, offset, limit, isAll, finished);
+                requester.GetChildTagsList(repo, tagID, offset, limit, isAll, finished);
             }
             else if (isAll)
             {
-                meta.GetTagsList(repo, tagDimensionID, "", offset, limit, finished);
+                requester.GetTagsList(repo, tagDimensionID, "", offset, limit, finished);
             }
             else
             {
-                meta.GetTagsList(repo, tagDimensionID, "0", offset, limit, finished);
+                requester.GetTagsList(repo, tagDimensionID, "0", offset, limit, finished);
             }
         }
     }

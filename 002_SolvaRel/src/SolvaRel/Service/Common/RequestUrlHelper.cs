@@ -41,7 +41,7 @@ namespace SolvaRel.Service.Common
 
         public System.Uri GetUri()
         {
-            var param = System.Linq.Enumerable.Aggregate(_mListParam, "", (current, str2) => current + str2);
+            var param = System.Linq.Enumerable.Aggregate(_mListParam, "", (current, next) => current + next);
             if (param.StartsWith("&"))
                 param = "?" + param.Substring(1);
 
