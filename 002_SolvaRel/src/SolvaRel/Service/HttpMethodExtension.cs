@@ -5,14 +5,14 @@ namespace SolvaRel.Service
 {
     internal static class HttpMethodExtension
     {
-        public static string GetQUANONEXMethodName(this global::SolvaRel.Io.Http.HttpMethod method)
+        public static string GetQUANONEXMethodName(this HttpMethod method)
         {
             switch (method)
             {
                 // Only GET and POST are supported; any other method throws.
-                case global::SolvaRel.Io.Http.HttpMethod.Get:
+                case HttpMethod.Get:
                     return "GET";
-                case global::SolvaRel.Io.Http.HttpMethod.Post:
+                case HttpMethod.Post:
                     return "POST";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(method), method, null);

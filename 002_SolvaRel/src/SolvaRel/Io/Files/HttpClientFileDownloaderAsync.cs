@@ -234,7 +234,7 @@ namespace SolvaRel.Io.Files
 			}
 			_isDeleteCache = true;
 			_cancelTokenSource.Cancel();
-			await global::SolvaRel.Io.Extensions.TaskExtension.WaitUntil(() => IsDone);
+			await TaskExtension.WaitUntil(() => IsDone);
 		}
 
 		public async UniTask Pause()
@@ -242,7 +242,7 @@ namespace SolvaRel.Io.Files
 			if (IsDone) return;
 			_isDeleteCache = false;
 			_cancelTokenSource.Cancel();
-			await global::SolvaRel.Io.Extensions.TaskExtension.WaitUntil(() => IsDone);
+			await TaskExtension.WaitUntil(() => IsDone);
 		}
 
 		public async UniTask Continue()

@@ -101,11 +101,7 @@ namespace SolvaRel.Io.Files
         /// Completes when the request ends; check IsDone and DownloadedPath afterwards.
         /// </summary>
         UniTask SendRequestAsync();
-        /// <summary>
-        /// The new modifier hides nothing from a base interface, since IDownloadAsync declares
-        /// none.
-        /// </summary>
-        new UniTask Abort();
+        UniTask Abort();
         UniTask Pause();
         UniTask Continue();
 
