@@ -90,10 +90,10 @@ namespace SolvaRel.Io.Files
 
         private IDownloadAsync GetDownloader(Uri uri, string downloadedPath)
         {
-            var downloadHandlers = _downloadingQueue
+            var download = _downloadingQueue
                 .Find(downloading => IsIdentity(downloading, uri, downloadedPath));
 
-            return downloadHandlers 
+            return download 
                    ?? _waitingQueue.FirstOrDefault(waiting => IsIdentity(waiting, uri, downloadedPath));
         }
 
