@@ -75,7 +75,7 @@ namespace SolvaRel.Load
             AssetBundle assetBundle = null;
             try
             {
-                assetBundle = (await AssetBundle.LoadFromFileAsync(filePath)) as AssetBundle;
+                assetBundle = await AssetBundle.LoadFromFileAsync(filePath);
             }
             catch (Exception)
             {
@@ -104,8 +104,8 @@ namespace SolvaRel.Load
             // again.
             if (assetBundleRef.IsReleased)
             {
-                var assetBundle2 = assetBundleRef.DirectGet();
-                Remove(assetBundleName, assetBundle2);
+                var releasedBundle = assetBundleRef.DirectGet();
+                Remove(assetBundleName, releasedBundle);
                 return false;
             }
             // Each successful lookup takes another reference, so every load needs a matching
@@ -181,8 +181,8 @@ namespace SolvaRel.Load
             // cannot be modified while it is being enumerated.
             foreach (var pair in _dictAb2Tag)
             {
-                var tag2 = pair.Value;
-                if (tag2 != tag) continue;
+                var bundleTag = pair.Value;
+                if (bundleTag != tag) continue;
                 var assetBundle = pair.Key;
                 if (Contains(assetBundle))
                     InternalToUnload.Add(assetBundle);
