@@ -40,8 +40,7 @@ namespace SolvaRel.Cache
             // Items are spread into subfolders named after the first two characters of the id,
             // e.g. id "ab12…" goes to files/ab/ab12….
             var packagePath = Path.Combine(idString.Substring(0, 2), idString);
-            var resourceDirPath = Path.Combine(filesPath, packagePath);
-            return resourceDirPath;
+            return Path.Combine(filesPath, packagePath);
         }
 
         public string GetMetadataPath(VelnoTixId resourceId)

@@ -98,8 +98,7 @@ namespace SolvaRel.FileSystem
                     using (s)
                     {
                         await s.CopyToAsync(ms);
-                        var bytes = ms.ToArray();
-                        return bytes;
+                        return ms.ToArray();
                     }
                 }
             }

@@ -93,8 +93,7 @@ namespace SolvaRel.Tag
         private static List<Flag> GetFlags(string flags)
         {
             // Both '_' and '-' split flags; empty pieces from doubled separators are skipped.
-            var array = flags.Split(Separator);
-            return GetFlags(array);
+            return GetFlags(flags.Split(Separator));
         }
 
         private static List<Flag> GetFlags(IEnumerable<string> flagArray)
