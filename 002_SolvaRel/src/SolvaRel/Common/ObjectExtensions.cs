@@ -15,10 +15,10 @@ namespace SolvaRel.Common
                 throw new ArgumentOutOfRangeException("index");
 
             int x = 0;
-            foreach (T local in items)
+            foreach (T item in items)
             {
                 if (x++ == index)
-                    return local;
+                    return item;
             }
             throw new ArgumentOutOfRangeException("index");
         }

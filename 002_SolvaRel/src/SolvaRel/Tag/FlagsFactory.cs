@@ -99,11 +99,11 @@ namespace SolvaRel.Tag
         private static List<Flag> GetFlags(IEnumerable<string> flagArray)
         {
             TempList.Clear();
-            foreach (var t in flagArray)
+            foreach (var name in flagArray)
             {
-                if (string.IsNullOrEmpty(t)) continue;
-                var text = t;
-                if (t.Equals("u3d2017.4.5f1", StringComparison.OrdinalIgnoreCase)) text = "u3d2017"; // 兼容旧的版本标签
+                if (string.IsNullOrEmpty(name)) continue;
+                var text = name;
+                if (name.Equals("u3d2017.4.5f1", StringComparison.OrdinalIgnoreCase)) text = "u3d2017"; // 兼容旧的版本标签
                 var item = Flag.Create(text);
                 if (!TempList.Contains(item))
                 {

@@ -88,7 +88,7 @@ namespace SolvaRel.Tests
             var repo = new QUANONEXRepo("YOUR_APP_ID", "YOUR_REPO_ID", "YOUR_ACCESS_KEY",
                 "YOUR_SECRET_KEY");
 
-            var resourceIds2 = new System.Collections.Generic.List<string>
+            var resourceIds = new System.Collections.Generic.List<string>
             {
                 "2ee24269-9ce7-4365-82ce-c3e144a45f7b",
                 "a06524f9-1edb-432b-afe9-680d25621307",
@@ -107,7 +107,7 @@ namespace SolvaRel.Tests
             var flags = Flags.Create(Flag.CreatePlatform(), Flag.CreateCurrentUnityVersion());
 
             var downloadedCount = 0;
-            foreach (var resourceId in resourceIds2)
+            foreach (var resourceId in resourceIds)
             {
                 // Each id is requested twice: once here without waiting and once in the
                 // fire-and-forget task below.

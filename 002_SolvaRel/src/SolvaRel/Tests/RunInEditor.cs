@@ -105,8 +105,8 @@ namespace SolvaRel.Tests
 
             string[] fileNames = Directory.GetFiles(dir);
             
-            foreach (string t in fileNames)
-                File.Delete(t);
+            foreach (string fileName in fileNames)
+                File.Delete(fileName);
 
             Directory.Delete(dir, true);
         }

@@ -81,8 +81,8 @@ namespace SolvaRel.Vfs.Zip.Chunk
             List<int> result = AllocChunksForSpace(size);
             AutoExpandFileSpace(result);
 
-            foreach (int r in result)
-                yield return r;
+            foreach (int chunk in result)
+                yield return chunk;
         }
 
         public IEnumerable<int> AllocChunks(int count)
@@ -99,15 +99,15 @@ namespace SolvaRel.Vfs.Zip.Chunk
             if (!chunks.Any())
                 return;
 
-            foreach (int c in chunks)
-                Alloc(c);
+            foreach (int chunk in chunks)
+                Alloc(chunk);
             AutoExpandFileSpace(chunks);
         }
 
         public void Free(IEnumerable<int> chunks)
         {
-            foreach (int b in chunks)
-                Free(b);
+            foreach (int chunk in chunks)
+                Free(chunk);
         }
 
         public void Free(int chunk)
