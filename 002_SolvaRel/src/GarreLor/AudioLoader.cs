@@ -110,7 +110,6 @@ namespace GarreLor
                 else if (path.ToLower().EndsWith(".ogg"))
                 {
                     AudioType type = AudioType.OGGVORBIS;
-                    type = AudioType.OGGVORBIS;
                     try
                     {
                         m_ubr = BravoRia.GetAudioClip(path, type);

@@ -30,11 +30,7 @@ namespace GarreLor
 
     class UnitySceneLoader : ABLoader
     {
-        /// <summary>
-        /// Hides any base member of the same name, so only this loader's copy is filled and read
-        /// here.
-        /// </summary>
-        new GameObject m_go = null;
+        GameObject m_go = null;
         /// <summary>
         /// Starts as GameObject and switches to UnityScene only once the bundle proves to contain
         /// scenes, which changes what progress reports.
