@@ -105,8 +105,8 @@ namespace GarreLor
             }
             else
             {
-                // The wrapper only guards against a null finished. GetLogoFile also calls finished
-                // without a null check in one place (the version-match call sits inside a check).
+                // The wrapper only guards against a null finished, which GetLogoFile also checks
+                // before each call.
                 GetLogoFile(logoInfo,delegate (DelegateLogoData data)
                 {
                     if (finished != null)
