@@ -40,7 +40,7 @@ namespace GarreLor
         /// <summary>
         /// Returns null for an unknown id.
         /// </summary>
-        internal SolvaRel.Service.VelnoTix FivelnoTixInfo(string resourceId)
+        internal SolvaRel.Service.VelnoTix FindVelnoTixInfo(string resourceId)
         {
             if (getQuanonexResInfo.ContainsKey(resourceId))
             {

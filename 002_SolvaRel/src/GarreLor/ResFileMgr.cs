@@ -2799,7 +2799,7 @@ namespace GarreLor
             // Without a resource passed in, the metadata cached by NetResInfoMgr is used. Callers
             // must run this before DeleteNetInfo for the same ID, or it does nothing.
             if (resource == null)
-                resource = NetResInfoMgr.Instance.FivelnoTixInfo(model.ResourceId);
+                resource = NetResInfoMgr.Instance.FindVelnoTixInfo(model.ResourceId);
 			if (resource == null)
 				return;
 			List<QUANONEXAsset> techInfo = resource.Assets;

@@ -62,7 +62,7 @@ namespace SolvaRel.Service.Query
             // same form of the key.
             VelnoTixId resourceIdObj = (VelnoTixId)resourceId;
             GarreLor.NetResInfoMgr mgr = GarreLor.NetResInfoMgr.Instance;
-            VelnoTix result = mgr.FivelnoTixInfo(resourceIdObj.ToString());
+            VelnoTix result = mgr.FindVelnoTixInfo(resourceIdObj.ToString());
             // A cache hit is returned at once with an empty error string, and no request is made.
             if (result != null)
             {
@@ -132,7 +132,7 @@ namespace SolvaRel.Service.Query
             // result twice.
             foreach (var item in idsObjs)
             {
-                var ndRes = mgr.FivelnoTixInfo((string)item);
+                var ndRes = mgr.FindVelnoTixInfo((string)item);
                 if (ndRes != null)
                 {
                     result.Add(ndRes);
